@@ -1,0 +1,1118 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class AccessoriesPartSelectMode : Mode
+{
+	private const string initialCameraName = "Cam_AccessoriesManager";
+
+	private const string initialSceneName = "PartSelect_Scene";
+
+	private const string infoSceneName = "PartSelectInfoBox_Scene";
+
+	private const string imageSelectionSceneName = "ImageSelection_PanelScene";
+
+	private const string dropDownSceneName = "Sort_DropDown";
+
+	private const string SELECT_PART_EVENT = "SelectPart";
+
+	private const string backPromptMessage = "USE SELECTED PART?";
+
+	private const string backModularFilterPromptMessage = "Your current handguard does not support\nmodular parts. To use modular parts, please\nselect a modular handguard.";
+
+	private const string backSuppressorFilterPromptMessage = "Your current muzzle device does not support\na quick detach suppressor. To use a QD suppessor,\nplease select a QD muzzle device.";
+
+	private const string downloadingFailedMessage = "FAILED TO DOWNLOAD\nREQUIRED INFORMATION.";
+
+	private const string downloadingPartFailedMessage = "FAILED TO DOWNLOAD PART.";
+
+	private const string DOWNLOADING_FAILED_EVENT = "DownloadFailed";
+
+	private const string DOWNLOADING_HERO_PART_FAILED_EVENT = "HeroPartDownloadFailed";
+
+	private const string DOWNLOADING_PART_FAILED_EVENT = "PartDownloadFailed";
+
+	private UIDropDown sortDropDown;
+
+	public string categoryName;
+
+	private Category category;
+
+	private GunModelPart selectedPart;
+
+	private List<PartInformation> availableParts;
+
+	private List<PartInformation> displayAvailableParts;
+
+	private List<PartInformation> currentlyDisplayedParts;
+
+	private int currentItemOffset;
+
+	private int maxItemsPerScreen = 50;
+
+	private Dictionary<int, GunModelPart> downloadedParts = new Dictionary<int, GunModelPart>();
+
+	private List<PartFilter> filters = new List<PartFilter>();
+
+	private PartInformationComparer comparer;
+
+	private UIScene infoScene;
+
+	private ImageSelectScene imageSelectionScene;
+
+	private UIButton ownedCheckButton;
+
+	private FilterScene filterScene;
+
+	private UIButton sortAscendingButton;
+
+	private UIButton sortDecendingButton;
+
+	public AccessoriesPartSelectMode()
+		: base(ModeType.AccessoriesPartSelect)
+	{
+		categoryName = null;
+	}
+
+	public void ResetFilters()
+	{
+		filters.Clear();
+	}
+
+	public void AddFilter(PartFilter _filter)
+	{
+		if (_filter != null)
+		{
+			filters.Add(_filter);
+		}
+	}
+
+	public override void Enter()
+	{
+		base.Enter();
+		Debug.Log("[AccessoriesPartSelectMode] Enter()");
+		SetInitialCamera();
+		comparer = new PartInformationComparer();
+		category = Category.GetCategory(categoryName);
+		if (category == null)
+		{
+			Debug.Log("[AccessoriesPartSelectMode] Failed to load specified category: " + categoryName);
+			ModeManager.ExitCurrentMode(true);
+		}
+		SplytUtils.SetCategory(transaction, categoryName);
+		GunModel.currentGun.GhostAllPartsExceptAccessories();
+		LoadUI();
+		if (SceneUtils.GetAccessoriesFloatAreaTransform() == null)
+		{
+			Debug.LogError("[AccessoriesPartSelectMode] - Failed to get accessories float area transform");
+			ModeManager.ExitCurrentMode(true);
+		}
+		ModeManager.Coroutine(DownloadPartsInformation());
+		state = ModeState.Active;
+	}
+
+	/// <summary>
+	/// Destroys every cached model except the selected one. Ids are gathered first because the
+	/// dictionary cannot be changed while it is being enumerated.
+	/// </summary>
+	public override void Suspend(ModeType _nextModeType)
+	{
+		Debug.Log("[AccessoriesPartSelectMode] Suspend()");
+		UnloadUI();
+		List<int> list = new List<int>();
+		foreach (GunModelPart value in downloadedParts.Values)
+		{
+			if (value == selectedPart)
+			{
+				continue;
+			}
+			value.Destroy();
+			list.Add(value.partInfo.id);
+		}
+		foreach (int item in list)
+		{
+			downloadedParts.Remove(item);
+		}
+		displayAvailableParts.Clear();
+		availableParts.Clear();
+		state = ModeState.Suspended;
+	}
+
+	public override void Resume(ModeType _previousModeType)
+	{
+		Debug.Log("[AccessoriesPartSelectMode] Resume()");
+		SetInitialCamera();
+		GunModel.currentGun.GhostAllPartsExceptAccessories();
+		LoadUI();
+		ModeManager.Coroutine(DownloadPartsInformation());
+		FilterAndSortParts();
+		state = ModeState.Active;
+	}
+
+	/// <summary>
+	/// With a part selected the user is asked to confirm; the exit then happens from the
+	/// "ConfirmBoxResult" event, so this returns false.
+	/// </summary>
+	public override bool CanExit()
+	{
+		Debug.Log("[AccessoriesPartSelectMode] CanExit()");
+		if (IsDownloading())
+		{
+			return false;
+		}
+		if (state != ModeState.Active)
+		{
+			return false;
+		}
+		if (selectedPart == null)
+		{
+			return true;
+		}
+		UIManager.DisplayConfirmationScene("USE SELECTED PART?");
+		return false;
+	}
+
+	/// <summary>
+	/// State is set to Exitting before models are destroyed. The selected part is kept because it
+	/// is handed on to the build.
+	/// </summary>
+	public override void Exit()
+	{
+		base.Exit();
+		Debug.Log("[AccessoriesPartSelectMode] Exit()");
+		UIManager.DisplayDownloadingScene(false);
+		state = ModeState.Exitting;
+		GunModel.currentGun.UnghostAllParts();
+		GunModel.currentGun.CheckForConflicts();
+		foreach (GunModelPart value in downloadedParts.Values)
+		{
+			if (!(value == selectedPart))
+			{
+				value.Destroy();
+			}
+		}
+		category = null;
+		selectedPart = null;
+		displayAvailableParts = null;
+		availableParts = null;
+		comparer = null;
+		UnloadUI();
+		Backpack.SavedOwnedLists();
+	}
+
+	public void SetInitialCamera()
+	{
+		CameraManager.SetTargetFromCameraSettings("Cam_AccessoriesManager");
+		CameraManager.StaticMode();
+		CameraManager.SnapToTarget();
+	}
+
+	protected override void LoadUI()
+	{
+		Debug.Log("[AccessoriesPartSelectMode] LoadUI()");
+		UIScene uIScene = UIManager.LoadScene("PartSelect_Scene");
+		foreach (SceneElementInformation element in uIScene.elements)
+		{
+			// "PartSelect_ConflictToggle" also matches the title prefix; both are hidden on this
+			// screen.
+			if (element.element.name.StartsWith("PartSelect_ConflictToggleTitle"))
+			{
+				element.element.hidden = true;
+			}
+			if (element.element.name.StartsWith("PartSelect_ConflictToggle"))
+			{
+				element.element.hidden = true;
+			}
+			if (element.element.name.StartsWith("PartSelect_Title"))
+			{
+				element.element.SetDynamicText("ACCESSORIES PART SELECT");
+			}
+			if (element.element.name.StartsWith("PartSelect_SortAscending"))
+			{
+				sortAscendingButton = (UIButton)element.element;
+			}
+			if (element.element.name.StartsWith("PartSelect_SortDescending"))
+			{
+				sortDecendingButton = (UIButton)element.element;
+			}
+		}
+		infoScene = UIManager.LoadScene("PartSelectInfoBox_Scene");
+		if (infoScene == null)
+		{
+			Debug.LogError("[AccessoriesPartSelectMode] Unable to load PartSelectMode's part info box scene - Exiting to previous mode");
+			ModeManager.ExitCurrentMode(true);
+			return;
+		}
+		infoScene.hidden = true;
+		foreach (SceneElementInformation element2 in infoScene.elements)
+		{
+			if (element2.element == null || element2.element.type != UIElementType.Button)
+			{
+				continue;
+			}
+			// Removing parts is not offered here, so the remove buttons are hidden.
+			if (element2.element.name.StartsWith("Remove"))
+			{
+				element2.element.hidden = true;
+			}
+			if (element2.element.name.StartsWith("PartSelect_OwnedCheck"))
+			{
+				ownedCheckButton = (UIButton)element2.element;
+			}
+		}
+		imageSelectionScene = (ImageSelectScene)UIManager.LoadScene("ImageSelection_PanelScene");
+		sortDropDown = (UIDropDown)UIManager.LoadScene("Sort_DropDown");
+		sortDropDown.AddSelection("Default");
+		sortDropDown.AddSelection("MSRP");
+		sortDropDown.AddSelection("Weight");
+		sortDropDown.AddSelection("Manufacturer");
+		sortDropDown.AddSelection("Newly Added");
+		// Only metadata flagged with inSortList == 1 becomes a sort option, after the five fixed
+		// ones.
+		foreach (CategoryMetadata relevantMetadatum in category.relevantMetadata)
+		{
+			if (relevantMetadatum.inSortList == 1)
+			{
+				sortDropDown.AddSelection(relevantMetadatum.displayName);
+			}
+		}
+	}
+
+	protected override void UnloadUI()
+	{
+		Debug.Log("[AccessoriesPartSelectMode] UnloadUI()");
+		UIManager.ClosePartSelectOverlay();
+		UIManager.UnloadScene("PartSelect_Scene");
+		UIManager.UnloadScene("PartSelectInfoBox_Scene");
+		UIManager.UnloadScene("ImageSelection_PanelScene");
+		sortDropDown.Unload();
+		UIManager.UnloadScene("Sort_DropDown");
+		sortDropDown = null;
+		imageSelectionScene = null;
+	}
+
+	/// <summary>
+	/// Downloads the part list for the category, then its images, then starts loading hero part
+	/// models. Failure is only flagged here; Update shows the message.
+	/// </summary>
+	public IEnumerator DownloadPartsInformation()
+	{
+		Debug.Log("[AccessoriesPartSelectMode] DownloadPartsInformation");
+		downloadingState = DownloadingState.XmlData;
+		UIManager.DisplayDownloadingScene(true);
+		DownloadRequest request = WebUtils.PartSelectListQuery(category.id);
+		List<PartInformation> downloadedGunModelParts = new List<PartInformation>();
+		yield return ModeManager.Coroutine(PartInformation.DownloadInformation(request, downloadedGunModelParts));
+		if (PartInformation.DownloadFailed())
+		{
+			Debug.LogError("[AccessoriesPartSelectMode] Failed to load part information from the web");
+			downloadingState = DownloadingState.Failed;
+		}
+		else
+		{
+			if (downloadedGunModelParts.Count > 0)
+			{
+				yield return ModeManager.Coroutine(PartInformation.DownloadImageInformation(downloadedGunModelParts));
+			}
+			if (!LoadSpecifiedCategory())
+			{
+				Debug.LogError("[AccessoriesPartSelectMode] Unable to load PartSelectMode - Exiting to previous mode");
+				ModeManager.ExitCurrentMode(true);
+			}
+			else
+			{
+				downloadingState = DownloadingState.HeroModelData;
+				bool hasHeroPart = false;
+				// Hero parts are preloaded hidden so they can be shown immediately; Update waits
+				// for them in HeroModelData.
+				foreach (PartInformation availablePart in availableParts)
+				{
+					if (availablePart != null && availablePart.isHeroPart != 0)
+					{
+						hasHeroPart = true;
+						string instanceName = availablePart.id + "_" + availablePart.displayName + "_AccessoriesPartSelect";
+						GunModelPart modelPart = GunModelPart.CreateInstance(instanceName);
+						modelPart.SetPartInfo(availablePart, true);
+						downloadedParts.Add(availablePart.id, modelPart);
+						modelPart.ShowPart(false);
+						modelPart.LoadPrefab();
+					}
+				}
+				// Without hero parts nothing needs polling, so downloading ends here.
+				if (!hasHeroPart)
+				{
+					UIManager.DisplayDownloadingScene(false);
+					downloadingState = DownloadingState.Finished;
+				}
+				FilterAndSortParts();
+			}
+		}
+	}
+
+	public override void Update()
+	{
+		switch (downloadingState)
+		{
+		case DownloadingState.HeroModelData:
+			UpdateModelDownloading(true);
+			break;
+		case DownloadingState.ModelData:
+			UpdateModelDownloading(false);
+			break;
+		case DownloadingState.Failed:
+			Debug.LogWarning("[AccessoriesPartSelectMode] Downloading Failed");
+			UIManager.DisplayDownloadingScene(false);
+			downloadingState = DownloadingState.Idle;
+			UIManager.DisplayMessageScene("FAILED TO DOWNLOAD\nREQUIRED INFORMATION.", "DownloadFailed", string.Empty);
+			break;
+		}
+	}
+
+	/// <summary>
+	/// Polls every cached model. Any failed load is removed and destroyed and reported once;
+	/// otherwise downloading finishes when all models are loaded.
+	/// </summary>
+	private void UpdateModelDownloading(bool _heroModel)
+	{
+		bool flag = true;
+		List<GunModelPart> list = new List<GunModelPart>();
+		foreach (GunModelPart value in downloadedParts.Values)
+		{
+			// Models that are still loading but have not failed keep the wait going.
+			if (!value.modelLoaded)
+			{
+				flag = false;
+				if (value.loadFailed)
+				{
+					list.Add(value);
+				}
+			}
+		}
+		if (list.Count > 0)
+		{
+			foreach (GunModelPart item in list)
+			{
+				// Clears the selection so it never points at a destroyed model.
+				if (item == selectedPart)
+				{
+					selectedPart = null;
+				}
+				downloadedParts.Remove(item.partInfo.id);
+				item.Destroy();
+			}
+			string _event = null;
+			if (!_heroModel)
+			{
+				_event = "PartDownloadFailed";
+			}
+			else
+			{
+				_event = "HeroPartDownloadFailed";
+			}
+			UIManager.DisplayMessageScene("FAILED TO DOWNLOAD PART.", _event, string.Empty);
+			downloadingState = DownloadingState.Failed;
+		}
+		else if (flag)
+		{
+			UIManager.DisplayDownloadingScene(false);
+			downloadingState = DownloadingState.Finished;
+		}
+	}
+
+	public override bool ProcessEvent(string _event, string _value, string _value2)
+	{
+		Debug.Log("[AccessoriesPartSelectMode] ProcessEvent( " + _event + " Data:" + _value + " )");
+		switch (_event)
+		{
+		// In "Default" sort the direction buttons do nothing; the list is still refreshed.
+		case "SortOrderToggled":
+			if ((bool)sortDropDown)
+			{
+				string value3 = sortDropDown.GetValue();
+				if (value3 != "Default")
+				{
+					comparer.descendingOrder = !comparer.descendingOrder;
+					if (comparer.descendingOrder)
+					{
+						sortDecendingButton.hidden = false;
+						sortAscendingButton.hidden = true;
+					}
+					else
+					{
+						sortDecendingButton.hidden = true;
+						sortAscendingButton.hidden = false;
+					}
+				}
+			}
+			FilterAndSortParts();
+			return true;
+		case "ConfirmBoxResult":
+		{
+			string confirmationSceneText = UIManager.GetConfirmationSceneText();
+			UIManager.CloseConfirmationScene();
+			switch (confirmationSceneText)
+			{
+			case "USE SELECTED PART?":
+				switch (_value)
+				{
+				case "Yes":
+					// A "MountGroup" part is wrapped in a new parent with a ScopeGroup; the
+					// wrapper takes the part's old parent so the part keeps its place.
+					if ((bool)selectedPart && selectedPart.partInfo.GetMetadataValue("MountGroup") == "Yes")
+					{
+						GameObject gameObject = new GameObject("MountGroup");
+						SceneUtils.ParentAndResetTransform(gameObject.transform, selectedPart.transform.parent);
+						selectedPart.transform.parent = gameObject.transform;
+						ScopeGroup scopeGroup = gameObject.AddComponent<ScopeGroup>();
+						scopeGroup.scope = selectedPart;
+						selectedPart.scopeGroup = scopeGroup;
+					}
+					AccessoriesManagerMode.partInfoPart = selectedPart;
+					SplytUtils.AttachSelectedPart(transaction, selectedPart.partInfo);
+					ModeManager.ExitCurrentMode(true);
+					break;
+				case "No":
+					if (selectedPart != null)
+					{
+						UnityEngine.Object.Destroy(selectedPart.gameObject);
+					}
+					SplytUtils.DiscardSelectedPart(transaction, selectedPart.partInfo);
+					AccessoriesManagerMode.partInfoPart = null;
+					ModeManager.ExitCurrentMode(true);
+					break;
+				}
+				break;
+			}
+			return true;
+		}
+		case "OwnedCheckToggled":
+			if (ownedCheckButton == null || selectedPart == null || selectedPart.partInfo == null)
+			{
+				return true;
+			}
+			Backpack backpack = UserInformation.backpack;
+			if (backpack == null)
+			{
+				return true;
+			}
+			// The button text "X" marks an owned part, so its text decides which way the toggle
+			// goes.
+			bool workAsOwned = !ownedCheckButton.text.Equals("X");
+			if (workAsOwned)
+			{
+				backpack.AddOwnedPart(selectedPart.partInfo);
+				ownedCheckButton.SetDynamicText("X");
+			}
+			else
+			{
+				backpack.RemoveOwnedPart(selectedPart.partInfo);
+				ownedCheckButton.SetDynamicText(string.Empty);
+			}
+			if (imageSelectionScene != null)
+			{
+				imageSelectionScene.SetSelectedButtonOwnedIcon(selectedPart.partInfo.id.ToString(), workAsOwned);
+			}
+			return true;
+		case "DownloadFailed":
+			UIManager.CloseMessageScene();
+			ModeManager.ExitCurrentMode(true);
+			return true;
+		case "HeroPartDownloadFailed":
+		case "PartDownloadFailed":
+			UIManager.CloseMessageScene();
+			return true;
+		case "LoadPartURL":
+			if (selectedPart != null && selectedPart.partInfo != null && selectedPart.partInfo.manufacturer != null && selectedPart.partInfo.manufacturer.valid)
+			{
+				string url = selectedPart.partInfo.manufacturer.url;
+				if (url != null)
+				{
+					WebUtils.OpenUrl(url, "VendorLogo", true);
+				}
+			}
+			return true;
+		case "CloseSelectBox":
+			UIManager.CloseMessageScene();
+			return true;
+		case "DisplayMessageScene":
+			UIManager.CloseMessageScene();
+			ModeManager.ExitCurrentMode(true);
+			break;
+		case "InfoMode":
+			if (selectedPart == null)
+			{
+				return true;
+			}
+			PartInfoMode partInfoMode = (PartInfoMode)ModeManager.CreateMode(ModeType.PartInfo);
+			partInfoMode.partInfo = selectedPart.partInfo;
+			ModeManager.EnterMode(partInfoMode);
+			return true;
+		case "Buy":
+			if (selectedPart != null)
+			{
+				UIManager.DisplayBuyScene(ref selectedPart.partInfo.dealers, selectedPart.partInfo.displayName, selectedPart.partInfo.manufacturer.name, selectedPart.partInfo.category.name, selectedPart.partInfo.msrp.ToString(), selectedPart.partInfo.isHeroPart);
+			}
+			break;
+		case "BuyClose":
+			UIManager.CloseDealerBuyScene();
+			break;
+		case "ExitFilterMode":
+			filterScene.Unload();
+			filterScene = null;
+			UIManager.UnloadScene("Filter_Scene");
+			UIManager.UnloadScene("Filter_PanelScene");
+			UIManager.HideScene("ImageSelection_PanelScene");
+			UIManager.HideScene("PartSelect_Scene");
+			FilterAndSortParts();
+			break;
+		case "DropdownSelectionChanged":
+			// While the filter panel is open its dropdowns receive the event instead of the sort
+			// list.
+			if (filterScene != null)
+			{
+				filterScene.ProcessEvent(_event, _value, _value2);
+			}
+			else if (sortDropDown != null)
+			{
+				string selection = sortDropDown.GetValue();
+				if (selection == "Default")
+				{
+					comparer.Reset();
+				}
+				else
+				{
+					string _type = string.Empty;
+					string text = selection;
+					// Metadata sorts use the display name to find the field name and data type;
+					// built-in options such as "MSRP" are passed on as their own text.
+					foreach (CategoryMetadata relevantMetadatum in category.relevantMetadata)
+					{
+						if (relevantMetadatum.displayName.Equals(selection))
+						{
+							_type = relevantMetadatum.dataType;
+							text = relevantMetadatum.name;
+						}
+					}
+					// A custom sort drops the hero, vendor and conflict ordering of the default
+					// sort.
+					comparer.compareHeroParts = false;
+					comparer.sortVendorCompleteParts = false;
+					comparer.sortConflicts = false;
+					comparer.SetComparisonField(text, comparer.descendingOrder, _type);
+				}
+				FilterAndSortParts();
+			}
+			return true;
+		case "ApplyFilters":
+		{
+			// Filters are replaced, not merged; the list is refreshed when the filter mode is
+			// closed.
+			ResetFilters();
+			List<PartFilter> filters = filterScene.getFilters();
+			foreach (PartFilter item in filters)
+			{
+				foreach (string filterValue in item.filterValues)
+				{
+					Debug.Log("[PartSelectMode] adding filterField: " + item.filterField + " value: " + filterValue);
+				}
+				AddFilter(item);
+			}
+			return true;
+		}
+		case "Expand":
+			if (filterScene != null)
+			{
+				filterScene.ProcessEvent(_event, _value, _value2);
+			}
+			return true;
+		case "EnterFilterMode":
+			UIManager.LoadScene("Filter_Scene");
+			filterScene = (FilterScene)UIManager.LoadScene("Filter_PanelScene");
+			filterScene.CreateFromParts(availableParts, filters);
+			UIManager.ClosePartSelectOverlay();
+			return true;
+		case "Select":
+			if (filterScene != null)
+			{
+				filterScene.ProcessEvent(_event, _value, _value2);
+			}
+			else
+			{
+				if ((bool)selectedPart && selectedPart.partInfo.GetMetadataValue("MountGroup") == "Yes")
+				{
+					GameObject gameObject = new GameObject("MountGroup");
+					SceneUtils.ParentAndResetTransform(gameObject.transform, selectedPart.transform.parent);
+					selectedPart.transform.parent = gameObject.transform;
+					ScopeGroup scopeGroup = gameObject.AddComponent<ScopeGroup>();
+					scopeGroup.scope = selectedPart;
+					selectedPart.scopeGroup = scopeGroup;
+				}
+				AccessoriesManagerMode.partInfoPart = selectedPart;
+				if (selectedPart != null)
+				{
+					SplytUtils.AttachSelectedPart(transaction, selectedPart.partInfo);
+				}
+				ModeManager.ExitCurrentMode(true);
+			}
+			return true;
+		case "NextParts":
+			Debug.Log("[PartSelectMode] Go To Next List Items: " + _value);
+			currentItemOffset += maxItemsPerScreen;
+			FilterAndSortParts();
+			break;
+		case "PrevParts":
+			Debug.Log("[PartSelectMode] Go To Prev List Items: " + _value);
+			currentItemOffset -= maxItemsPerScreen;
+			// Paging back never goes below the first page.
+			if (currentItemOffset < 0)
+			{
+				currentItemOffset = 0;
+			}
+			FilterAndSortParts();
+			break;
+		case "ReticlePopUp":
+			ModeManager.Coroutine(UIManager.DisplayFullImageScene(selectedPart.partInfo.reticleImageFilename));
+			return true;
+		case "ReticleClose":
+			UIManager.CloseFullImageScene();
+			return true;
+		case "SelectPart":
+		{
+			Debug.Log("[PartSelectMode] SelectPart: " + _value);
+			int result = -1;
+			// Unparsable or negative ids are ignored.
+			if (int.TryParse(_value, out result) && result >= 0)
+			{
+				SetSelectedPart(PartInformation.GetPartInformation(result));
+				if (selectedPart != null)
+				{
+					imageSelectionScene.SetSelectedButton(result);
+				}
+			}
+			return true;
+		}
+		}
+		return false;
+	}
+
+	private bool LoadSpecifiedCategory()
+	{
+		if (GunModel.currentGun == null)
+		{
+			Debug.LogError("[AccessoriesPartSelectMode] Current gun model is null");
+			return false;
+		}
+		if (category.isBundle)
+		{
+			Debug.LogError("[AccessoriesPartSelectMode] " + categoryName + " category is a bundle category - exiting");
+			return false;
+		}
+		availableParts = PartInformation.CreatePartInformationList(category, true);
+		if (availableParts == null)
+		{
+			Debug.LogError("[AccessoriesPartSelectMode] EnterMode() - Could not find any available parts for " + categoryName + " category " + category.id);
+			// For QD suppressors an empty list is kept, so the mode stays up to show the
+			// explanation instead of failing.
+			if (categoryName == "QDSuppressor")
+			{
+				UIManager.DisplayMessageScene("Your current muzzle device does not support\na quick detach suppressor. To use a QD suppessor,\nplease select a QD muzzle device.", "DisplayMessageScene", null);
+				availableParts = new List<PartInformation>();
+			}
+			else
+			{
+				return false;
+			}
+		}
+		GunModel.currentGun.MoveToNormalPosition(true);
+		Debug.Log("[AccessoriesPartSelectMode] GhostAllPartsExcept " + category.name);
+		displayAvailableParts = new List<PartInformation>();
+		currentlyDisplayedParts = new List<PartInformation>();
+		// Every load starts on the first page.
+		currentItemOffset = 0;
+		return true;
+	}
+
+	/// <summary>
+	/// Rebuilds the visible list from availableParts: applies filters, sorts, cuts one page and
+	/// refreshes the info box and the featured overlay. Expects availableParts,
+	/// displayAvailableParts and currentlyDisplayedParts to be non-null.
+	/// </summary>
+	private void FilterAndSortParts()
+	{
+		displayAvailableParts.Clear();
+		currentlyDisplayedParts.Clear();
+		bool _defaultSort = true;
+		foreach (PartInformation availablePart in availableParts)
+		{
+			bool flag = true;
+			if (filters != null)
+			{
+				foreach (PartFilter filter in filters)
+				{
+					// Any filter at all turns off the default-sort behaviour below, so the
+					// featured overlay is closed while filtering.
+					_defaultSort = false;
+					// A filter returning true removes the part, so a part is shown only if no
+					// filter rejects it.
+					if (filter.FilterPartInformation(availablePart))
+					{
+						flag = false;
+						break;
+					}
+				}
+			}
+			// In the free build, parts without a valid manufacturer are always hidden.
+			if (UIManager.GUNSTRUCTION_FREE && !availablePart.manufacturer.valid)
+			{
+				flag = false;
+			}
+			if (flag)
+			{
+				displayAvailableParts.Add(availablePart);
+			}
+		}
+		if (comparer != null)
+		{
+			displayAvailableParts.Sort(comparer);
+			if (!comparer.defaultSort)
+			{
+				_defaultSort = false;
+			}
+		}
+		bool moreItemsAvailable = false;
+		int num = 0;
+		int num2 = 0;
+		// An offset past the end, for example after filtering shrank the list, falls back to the
+		// first page instead of showing an empty one.
+		if (currentItemOffset >= displayAvailableParts.Count)
+		{
+			currentItemOffset = 0;
+		}
+		// Featured-plus, hero and currently selected parts are added on every page and counted in
+		// num2, so they do not use up the page size. With 3 such parts, 120 others and offset 50,
+		// the page holds those 3 plus others 50 to 99, 53 entries in total.
+		foreach (PartInformation displayAvailablePart in displayAvailableParts)
+		{
+			if (displayAvailablePart.isFeaturedPlus)
+			{
+				currentlyDisplayedParts.Add(displayAvailablePart);
+				num2++;
+			}
+			else if (displayAvailablePart.isHeroPart > 0)
+			{
+				currentlyDisplayedParts.Add(displayAvailablePart);
+				num2++;
+			}
+			else if (selectedPart != null && selectedPart.partInfo == displayAvailablePart)
+			{
+				currentlyDisplayedParts.Add(displayAvailablePart);
+				num2++;
+			}
+			else if (num >= currentItemOffset && currentlyDisplayedParts.Count - num2 < maxItemsPerScreen)
+			{
+				currentlyDisplayedParts.Add(displayAvailablePart);
+			}
+			num++;
+			// More items exist once a full page of ordinary parts is collected while entries
+			// remain; the last page leaves this false.
+			if (currentlyDisplayedParts.Count - num2 >= maxItemsPerScreen && num < displayAvailableParts.Count)
+			{
+				moreItemsAvailable = true;
+			}
+		}
+		bool showingPreviousList = currentItemOffset != 0;
+		imageSelectionScene.AddParts("SelectPart", currentlyDisplayedParts, moreItemsAvailable, showingPreviousList);
+		if (selectedPart != null)
+		{
+			if (imageSelectionScene.SetSelectedButton(selectedPart.partInfo.id))
+			{
+				ShowPartInfoUI(selectedPart);
+			}
+			else
+			{
+				ShowPartInfoUI(null);
+			}
+		}
+		else
+		{
+			ShowPartInfoUI(null);
+		}
+		// The overlay only advertises the first part when the list is in default order and that
+		// part is featured-plus; any custom sort or filter closes it.
+		if (_defaultSort && currentlyDisplayedParts.Count > 0)
+		{
+			PartInformation partInformation = currentlyDisplayedParts[0];
+			if (partInformation.isFeaturedPlus)
+			{
+				UIManager.DisplayPartSelectOverlay(partInformation.image, new UIEvent("SelectPart", partInformation.id.ToString()));
+			}
+		}
+		else
+		{
+			UIManager.ClosePartSelectOverlay();
+		}
+		// An empty result for these two categories means the gun cannot take such parts, so a
+		// message explains why; its event leaves the mode.
+		if (displayAvailableParts.Count <= 0)
+		{
+			if (categoryName == "Modular")
+			{
+				UIManager.DisplayMessageScene("Your current handguard does not support\nmodular parts. To use modular parts, please\nselect a modular handguard.", "DisplayMessageScene", null);
+			}
+			if (categoryName == "QDSuppressor")
+			{
+				UIManager.DisplayMessageScene("Your current muzzle device does not support\na quick detach suppressor. To use a QD suppessor,\nplease select a QD muzzle device.", "DisplayMessageScene", null);
+			}
+		}
+	}
+
+	private void ShowPartInfoUI(GunModelPart _modelPart)
+	{
+		// Scratch parts and parts not currently shown hide the whole info box.
+		if (_modelPart == null || _modelPart.isScratchPart || !_modelPart.shown)
+		{
+			infoScene.hidden = true;
+			return;
+		}
+		if (ownedCheckButton != null)
+		{
+			if (selectedPart == null || selectedPart.partInfo == null)
+			{
+				ownedCheckButton.hidden = true;
+			}
+			else
+			{
+				Backpack backpack = UserInformation.backpack;
+				if (backpack != null)
+				{
+					if (backpack.OwnsPart(selectedPart.partInfo))
+					{
+						ownedCheckButton.SetDynamicText("X");
+					}
+					else
+					{
+						ownedCheckButton.SetDynamicText(string.Empty);
+					}
+				}
+			}
+		}
+		// list holds metadata display names and list2 the matching values; they are filled
+		// together so index i pairs them.
+		List<string> list = new List<string>();
+		List<string> list2 = new List<string>();
+		foreach (CategoryMetadata relevantMetadatum in category.relevantMetadata)
+		{
+			// Metadata with a negative display order is never shown in the info box.
+			if (relevantMetadatum.displayOrder < 0)
+			{
+				continue;
+			}
+			string metadataValue = _modelPart.partInfo.GetMetadataValue(relevantMetadatum.name);
+			if (metadataValue != null)
+			{
+				list.Add(relevantMetadatum.displayName);
+				list2.Add(metadataValue);
+			}
+		}
+		foreach (SceneElementInformation element in infoScene.elements)
+		{
+			UIElement element2 = element.element;
+			// The owned checkbox is handled above and keeps its own text.
+			if (element2 == ownedCheckButton)
+			{
+				continue;
+			}
+			switch (element2.name)
+			{
+			case "PartSelect_ManufacturerLogoFrame":
+				element2.hidden = !_modelPart.partInfo.manufacturer.valid;
+				break;
+			case "PartSelect_VendorLogo":
+			{
+				if (!_modelPart.partInfo.manufacturer.valid)
+				{
+					element2.hidden = true;
+					break;
+				}
+				Texture2D texture2D = null;
+				if (_modelPart.partInfo.manufacturer != null)
+				{
+					texture2D = _modelPart.partInfo.manufacturer.GetLogo();
+				}
+				if (texture2D != null)
+				{
+					element2.SetDynamicLabel(texture2D);
+					element2.hidden = false;
+				}
+				else
+				{
+					element2.hidden = true;
+				}
+				break;
+			}
+			case "PartSelect_ReticleBackdrop":
+				element2.hidden = true;
+				if (_modelPart.partInfo.reticleImage != null)
+				{
+					element2.hidden = false;
+				}
+				break;
+			case "PartSelect_Reticle":
+				element2.hidden = true;
+				if (_modelPart.partInfo.reticleImage != null)
+				{
+					UILabel uILabel = (UILabel)element2;
+					uILabel.SetDynamicLabel(_modelPart.partInfo.reticleImage);
+					element2.hidden = false;
+				}
+				break;
+			}
+			if (!element2.hasText || !element2.dynamicText)
+			{
+				continue;
+			}
+			// CategoryName must be tested before the numbered "PartSelect_Category" labels further
+			// down, since it shares that prefix.
+			if (element2.name.StartsWith("PartSelect_CategoryName"))
+			{
+				element2.SetDynamicText(categoryName);
+				continue;
+			}
+			if (element2.name.StartsWith("PartSelect_PartName"))
+			{
+				element2.SetDynamicText(_modelPart.partInfo.displayName);
+				continue;
+			}
+			if (element2.name.StartsWith("PartSelect_Price"))
+			{
+				string text = _modelPart.partInfo.msrp.ToString("$0.00");
+				// A zero price is shown as "N/A" instead of "$0.00".
+				if (text.Equals("$0.00"))
+				{
+					text = "N/A";
+				}
+				element2.SetDynamicText(text);
+				continue;
+			}
+			if (element2.name.StartsWith("PartSelect_Manufacturer"))
+			{
+				if (_modelPart.partInfo.manufacturer != null)
+				{
+					element2.SetDynamicText(_modelPart.partInfo.manufacturer.name);
+				}
+				continue;
+			}
+			if (element2.name.StartsWith("PartSelect_Weight"))
+			{
+				float weight = _modelPart.partInfo.weight;
+				string text2 = null;
+				// Weight is held in ounces. Above 16 oz it is split into pounds and remaining
+				// ounces, for example 40 oz gives "2 lbs 8.00 oz"; exactly 16 stays "16.00 oz".
+				if (weight > 16f)
+				{
+					text2 = Mathf.Floor(weight / 16f).ToString("0") + " lbs " + (weight % 16f).ToString("0.00") + " oz";
+				}
+				else
+				{
+					text2 = weight.ToString("0.00") + " oz";
+				}
+				element2.SetDynamicText(text2);
+				continue;
+			}
+			// The remaining labels are numbered by their last two characters, starting at 1.
+			// "PartSelect_Field03" shows list2[2]; slots beyond the part's metadata are blanked.
+			int length = element2.name.Length;
+			string text3 = element2.name.Substring(length - 2, 2);
+			int result = -1;
+			if (!int.TryParse(text3, out result) || result < 0)
+			{
+				Debug.LogWarning("[AccessoriesPartSelectMode] Unable parse int in element name " + element2.name);
+				continue;
+			}
+			result--;
+			if (element2.name.StartsWith("PartSelect_Category"))
+			{
+				if (result < list.Count)
+				{
+					element2.SetDynamicText(list[result]);
+				}
+				else
+				{
+					element2.SetDynamicText(string.Empty);
+				}
+			}
+			else if (element2.name.StartsWith("PartSelect_Field"))
+			{
+				if (result < list2.Count)
+				{
+					element2.SetDynamicText(list2[result]);
+				}
+				else
+				{
+					element2.SetDynamicText(string.Empty);
+				}
+			}
+		}
+		infoScene.hidden = false;
+	}
+
+	/// <summary>
+	/// Makes the given part the previewed one. Null or the already selected part are ignored.
+	/// </summary>
+	public void SetSelectedPart(PartInformation _partInfo)
+	{
+		if (_partInfo == null)
+		{
+			return;
+		}
+		if (selectedPart != null && _partInfo == selectedPart.partInfo)
+		{
+			return;
+		}
+		SplytUtils.SetSelectedPart(transaction, _partInfo);
+		GunModelPart gunModelPart = null;
+		// Parts are cached by id, so reselecting a part shows the existing instance instead of
+		// loading it again.
+		if (downloadedParts.ContainsKey(_partInfo.id))
+		{
+			gunModelPart = downloadedParts[_partInfo.id];
+			gunModelPart.ShowPart(true);
+		}
+		else
+		{
+			gunModelPart = GunModelPart.CreateInstance(_partInfo.displayName);
+			gunModelPart.SetPartInfo(_partInfo, true);
+			downloadedParts.Add(_partInfo.id, gunModelPart);
+			gunModelPart.LoadPrefab();
+			UIManager.DisplayDownloadingScene(true, true);
+			// Update now polls this load and reports a failure as a part download error.
+			downloadingState = DownloadingState.ModelData;
+		}
+		if (gunModelPart == null)
+		{
+			Debug.LogError("[AccessoriesPartSelectMode] Failed to create/get newly selected part");
+			return;
+		}
+		// The previous part is only hidden, not destroyed; it stays cached until Suspend or Exit.
+		if (selectedPart != null)
+		{
+			selectedPart.ShowPart(false);
+		}
+		selectedPart = gunModelPart;
+		AccessoriesManagerMode.partInfoPart = selectedPart;
+		// Parent first, then place at the category spawn point, so the position is not overwritten
+		// by the reset.
+		SceneUtils.ParentAndResetTransform(selectedPart.transform, SceneUtils.GetAccessoriesFloatAreaTransform());
+		Transform accesorySpawnPoint = SceneUtils.GetAccesorySpawnPoint(selectedPart.partInfo.category.name);
+		selectedPart.transform.position = accesorySpawnPoint.position;
+		selectedPart.transform.rotation = accesorySpawnPoint.rotation;
+		ShowPartInfoUI(selectedPart);
+		// A part can carry a "SelectPrompt" metadata note that is shown as soon as it is selected.
+		string metadataValue = _partInfo.GetMetadataValue("SelectPrompt");
+		if (metadataValue != null)
+		{
+			UIManager.DisplayMessageScene(metadataValue, "CloseSelectBox", string.Empty);
+		}
+	}
+}

@@ -1,0 +1,200 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+[System.Serializable]
+public class PartFilter
+{
+	/// <summary>
+	/// Single-value forms wrap the value in a list; the List form stores the caller's list without
+	/// copying it.
+	/// </summary>
+	public PartFilter(string _filterName, string _filterField, string _filterDisplayField, string _filterValue) { filterName = _filterName; filterField = _filterField; filterDisplayField = _filterDisplayField; filterValues = new List<string>(); filterValues.Add(_filterValue); }
+	public PartFilter(string _filterField, string _filterValue) { filterField = _filterField; filterValues = new List<string>(); filterValues.Add(_filterValue); }
+	public PartFilter(string _filterField, List<string> _filterValues) { filterField = _filterField; filterValues = _filterValues; }
+	public PartFilter(string _filterField, float _minimumValue, float _maximumValue) { filterField = _filterField; filterValues = null; minimumValue = _minimumValue; maximumValue = _maximumValue; }
+
+	public string filterName;
+	public string filterField;
+	public string filterDisplayField;
+	public List<string> filterValues;
+	
+	public float minimumValue;
+	public float maximumValue;
+
+	// Returns true if these bundles should be filtered OUT
+	public bool FilterPartInformation(PartInformation _partInfo)
+	{
+		if(_partInfo == null)
+			return false;
+
+		// Several values act as OR: a part is kept if any value matches.
+		switch(filterField)
+		{
+			case "Manufacturer":
+				if(_partInfo.manufacturer != null)
+					return FilterStringValue(_partInfo.manufacturer.name);
+				return true;
+			case "MSRP":
+				return FilterFloatValue(_partInfo.msrp);
+			case "Weight":
+				return FilterFloatValue(_partInfo.weight);
+			case "Available":
+				return _partInfo.noLongerAvailable;
+			// Kept if any prefab mount point name equals any filter value; no prefab or mount list
+			// filters it out.
+			case "HasMount":		// Only valid for filtering non-appearance parts
+				if(_partInfo.prefab != null && _partInfo.prefab.mountPoints != null)
+				{
+					foreach(PrefabMountPointOffset mount in _partInfo.prefab.mountPoints)
+					{
+						foreach(string filterValue in filterValues)
+						{
+							if(mount.name == filterValue)
+								return false;
+						}
+					}
+				}
+				return true;
+			case "MountsTo":		// Only valid for filtering non-appearance parts
+			{
+				foreach(string filterValue in filterValues)
+				{
+					// Is it a comma-separated list of possible mounts?
+					if(_partInfo.mountPointName.IndexOf(',') > 0)
+					{
+						string[] mountPoints = _partInfo.mountPointName.Split(',');
+						
+						foreach(string mountPoint in mountPoints)
+						{
+							if(mountPoint == filterValue)
+								return false;		// We found a mount were interested in
+						}
+					}
+					else
+					{
+						if(_partInfo.mountPointName == filterValue)
+							return false;
+					}
+				}
+				return true;
+			}
+			case "Price Min":
+			{
+				float minPrice = 0f;
+				
+				// Range-style filters read only the first value and throw on an empty list; a null
+				// list from the min/max constructor also throws here.
+				if(float.TryParse(filterValues[0], out minPrice) && _partInfo.msrp >= minPrice)
+					return false;
+				
+				return true;
+			}
+			case "Price Max":
+			{
+				float maxPrice = 0f;
+				
+				if(float.TryParse(filterValues[0], out maxPrice) && _partInfo.msrp <= maxPrice)
+					return false;
+				
+				return true;
+			}
+			case "Length Min":
+			{
+				float minLength = 0f;
+				
+				if(float.TryParse(filterValues[0], out minLength))
+				{
+					string lengthValue = _partInfo.GetMetadataValue("Length");
+					
+					if(string.IsNullOrEmpty(lengthValue))
+						lengthValue = _partInfo.GetMetadataValue("BarrelLength");
+				
+					if(!string.IsNullOrEmpty(lengthValue))
+					{
+						float barrelLength = float.Parse(lengthValue);
+						
+						if(barrelLength >= minLength)
+							return false;
+					}
+				}
+				
+				return true;
+			}
+			case "Length Max":
+			{
+				float maxLength = 0f;
+				
+				if(float.TryParse(filterValues[0], out maxLength))
+				{
+					string lengthValue = _partInfo.GetMetadataValue("Length");
+					
+					if(string.IsNullOrEmpty(lengthValue))
+						lengthValue = _partInfo.GetMetadataValue("BarrelLength");
+				
+					if(!string.IsNullOrEmpty(lengthValue))
+					{
+						float barrelLength = float.Parse(lengthValue);
+						
+						if(barrelLength <= maxLength)
+							return false;
+					}
+				}
+				
+				return true;
+			}
+		}
+		
+		string metadataValue = _partInfo.GetMetadataValue(filterField);
+		
+		if(metadataValue == null)
+			return true;
+
+		// Is this a numerical field?
+		if(filterValues == null || filterValues.Count == 0)
+		{
+			System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"(([-+]?[0-9]*\.)?[0-9]+)");
+			string result = regex.Match(metadataValue).Value;
+			
+			if(result == null)
+				return true;		// Shouldn't get here
+			
+			return FilterFloatValue(float.Parse(result));
+		}
+
+		// It's a string field
+		return FilterStringValue(metadataValue);
+	}
+	
+	bool FilterStringValue(string _value)
+	{
+		if(_value == null)
+			return true;
+		
+		bool returnVal = true;
+
+		foreach(string filterValue in filterValues)
+		{
+			string lowercaseFilterValue = filterValue.ToLowerInvariant();
+			string lowercaseValue = _value.ToLowerInvariant();
+			
+			// Stops at the first case-insensitive match, so the result is false if any value
+			// matches; an empty list leaves it true.
+			returnVal = !(lowercaseFilterValue.Equals(lowercaseValue));
+	
+			Debug.Log("[PartFilter] Filter: "+filterField + " Value: ("+lowercaseFilterValue+") Gun: ("+lowercaseValue+") Returns: "+returnVal);
+		
+			if(!returnVal)
+				break;
+		}
+		return returnVal;
+	}
+	
+	bool FilterFloatValue(float _value)
+	{
+		bool returnVal = (_value < minimumValue || _value > maximumValue);
+
+		Debug.Log("[PartFilter] Filter: "+filterField + " Value: ("+minimumValue+", "+maximumValue+") Gun: ("+_value+") Returns: "+returnVal);
+
+		return returnVal;
+	}
+}
