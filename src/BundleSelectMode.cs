@@ -800,7 +800,7 @@ public class BundleSelectMode : Mode
 				
 				if(vendorlogo != null)
 				{
-					element.SetDynamicLabel(vendorlogo, texturePixelRelative:true, unloadTexture:true, cachedTexture:true);
+					element.SetDynamicLabel(vendorlogo);
 					element.hidden = false;
 				}
 				else

@@ -29,6 +29,19 @@ public class Caliber
 		cal308GII,
 		calCount,
 	};
+
+	// Index aliases of Diameter, used as (int)Caliber.CALxx into the calibers arrays.
+	public const Diameter CAL22 = Diameter.cal22lr;
+	public const Diameter CAL223 = Diameter.cal223rem;
+	public const Diameter CAL65G = Diameter.cal65grendel;
+	public const Diameter CAL68 = Diameter.cal68spc;
+	public const Diameter CAL300BO = Diameter.cal300blk;
+	public const Diameter CAL9MM = Diameter.cal9mm;
+	public const Diameter CAL308 = Diameter.cal308Win;
+	public const Diameter CAL65C = Diameter.cal65cm;
+	public const Diameter CAL545 = Diameter.cal545x39;
+	public const Diameter CAL762 = Diameter.cal762x39;
+	public const Diameter CAL308_GII = Diameter.cal308GII;
 	
 	public Diameter calSize = Diameter.cal223rem;
 	public Caliber(string _calName)

@@ -1725,7 +1725,7 @@ public class GunModel : MonoBehaviour
 			name = _gunName + " - " + name;
 		}
 		
-		WebUtils.LoadAsset("Bundle_" + _fullGunBundle.category.name + "_" + _fullGunBundle.id, Revision.FullgunRevision, FullGunDownloadedCallback);
+		WebUtils.LoadAsset("Bundle_" + _fullGunBundle.category.name + "_" + _fullGunBundle.id, Revision.FullgunRevision, FullGunDownloadedCallback, true);
 	}
 	
 	public bool LoadGunFromBundle(BundleInformation _fullGunBundle)

@@ -157,7 +157,7 @@ public class GunModelPart : MonoBehaviour
 	/// <param name="_name">name of game object (unique name)</param>
 	/// <param name="_gunModel">parent gun model (in some cases may not be null)</param>
 	/// <returns>new GunModelPart, without a prefab, color or an attchment point</returns>
-	public static GunModelPart CreateInstance(string _name, GunModel _gunModel)
+	public static GunModelPart CreateInstance(string _name, GunModel _gunModel = null)
 	{
 		// create a game object in the scene
 		GameObject go = new GameObject(_name);
@@ -991,7 +991,7 @@ public class GunModelPart : MonoBehaviour
 	}
 
 	// color mate
-	public void SetCamo(CamoSwatch _camoSwatch, float _camoScale, bool _showFailure, bool _nullColor = true)
+	public void SetCamo(CamoSwatch _camoSwatch, float _camoScale, bool _showFailure = true, bool _nullColor = true)
 	{
 		// Scratch parts keep their scratch material, so the colour and camo state is left
 		// unchanged.

@@ -262,7 +262,7 @@ public class MainMenuMode : Mode
             return;
         }
 
-        GameObject newExploder = Instantiate(prefab, Vector3.zero, Quaternion.identity) as GameObject;
+        GameObject newExploder = GameObject.Instantiate(prefab, Vector3.zero, Quaternion.identity) as GameObject;
 #if UNITY_EDITOR
         WebUtils.singleton.HACKFixShadersFromAssetBundle(newExploder);
 #else
@@ -298,7 +298,7 @@ public class MainMenuMode : Mode
             return;
         }
 
-        GameObject newRoom = Instantiate(prefab, Vector3.zero, Quaternion.identity) as GameObject;
+        GameObject newRoom = GameObject.Instantiate(prefab, Vector3.zero, Quaternion.identity) as GameObject;
 #if UNITY_EDITOR
         WebUtils.singleton.HACKFixShadersFromAssetBundle(newRoom);
 #else

@@ -192,7 +192,7 @@ public class PartInformation {
 	/// Fills _downloadedParts with both new and already known parts; only new part ids are sent for
 	/// mount point offsets.
 	/// </summary>
-	public static IEnumerator DownloadInformation(DownloadRequest _request, List<PartInformation> _downloadedParts) {
+	public static IEnumerator DownloadInformation(DownloadRequest _request, List<PartInformation> _downloadedParts = null) {
 		Debug.Log("[PartInformation] DownloadInformation");
 		
 		downloadingState=DownloadingState.XmlData;

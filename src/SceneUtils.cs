@@ -73,7 +73,7 @@ public static class SceneUtils
 	/// <summary>
 	/// Parent first, so the reset values are relative to the new parent.
 	/// </summary>
-	public static void ParentAndResetTransform( Transform _transform, Transform _parentTransform )
+	public static void ParentAndResetTransform( this Transform _transform, Transform _parentTransform )
 	{
 		_transform.parent = _parentTransform;
 		ResetTransform( _transform );

@@ -212,7 +212,7 @@ public class UIElement : ScriptableObject
 		}
 	}
 	
-	public virtual void SetDynamicLabel(Texture2D _image, bool _normal, bool _hover, bool _pressed)
+	public virtual void SetDynamicLabel(Texture2D _image, bool _normal = true, bool _hover = false, bool _pressed = false)
 	{
 		if (!hasImage)	{ return; }
 		
@@ -221,7 +221,7 @@ public class UIElement : ScriptableObject
 		if (_pressed)	{ style.active.background = _image; }
 	}
 	
-	public virtual Texture2D GetDynamicLabel(bool _normal, bool _hover, bool _pressed)
+	public virtual Texture2D GetDynamicLabel(bool _normal = true, bool _hover = false, bool _pressed = false)
 	{
 		if (!hasImage)	{ return null; }
 		

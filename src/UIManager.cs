@@ -253,7 +253,7 @@ public class UIManager : MonoBehaviour
 		return _loadedScene;
 	}
 	
-	public static void HideScene(string _sceneName, bool hide)
+	public static void HideScene(string _sceneName, bool hide = false)
 	{
 		UIScene _loadedScene = null;
 		
@@ -611,7 +611,7 @@ public class UIManager : MonoBehaviour
 		}
 	}
 	
-	public static void DisplayPartSelectOverlay(Texture2D _buttonImage, UIEvent _event, bool showConflicts)
+	public static void DisplayPartSelectOverlay(Texture2D _buttonImage, UIEvent _event, bool showConflicts = false)
 	{
 		if (partSelectOverlayScene == null)
 		{
@@ -1224,6 +1224,7 @@ public class UIManager : MonoBehaviour
 	public static bool GUNSTRUCTION_FREE = true;
 	public static bool GUNSTRUCTION_AR308  = false;
 	public static bool GUNSTRUCTION_R700  = false;
+	public static bool GUNSTRUCTION_SOLSANIA = false;
 	public static bool GUNSTRUCTION_ADSUPPORT = true;
 	
 	private const string APP_ID = "YOUR_APP_ID";

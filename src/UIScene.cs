@@ -143,7 +143,7 @@ public class UIScene: ScriptableObject
 	}
 	
 	// UIScene AddElement method
-	public SceneElementInformation AddElement(UIElement _element, bool _hidden)
+	public SceneElementInformation AddElement(UIElement _element, bool _hidden = false)
 	{
 		// A null element is dropped and the caller gets null, not an entry.
 		if(_element == null)
@@ -249,7 +249,7 @@ public class UIScene: ScriptableObject
 	}
 	
 	// Allow scene to process event
-	public virtual bool ProcessEvent(string _event, string _value, string _value2)
+	public virtual bool ProcessEvent(string _event, string _value, string _value2 = null)
 	{
 		Debug.Log("[UIScene] Processing Event: " + _event + " Data: " + _value);
 		// Show, Hide and ToggleHidden affect every element whose name matches exactly. No match

@@ -1,0 +1,10 @@
+/// <summary>
+/// The lifecycle state of a Mode.
+/// </summary>
+public enum ModeState
+{
+	Created,
+	Active,
+	Suspended,
+	Exitting,
+}

@@ -1,0 +1,54 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>A fresh scene of the player's, with its own data folder, driven by the player's commands against the server stand-in.</summary>
+public sealed class Play : IDisposable
+{
+	static Play()
+	{
+		try { GameServer.Start(80); }
+		catch (HttpListenerException) { }	// a server stand-in already serves port 80
+	}
+
+	public readonly string dataPath = Path.Combine(Path.GetTempPath(), "gunstruction-test-" + Guid.NewGuid().ToString("N"));
+	public readonly StringWriter output = new StringWriter();
+
+	public Play(string _gunType = "AR15", string _gunRootCategory = "LowerReceiver")
+	{
+		Engine.Reset();
+		Application.persistentDataPath = dataPath;
+		GamePlayer.BuildScene(_gunType, _gunRootCategory);
+	}
+
+	/// <summary>Runs player commands, one a line.</summary>
+	public Play Run(string _commands)
+	{
+		foreach (string line in _commands.Split('\n'))
+			GamePlayer.Execute(line.Trim(), output);
+		return this;
+	}
+
+	/// <summary>Presses a control the last frame drew and lets the downloads it starts arrive.</summary>
+	public Play Press(string _text, int _frames = 60)
+	{
+		Assert.True(GUI.Drawn.Any(c => c.Kind == "Button" && c.Text == _text), "no button '" + _text + "' among: " + string.Join(", ", GUI.Drawn.Select(c => c.Kind + " " + c.Text)));
+		return Run("press " + _text + "\nframes " + _frames);
+	}
+
+	public bool Shows(string _text)
+	{
+		return GUI.Drawn.Any(c => c.Text == _text);
+	}
+
+	public void Dispose()
+	{
+		Engine.Reset();
+		try { Directory.Delete(dataPath, true); } catch (IOException) { }
+	}
+}
