@@ -339,7 +339,7 @@ public class BundleInfoMode : Mode
                         // example, 36 oz shows as "2 lbs 4.00 oz" and 12.5 oz shows as "12.50 oz".
                         if (calculatedWeight > 16.0f)
                         {
-                            displayWeight = (calculatedWeight / 16.0f).ToString("0") + " lbs " + (calculatedWeight % 16.0f).ToString("0.00") + " oz";
+                            displayWeight = Mathf.Floor(calculatedWeight / 16.0f).ToString("0") + " lbs " + (calculatedWeight % 16.0f).ToString("0.00") + " oz";
                         }
                         else
                         {

@@ -240,10 +240,10 @@ public class PartInfoMode : Mode {
 					if (isDynLabel) {
 						float oz = partInfo.weight;
 						string weight = null;
-						// Weight is stored in ounces. 40 oz shows as "3 lbs 8.00 oz", because the
-						// "0" format rounds 2.5 up to 3. Exactly 16 oz stays as "16.00 oz".
+						// Weight is stored in ounces. 40 oz shows as "2 lbs 8.00 oz". Exactly 16 oz
+						// stays as "16.00 oz".
 						if (oz > 16.0f) {
-							weight = (oz/16).ToString("0") + " lbs " + (oz%16).ToString("0.00") + " oz";
+							weight = Mathf.Floor(oz/16).ToString("0") + " lbs " + (oz%16).ToString("0.00") + " oz";
 						}
 						else {
 							weight = oz.ToString("0.00") + " oz";
