@@ -16,11 +16,13 @@ public sealed class Play : IDisposable
 		catch (HttpListenerException) { }	// a server stand-in already serves port 80
 	}
 
-	public readonly string dataPath = Path.Combine(Path.GetTempPath(), "gunstruction-test-" + Guid.NewGuid().ToString("N"));
+	public readonly string dataPath;
 	public readonly StringWriter output = new StringWriter();
 
-	public Play(string _gunType = "AR15", string _gunRootCategory = "LowerReceiver")
+	/// <summary>_dataPath: another Play's data folder, to start again as the same user.</summary>
+	public Play(string _gunType = "AR15", string _gunRootCategory = "LowerReceiver", string _dataPath = null)
 	{
+		dataPath = _dataPath ?? Path.Combine(Path.GetTempPath(), "gunstruction-test-" + Guid.NewGuid().ToString("N"));
 		Engine.Reset();
 		Application.persistentDataPath = dataPath;
 		GamePlayer.BuildScene(_gunType, _gunRootCategory);
@@ -39,6 +41,17 @@ public sealed class Play : IDisposable
 	{
 		Assert.True(GUI.Drawn.Any(c => c.Kind == "Button" && c.Text == _text), "no button '" + _text + "' among: " + string.Join(", ", GUI.Drawn.Select(c => c.Kind + " " + c.Text)));
 		return Run("press " + _text + "\nframes " + _frames);
+	}
+
+	/// <summary>Runs player commands and returns what the game logged meanwhile.</summary>
+	public string Log(string _commands)
+	{
+		TextWriter console = Console.Out;
+		StringWriter log = new StringWriter();
+		Console.SetOut(log);
+		try { Run(_commands); }
+		finally { Console.SetOut(console); }
+		return log.ToString();
 	}
 
 	public bool Shows(string _text)

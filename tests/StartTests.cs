@@ -1,3 +1,4 @@
+using UnityEngine;
 using Xunit;
 
 public class StartTests
@@ -15,6 +16,50 @@ public class StartTests
 			Assert.NotNull(Category.GetCategory("LowerReceiver"));
 			play.Press("BACK");
 			Assert.True(play.Shows("CHOOSE A PLATFORM"));
+		}
+	}
+
+	[Fact]
+	public void M870OpensItsOwnMainMenuWithItsHeroGun()
+	{
+		using (Play play = new Play().Run("frames 120"))
+		{
+			play.Press("M870", 240);
+			Assert.True(play.Shows("M870 PLATFORM"));
+			Assert.True(play.Shows("HERO GUN"));
+			Assert.Equal("M870", GunModel.heroGun.gunType);
+			Assert.True(GunModel.heroGun.IsLoaded());
+			Assert.All(Manufacturer.manufacturers, m => Assert.True(m.valid));	// each maker's Valid_M870 is read
+		}
+	}
+
+	[Fact]
+	public void FreeBuildKeepsAR308Locked()
+	{
+		using (Play play = new Play().Run("frames 120"))
+		{
+			play.Press("AR308", 10);
+			Assert.Contains(GUI.Drawn, c => c.Text != null && c.Text.StartsWith("AR308 Platform available for purchase\n\nPlease upgrade to full version"));
+			play.Press("NO", 10);
+			Assert.True(play.Shows("CHOOSE A PLATFORM"));
+			Assert.False(UIManager.GUNSTRUCTION_AR308);
+			Assert.IsType<MainerMenuMode>(ModeManager.CurrentMode());
+		}
+	}
+
+	[Fact]
+	public void ForeignWebLinkLoadsNothing()
+	{
+		using (Play play = new Play().Run("frames 120"))
+		{
+			play.Press("WEB LINK", 5);
+			play.Run("tap 560 310\nframes 2\ntype http://example.com/?guid=0f8fad5b-d9cb-469f-a165-70867728950e\nframes 30");
+			Assert.Contains(GUI.Drawn, c => c.Kind == "TextField" && c.Text.StartsWith("http://example.com/"));
+			Assert.Null(WebUtils.SharedGunGUID);
+			Assert.False(play.Shows("DOWNLOADING..."));
+			play.Press("CANCEL", 5);
+			Assert.True(play.Shows("CHOOSE A PLATFORM"));
+			Assert.False(play.Shows("PASTE A SHARED GUN LINK"));
 		}
 	}
 }
