@@ -1,21 +1,8 @@
-using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
 public class InfoTests
 {
-	/// <summary>What the game logs (Debug.Log, Application.OpenURL) while the commands run.</summary>
-	static string Logged(Play _play, string _commands)
-	{
-		TextWriter console = Console.Out;
-		StringWriter log = new StringWriter();
-		Console.SetOut(log);
-		try { _play.Run(_commands); }
-		finally { Console.SetOut(console); }
-		return log.ToString();
-	}
-
 	static Play NewParts()
 	{
 		Play play = new Play().Run("frames 120");
@@ -36,7 +23,7 @@ public class InfoTests
 			Assert.Equal(128, ((UILabel)UIManager.GetUIElement("Reticle_Reticle", UIElementType.Label)).GetDynamicLabel(true, false, false).width);
 			play.Press("CLOSE", 10);
 			Assert.False(play.Shows("CLOSE"));
-			Assert.Contains("OpenURL: http://localhost/shop/rangesupply?item=202", Logged(play, "press logo_rangesupply\nframes 5"));
+			Assert.Contains("OpenURL: http://localhost/shop/rangesupply?item=202", play.Log("press logo_rangesupply\nframes 5"));
 		}
 	}
 
