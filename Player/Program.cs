@@ -36,7 +36,10 @@ public static class GamePlayer
 		floatArea.transform.parent = root.transform;
 		GameObject groups = new GameObject("AccessoriesGroups");
 		groups.transform.parent = floatArea.transform;
-		new GameObject("Default").transform.parent = groups.transform;
+		// Where a new accessory appears: in the accessories manager's upper parts area, clear of the gun.
+		GameObject spawn = new GameObject("Default");
+		spawn.transform.parent = groups.transform;
+		spawn.transform.localPosition = new Vector3(0, 1.3f, 0.12f);
 
 		// Inactive until its serialized values are set, as a scene's objects wake after loading.
 		GameObject managers = new GameObject("Managers");
