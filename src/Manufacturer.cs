@@ -22,7 +22,7 @@ public class Manufacturer
 	[NonSerialized] public List<FullGunBundle> fullGuns = new List<FullGunBundle>();
 	
 	/// <summary>
-	/// Keyed by platform name ("AR15", "AR308", "R700", "AK"); a key is present only if its Valid_
+	/// Keyed by platform name ("AR15", "AR308", "R700", "AK", "M870"); a key is present only if its Valid_
 	/// element was in the XML.
 	/// </summary>
 	Dictionary<string, bool> validPlatforms = new Dictionary<string, bool>();
@@ -160,6 +160,9 @@ public class Manufacturer
 					break;
 				case "Valid_AK":
 					newManufacturer.validPlatforms["AK"] = bool.Parse(node.InnerText);
+					break;
+				case "Valid_M870":
+					newManufacturer.validPlatforms["M870"] = bool.Parse(node.InnerText);
 					break;
 				case "Logo":
 					if(node.Attributes["filename"] != null)
