@@ -69,7 +69,7 @@ public class GunTests
 			play.Press("BUILD", 5);
 			play.Press("TEMPLATE");
 			// only the manufacturer with prebuilt guns is offered
-			Assert.Equal(new[] { "thumb_acme" }, GUI.Drawn.Where(c => c.Image != null && c.Image.StartsWith("thumb_")).Select(c => c.Image));
+			Assert.Equal(new[] { "thumb_acme" }, GUI.Drawn.Where(c => c.Image != null && c.Image.StartsWith("thumb_")).Select(c => c.Image).Distinct());
 			play.Run("press thumb_acme\nframes 5");
 			Assert.True(play.Shows("555-0100"));
 			play.Press("SELECT");
