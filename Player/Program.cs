@@ -31,6 +31,8 @@ public static class GamePlayer
 		new GameObject("Room_Node");
 
 		GameObject root = new GameObject("Gunstruction");
+		// On the scene root: a tap's ray is tested against the colliders below it (the explode buttons).
+		root.AddComponent<InputManager>();
 		new GameObject("PartInfoNode").transform.parent = root.transform;
 		GameObject floatArea = new GameObject("AccessoriesFloatArea");
 		floatArea.transform.parent = root.transform;
@@ -47,7 +49,6 @@ public static class GamePlayer
 		scene.gunRootCategory = _gunRootCategory;
 		managers.AddComponent<ModeManager>();
 		managers.AddComponent<UIManager>();
-		managers.AddComponent<InputManager>();
 		managers.AddComponent<CameraManager>();
 		managers.SetActive(true);
 		return managers;

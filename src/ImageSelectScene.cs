@@ -400,7 +400,7 @@ public class ImageSelectScene : UIScrollViewScene {
     /// <summary>
     /// Rebuilds the whole strip from scratch: clears all temporary elements, buttons and the
     /// value-to-selection map, then lays items left to right at one selection-button width apart.
-    /// An empty list returns before clearing, so the previous contents stay on screen. The Next and
+    /// An empty list leaves the strip empty. The Next and
     /// Prev entries are appended to the caller's list and mapped under "NEXT_n" and "PREV_n" keys
     /// so that Update can hit-test them like any other item.
     /// </summary>
@@ -413,11 +413,11 @@ public class ImageSelectScene : UIScrollViewScene {
             return;
         }
 
-        if (selectionDatum.Count <= 0) { return; }
-
         // Populate Display based on list
         this.Clear();
         this.selectionMapping.Clear();
+
+        if (selectionDatum.Count <= 0) { return; }
 
         // Populate display beginning at 0 0
         float spacing = selectionButton.boundingBox.width;
