@@ -1938,7 +1938,7 @@ public class GunModel : MonoBehaviour
 		if (_bundle.category.name.Equals("Bundle_Upper") ||
 		    _bundle.category.name.Equals("Bundle_Lower") ||
 		    _bundle.category.name.Equals("FullGun")) {
-			WebUtils.LoadAsset_Bundles("Bundle_" + _bundle.category.name + "_" + _bundle.id, Revision.BundleRevision, BundleDownloadedCallback, _bundle);
+			WebUtils.LoadAsset_Bundles("Bundle_" + _bundle.category.name + "_" + _bundle.id, Revision.BundleRevision, BundleDownloadedCallback, _bundle, true);
 		}
 		else {
 			//custom ammo barrel - no model downloaded
