@@ -16,17 +16,20 @@ public static class GamePlayer
 		mainCamera.AddComponent<Camera>();
 		mainCamera.AddComponent<AudioSource>();
 		mainCamera.AddComponent<CustomCamera>();
+		// The screenshot camera carries the same effects: PhotoMode copies their state onto it.
+		GameObject ssCamera = new GameObject("SS_Camera");
+		ssCamera.AddComponent<Camera>().enabled = false;
 		foreach (Type effect in new Type[] { typeof(Antialiasing), typeof(BloomAndFlares), typeof(ColorCorrectionCurves), typeof(ContrastEnhance),
 			typeof(DepthOfField), typeof(Fisheye), typeof(Grayscale), typeof(NoiseAndGrain), typeof(ScreenSpaceAmbientOcclusion),
 			typeof(SepiaTone), typeof(VignetteAndChromaticAberration) })
 		{
 			mainCamera.AddComponent(effect);
+			ssCamera.AddComponent(effect);
 		}
 		GameObject directional = new GameObject("CameraDirectional");
 		directional.AddComponent<Light>();
 		directional.transform.parent = mainCamera.transform;
 
-		new GameObject("SS_Camera").AddComponent<Camera>().enabled = false;
 		new GameObject("LowResLight").AddComponent<Light>().enabled = false;
 		new GameObject("Room_Node");
 
