@@ -16,27 +16,35 @@ public static class GamePlayer
 		mainCamera.AddComponent<Camera>();
 		mainCamera.AddComponent<AudioSource>();
 		mainCamera.AddComponent<CustomCamera>();
+		// The screenshot camera carries the same effects: PhotoMode copies their state onto it.
+		GameObject ssCamera = new GameObject("SS_Camera");
+		ssCamera.AddComponent<Camera>().enabled = false;
 		foreach (Type effect in new Type[] { typeof(Antialiasing), typeof(BloomAndFlares), typeof(ColorCorrectionCurves), typeof(ContrastEnhance),
 			typeof(DepthOfField), typeof(Fisheye), typeof(Grayscale), typeof(NoiseAndGrain), typeof(ScreenSpaceAmbientOcclusion),
 			typeof(SepiaTone), typeof(VignetteAndChromaticAberration) })
 		{
 			mainCamera.AddComponent(effect);
+			ssCamera.AddComponent(effect);
 		}
 		GameObject directional = new GameObject("CameraDirectional");
 		directional.AddComponent<Light>();
 		directional.transform.parent = mainCamera.transform;
 
-		new GameObject("SS_Camera").AddComponent<Camera>().enabled = false;
 		new GameObject("LowResLight").AddComponent<Light>().enabled = false;
 		new GameObject("Room_Node");
 
 		GameObject root = new GameObject("Gunstruction");
+		// On the scene root: a tap's ray is tested against the colliders below it (the explode buttons).
+		root.AddComponent<InputManager>();
 		new GameObject("PartInfoNode").transform.parent = root.transform;
 		GameObject floatArea = new GameObject("AccessoriesFloatArea");
 		floatArea.transform.parent = root.transform;
 		GameObject groups = new GameObject("AccessoriesGroups");
 		groups.transform.parent = floatArea.transform;
-		new GameObject("Default").transform.parent = groups.transform;
+		// Where a new accessory appears: in the accessories manager's upper parts area, clear of the gun.
+		GameObject spawn = new GameObject("Default");
+		spawn.transform.parent = groups.transform;
+		spawn.transform.localPosition = new Vector3(0, 1.3f, 0.12f);
 
 		// Inactive until its serialized values are set, as a scene's objects wake after loading.
 		GameObject managers = new GameObject("Managers");
@@ -47,7 +55,6 @@ public static class GamePlayer
 		scene.gunRootCategory = _gunRootCategory;
 		managers.AddComponent<ModeManager>();
 		managers.AddComponent<UIManager>();
-		managers.AddComponent<InputManager>();
 		managers.AddComponent<CameraManager>();
 		managers.SetActive(true);
 		return managers;
