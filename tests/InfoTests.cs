@@ -21,8 +21,8 @@ public class InfoTests
 				Assert.True(play.Shows(text), text);
 			play.Press("RETICLE", 30);
 			Assert.Equal(128, ((UILabel)UIManager.GetUIElement("Reticle_Reticle", UIElementType.Label)).GetDynamicLabel(true, false, false).width);
-			play.Press("CLOSE", 10);
-			Assert.False(play.Shows("CLOSE"));
+			play.Press("CLOSE RETICLE", 10);
+			Assert.False(play.Shows("CLOSE RETICLE"));
 			Assert.Contains("OpenURL: http://localhost/shop/rangesupply?item=202", play.Log("press logo_rangesupply\nframes 5"));
 		}
 	}
