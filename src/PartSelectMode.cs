@@ -173,7 +173,6 @@ public class PartSelectMode : Mode
         }
         this.downloadedParts.Clear();
 
-        this.parentPartInfo = null;
         this.displayAvailableParts = null;
         this.currentlyDisplayedParts = null;
         this.currentItemOffset = 0;

@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -11,19 +13,53 @@ public class InfoTests
 		return play;
 	}
 
-	[Fact]
-	public void PartInfoShowsTheCatalogueReticleAndDealerLink()
+	static Play HeroGun()
 	{
-		using (Play play = NewParts())
+		Play play = new Play().Run("frames 120");
+		play.Press("AR15", 240);
+		return play.Press("HERO GUN", 120);
+	}
+
+	/// <summary>From the model viewer, the picker for a category of the upper, through the exploded view's 3D buttons.</summary>
+	static Play Picker(string _button, Play _play = null)
+	{
+		Play play = _play ?? HeroGun();
+		play.Press("PARTS", 60);
+		foreach (string name in new[] { "Btn_Upper", _button })
 		{
-			play.Press("INFO", 100);
-			foreach (string text in new[] { "RedDot", "Northwind Micro Dot", "$299.00", "Northwind Precision", "3.50 oz", "DOT", "3", "Northwind Micro Dot for the AR15." })
+			GameObject button = Engine.AllGameObjects.First(o => o.name == name && o.activeInHierarchy);
+			Vector3 point = Camera.main.WorldToScreenPoint(button.GetComponent<Collider>().bounds.center);
+			play.Run(string.Format(CultureInfo.InvariantCulture, "tap {0} {1}\nframes 90", point.x, Screen.height - point.y));
+		}
+		return play;
+	}
+
+	[Fact]
+	public void PartInfoFromAPickerShowsTheCatalogueReticleAndDealerLink()
+	{
+		using (Play play = Picker("Btn_RedDot"))
+		{
+			play.Press("MORE INFO", 100);
+			foreach (string text in new[] { "RedDot", "Acme Red Dot", "$159.00", "Acme Arms", "5.00 oz", "DOT", "2", "Acme Red Dot for the AR15.", "SELECT" })
 				Assert.True(play.Shows(text), text);
 			play.Press("RETICLE", 30);
-			Assert.Equal(128, ((UILabel)UIManager.GetUIElement("Reticle_Reticle", UIElementType.Label)).GetDynamicLabel(true, false, false).width);
+			Assert.Equal(128, UIManager.GetUIElement("Reticle_Reticle").GetDynamicLabel().width);
 			play.Press("CLOSE RETICLE", 10);
 			Assert.False(play.Shows("CLOSE RETICLE"));
-			Assert.Contains("OpenURL: http://localhost/shop/rangesupply?item=202", play.Log("press logo_rangesupply\nframes 5"));
+			Assert.Contains("OpenURL: http://localhost/shop/guncounter?item=p201", play.Log("press logo_guncounter\nframes 5"));
+			play.Press("BACK", 60);
+			Assert.True(play.Shows("PART SELECT"));
+		}
+	}
+
+	[Fact]
+	public void PartInfoWeightOverAPoundCountsWholePounds()
+	{
+		using (Play play = Picker("Btn_Barrel"))
+		{
+			play.Run("press thumb_122\nframes 60");
+			play.Press("MORE INFO", 100);
+			Assert.True(play.Shows("1 lbs 15.50 oz"));
 		}
 	}
 
@@ -58,6 +94,29 @@ public class InfoTests
 			Assert.True(play.Shows("GEAR LOCKER") && !play.Shows("SELECT"));
 			play.Press("BACK", 60);
 			Assert.True(play.Shows("NEW PARTS MODE"));
+		}
+	}
+
+	[Fact]
+	public void StatisticsSumTheHeroGunsPartsAndFollowASwap()
+	{
+		using (Play play = HeroGun())
+		{
+			// the hero AR15's parts weigh 93.5 oz; they are bundle 1000's, so the cost is the bundle's
+			play.Press("STATS", 30);
+			Assert.True(play.Shows("5 lbs 13.50 oz") && play.Shows("$1199.00"));
+			play.Press("BACK", 30);
+			Picker("Btn_Barrel", play).Run("press thumb_122\nframes 60");
+			play.Press("DONE");
+			play.Press("BACK");
+			play.Press("BACK");
+			play.Press("STATS", 30);
+			// the 36 oz barrel gave way to a 31.5 oz one bought apart from the bundle for $259
+			Assert.True(play.Shows("5 lbs 9.00 oz") && play.Shows("$1458.00"));
+			play.Press("PART DETAIL", 5);
+			Assert.True(play.Shows("Northwind 11.5in Barrel") && play.Shows("Weight: 31.5 oz") && !play.Shows("5 lbs 9.00 oz"));
+			play.Press("OVERVIEW", 5);
+			Assert.True(play.Shows("5 lbs 9.00 oz"));
 		}
 	}
 }
