@@ -198,7 +198,7 @@ public class ModelViewerMode : Mode
             case "Restore":
                 string[] skus = new string[]
                 {
-                    "net.Gunstruction.Lite.FullUpgrade",
+                    "net.gunstruction.lite.fullupgrade",
                     "net.gunstruction.full.ar308upgrade",
                     "net.gunstruction.full.r700upgrade"
                 };
