@@ -198,7 +198,7 @@ public class ModelViewerMode : Mode
             case "Restore":
                 string[] skus = new string[]
                 {
-                    "net.gunstruction.lite.fullupgrade",
+                    "net.Gunstruction.Lite.FullUpgrade",
                     "net.gunstruction.full.ar308upgrade",
                     "net.gunstruction.full.r700upgrade"
                 };
