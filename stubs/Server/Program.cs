@@ -75,6 +75,11 @@ public static class GameServer
 			string script = path.EndsWith(".html") ? Path.ChangeExtension(path, ".xml") : null;
 			byte[] body = null;
 			if (!path.StartsWith(root)) status = 404;
+			else if (script != null && request.HttpMethod == "POST" && Saves.Scripts.Contains(Path.GetFileName(path)))
+			{
+				body = Saves.Answer(Path.GetFileName(path), ReadForm(request), Path.Combine(Path.GetDirectoryName(root), "data"));
+				if (body == null) status = 404;
+			}
 			else if (script != null && (request.HttpMethod == "POST" || !File.Exists(path)))
 			{
 				if (File.Exists(script))
