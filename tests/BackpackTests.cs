@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class BackpackTests
+{
+	// The AR15 hero gun, copied as the current gun, with the backpack open on its saved-guns tab.
+	static Play OpenBackpack()
+	{
+		Play play = new Play().Run("frames 120");
+		play.Press("AR15", 240);
+		GunModel.currentGun = GunModel.heroGun.CreateCopy();
+		ModeManager.EnterMode(ModeManager.CreateMode(ModeType.Backpack));
+		play.Run("frames 30");
+		return play;
+	}
+
+	static void Tap(Play _play, GUI.DrawnControl _control, int _frames = 30)
+	{
+		_play.Run("tap " + (int)_control.Rect.center.x + " " + (int)_control.Rect.center.y + "\nframes " + _frames);
+	}
+
+	static GUI.DrawnControl Drawn(string _kind, Func<GUI.DrawnControl, bool> _where = null)
+	{
+		return GUI.Drawn.First(c => c.Kind == _kind && (_where == null || _where(c)));
+	}
+
+	static string Link()
+	{
+		return GUI.Drawn.First(c => c.Text != null && c.Text.StartsWith("http://")).Text;
+	}
+
+	static string Parts(GunModel _gun)
+	{
+		return string.Join(",", _gun.parts.Select(p => p.partInfo.id + "@" + p.transform.parent.name).OrderBy(s => s));
+	}
+
+	// Types a name into slot 1's field and saves; returns the share link shown.
+	static string SaveSlot1(Play _play, string _name)
+	{
+		Tap(_play, Drawn("TextField"), 2);
+		_play.Run("type " + _name + "\nframes 2");
+		_play.Press("SAVE SLOT 1");
+		return Link();
+	}
+
+	[Fact]
+	public void SaveToASlotThenOverwriteAfterTheQuestion()
+	{
+		using (Play play = OpenBackpack())
+		{
+			string link = SaveSlot1(play, "My Build");
+			Assert.True(play.Shows("SAVE SUCCESSFUL"));
+			Assert.Matches("^http://localhost/gunstruction/\\?guid=[A-F0-9-]{36}$", link);
+			play.Press("OK", 5).Press("SAVE SLOT 1", 5);
+			Assert.True(play.Shows("OVERWRITE SAVED GUN?"));
+			play.Press("YES");
+			Assert.True(play.Shows("SAVE SUCCESSFUL"));
+			Assert.NotEqual(link, Link());
+		}
+	}
+}
