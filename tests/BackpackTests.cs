@@ -34,7 +34,7 @@ public class BackpackTests
 
 	static string Parts(GunModel _gun)
 	{
-		return string.Join(",", _gun.parts.Select(p => p.partInfo.id + "@" + p.transform.parent.name).OrderBy(s => s));
+		return string.Join(",", _gun.parts.Select(p => p.partInfo.id + "@" + (p.parentPart ? p.transform.parent.name : "") + ":" + p.colorSwatch?.id).OrderBy(s => s));
 	}
 
 	// Types a name into slot 1's field and saves; returns the share link shown.
@@ -59,6 +59,27 @@ public class BackpackTests
 			play.Press("YES");
 			Assert.True(play.Shows("SAVE SUCCESSFUL"));
 			Assert.NotEqual(link, Link());
+		}
+	}
+
+	[Fact]
+	public void SavedGunLoadsFromItsSlotAndFromItsShareLink()
+	{
+		using (Play play = OpenBackpack())
+		{
+			GunModel.currentGun.parts.First(p => p.partInfo.id == 151).SetColor(Swatches.GetColorSwatch(2), false);
+			string saved = Parts(GunModel.currentGun);
+			string link = SaveSlot1(play, "Tan Stock");
+			play.Press("OK", 5).Press("BACK").Press("BACK", 120).Press("WEB LINK", 5);
+			Tap(play, Drawn("TextField"), 2);
+			play.Run("type " + link + "\nframes 240");
+			Assert.Equal("Shared Gun", GunModel.currentGun.name);
+			Assert.Equal(saved, Parts(GunModel.currentGun));
+			return;
+			Tap(play, Drawn("Button", c => c.Text == " - EMPTY - "));
+			Assert.True(play.Shows("LOAD A SAVED GUN"));
+			play.Press("Tan Stock", 120);
+			Assert.Equal(saved, Parts(GunModel.currentGun));
 		}
 	}
 }

@@ -30,7 +30,7 @@ static class Saves
 				{
 					string guid = Guid.NewGuid().ToString().ToUpperInvariant();
 					XElement gun = SavedGun(form, guid);
-					gun.Save(Path.Combine(guns, guid + ".xml"));
+					File.WriteAllText(Path.Combine(guns, guid + ".xml"), gun.ToString());
 					return Bytes(new XElement("SavedGuns", new XElement("SavedGun", gun.Attributes(),
 						new XElement("Data", new XElement("GUID", guid)))));
 				}
@@ -44,7 +44,7 @@ static class Saves
 				case "saveOwned.html":
 				{
 					var owned = new XElement("OwnedParts", form.Where(f => f.Key.StartsWith("part_")).Select(f => new XElement("Part", new XAttribute("id", f.Value))));
-					owned.Save(Path.Combine(_dataDir, "owned_" + int.Parse(Get("userId")) + ".xml"));
+					File.WriteAllText(Path.Combine(_dataDir, "owned_" + int.Parse(Get("userId")) + ".xml"), owned.ToString());
 					return Bytes(new XElement("Saved"));
 				}
 				default: // backpack.html: the user's slot saves of that gun (the latest in each slot) and owned parts
