@@ -82,4 +82,37 @@ public class BackpackTests
 			Assert.Equal(saved, Parts(GunModel.currentGun));
 		}
 	}
+
+	[Fact]
+	public void CartTotalsFollowThePricePaidAndAnOwnedPartIsKept()
+	{
+		using (Play play = OpenBackpack().Press("CURRENT GUN", 30))
+		{
+			Assert.True(play.Shows("$1199.00"));
+			GUI.DrawnControl lower = Drawn("Button", c => c.Text == "Acme AR15 Lower");
+			GUI.DrawnControl owned = Drawn("Button", c => c.Rect.y == lower.Rect.y && c.Rect.x > 700);
+			bool wasOwned = owned.Text == "X";
+			Tap(play, owned, 5);
+			Tap(play, Drawn("TextField"), 2);
+			play.Run("type 999\nkey Return\nframes 10");
+			Assert.Equal(2, GUI.Drawn.Count(c => c.Text == "$999.00"));
+			Assert.True(play.Shows("$1199.00"));
+			play.Press("APPLY CHANGES").Press("OWNED PARTS", 30);
+			Assert.Equal(!wasOwned, UserInformation.backpack.ownedPartIds.Contains(101));
+			Assert.Equal(!wasOwned, play.Shows("Acme AR15 Lower"));
+		}
+	}
+
+	[Fact]
+	public void FacebookLoginIsRefusedAndNothingIsPosted()
+	{
+		using (Play play = OpenBackpack())
+		{
+			string log = play.Log("press FACEBOOK LOGIN\nframes 10");
+			Assert.Contains("[Error] Error Response:", log);
+			Assert.DoesNotContain("[FB] API", log);
+			Assert.True(play.Shows("FACEBOOK LOGIN"));
+			Assert.False(play.Shows("FACEBOOK SHARE"));
+		}
+	}
 }
