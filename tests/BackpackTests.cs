@@ -6,15 +6,27 @@ using Xunit;
 
 public class BackpackTests
 {
-	// The AR15 hero gun, copied as the current gun, with the backpack open on its saved-guns tab.
-	static Play OpenBackpack()
+	// The AR15 hero gun in the model viewer, its barrel swapped for the short one when asked, then the backpack.
+	static Play OpenBackpack(bool _swapBarrel = false)
 	{
 		Play play = new Play().Run("frames 120");
-		play.Press("AR15", 240);
-		GunModel.currentGun = GunModel.heroGun.CreateCopy();
-		ModeManager.EnterMode(ModeManager.CreateMode(ModeType.Backpack));
-		play.Run("frames 30");
-		return play;
+		play.Press("AR15", 240).Press("HERO GUN", 120);
+		if (_swapBarrel)
+		{
+			play.Press("PARTS");
+			TapObject(play, "Btn_Upper");
+			TapObject(play, "Btn_Barrel");
+			play.Run("press thumb_122\nframes 60");
+			play.Press("DONE").Press("BACK").Press("BACK");
+		}
+		return play.Press("BACKPACK", 30);
+	}
+
+	static void TapObject(Play _play, string _name)
+	{
+		GameObject button = Engine.AllGameObjects.First(o => o.name == _name && o.activeInHierarchy);
+		Vector3 point = Camera.main.WorldToScreenPoint(button.GetComponent<Collider>().bounds.center);
+		_play.Run("tap " + (int)point.x + " " + (int)(Screen.height - point.y) + "\nframes 90");
 	}
 
 	static void Tap(Play _play, GUI.DrawnControl _control, int _frames = 30)
@@ -59,27 +71,49 @@ public class BackpackTests
 			play.Press("YES");
 			Assert.True(play.Shows("SAVE SUCCESSFUL"));
 			Assert.NotEqual(link, Link());
+			play.Press("OK", 5);
 		}
 	}
 
 	[Fact]
 	public void SavedGunLoadsFromItsSlotAndFromItsShareLink()
 	{
-		using (Play play = OpenBackpack())
+		using (Play play = OpenBackpack(true))
 		{
 			GunModel.currentGun.parts.First(p => p.partInfo.id == 151).SetColor(Swatches.GetColorSwatch(2), false);
 			string saved = Parts(GunModel.currentGun);
-			string link = SaveSlot1(play, "Tan Stock");
-			play.Press("OK", 5).Press("BACK").Press("BACK", 120).Press("WEB LINK", 5);
-			Tap(play, Drawn("TextField"), 2);
-			play.Run("type " + link + "\nframes 240");
-			Assert.Equal("Shared Gun", GunModel.currentGun.name);
-			Assert.Equal(saved, Parts(GunModel.currentGun));
-			return;
+			Assert.Contains("122@MNT_Barrel", saved);
+			string link = SaveSlot1(play, "Short Barrel");
+			play.Press("OK", 5).Press("BACK").Press("BACK", 5).Press("YES", 120).Press("LOAD", 5);
+			// an empty slot, a link of another site and an unknown gun of this one load nothing
 			Tap(play, Drawn("Button", c => c.Text == " - EMPTY - "));
+			Tap(play, Drawn("TextField"), 2);
+			play.Run("type http://example.com/?guid=" + link.Substring(link.Length - 36) + "\nframes 30");
 			Assert.True(play.Shows("LOAD A SAVED GUN"));
-			play.Press("Tan Stock", 120);
+			play.Press("Short Barrel", 240);
+			GunModel loaded = GunModel.currentGun;
+			Assert.Equal("Shared Gun", loaded.name);
+			Assert.Equal(saved, Parts(loaded));
+
+			play.Press("BACK", 5).Press("YES", 120).Press("BACK", 120).Press("WEB LINK", 5);
+			Tap(play, Drawn("TextField"), 2);
+			play.Run("type " + link + "\nframes 300");
+			Assert.True(play.Shows("BACKPACK"));
+			Assert.NotSame(loaded, GunModel.currentGun);
 			Assert.Equal(saved, Parts(GunModel.currentGun));
+		}
+	}
+
+	[Fact]
+	public void UnknownGunOfThisSiteFailsToDownload()
+	{
+		using (Play play = new Play().Run("frames 120"))
+		{
+			play.Press("AR15", 240).Press("LOAD", 5);
+			Tap(play, Drawn("TextField"), 2);
+			play.Run("type http://localhost/gunstruction/?guid=" + Guid.NewGuid().ToString().ToUpperInvariant() + "\nframes 60");
+			Assert.True(play.Shows("FAILED TO DOWNLOAD GUN."));
+			play.Press("OK", 5);	// the message box is static: left open, it would outlive this scene
 		}
 	}
 
