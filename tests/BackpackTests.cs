@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -49,12 +48,11 @@ public class BackpackTests
 		return string.Join(",", _gun.parts.Select(p => p.partInfo.id + "@" + (p.parentPart ? p.transform.parent.name : "") + ":" + p.colorSwatch?.id).OrderBy(s => s));
 	}
 
-	// Types a name into slot 1's field and saves; returns the share link shown.
+	// Types a name into slot 1's field and saves it with Return; returns the share link shown.
 	static string SaveSlot1(Play _play, string _name)
 	{
 		Tap(_play, Drawn("TextField"), 2);
-		_play.Run("type " + _name + "\nframes 2");
-		_play.Press("SAVE SLOT 1");
+		_play.Run("type " + _name + "\nkey Return\nframes 60");
 		return Link();
 	}
 
