@@ -3,29 +3,9 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue 11 on the first screen: upgrades, heads-up news, the in-app message, clear cache.</summary>
+/// <summary>Issue 11 on the first screen: heads-up news, the in-app message, clear cache (upgrades: UpgradeTests).</summary>
 public class FirstScreenTests
 {
-	[Fact]
-	public void AR308PurchaseIsUnpaidAndStaysLocked()
-	{
-		using (Play play = new Play().Run("frames 120"))
-		{
-			UIManager.GUNSTRUCTION_FREE = false;	// a full build, without the AR308 upgrade
-			try
-			{
-				play.Press("AR308", 10);
-				Assert.Contains(GUI.Drawn, c => c.Text != null && c.Text.EndsWith("Please click YES to begin\nin-app purchase."));
-				string log = play.Log("press YES\nframes 30");
-				Assert.Contains("[GoogleIAB] purchaseProduct net.gunstruction.full.ar308upgrade: failed, unpaid", log);
-				Assert.True(play.Shows("CHOOSE A PLATFORM"));
-				Assert.False(UIManager.GUNSTRUCTION_AR308);
-				Assert.IsType<MainerMenuMode>(ModeManager.CurrentMode());
-			}
-			finally { UIManager.GUNSTRUCTION_FREE = true; }
-		}
-	}
-
 	[Fact]
 	public void HeadsUpShowsOpensItsLinkAndCloses()
 	{
