@@ -22,7 +22,7 @@ public sealed class Play : IDisposable
 	/// <summary>_dataPath: another Play's data folder, to start again as the same user.</summary>
 	public Play(string _gunType = "AR15", string _gunRootCategory = "LowerReceiver", string _dataPath = null)
 	{
-		dataPath = _dataPath ?? Path.Combine(Path.GetTempPath(), "gunstruction-test-" + Guid.NewGuid().ToString("N"));
+		dataPath = _dataPath ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		Engine.Reset();
 		Application.persistentDataPath = dataPath;
 		GamePlayer.BuildScene(_gunType, _gunRootCategory);

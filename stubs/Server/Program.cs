@@ -16,7 +16,7 @@ public static class GameServer
 	static int Main(string[] args)
 	{
 		int port = 80;
-		string env = Environment.GetEnvironmentVariable("GUNSTRUCTION_SERVER_PORT");
+		string env = Environment.GetEnvironmentVariable("GAME_SERVER_PORT");
 		if (!string.IsNullOrEmpty(env)) port = int.Parse(env);
 		for (int i = 0; i + 1 < args.Length; i++)
 		{
