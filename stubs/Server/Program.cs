@@ -146,26 +146,37 @@ public static class GameServer
 
 	// Keeps the root's child elements that match every sent field they carry: an attribute or child element named
 	// like the field (partIds and bundleIds compare with "id"); both sides are comma lists (parentheses dropped)
-	// and match when they share a value. The result is written compact, without declaration or BOM.
+	// and match when they share a value. Within a kept entry, an element whose attribute is named like a field
+	// (a maker's FullGun and its gunId) is kept the same way. The result is written compact, without declaration or BOM.
 	static byte[] Filter(string xml, List<KeyValuePair<string, string>> fields)
 	{
 		var document = new XmlDocument();
 		document.LoadXml(xml);
 		foreach (XmlElement entry in document.DocumentElement.ChildNodes.OfType<XmlElement>().ToList())
-			foreach (var field in fields)
-			{
-				string key = field.Key == "partIds" || field.Key == "bundleIds" ? "id" : field.Key;
-				string value = entry.HasAttribute(key) ? entry.GetAttribute(key) : (entry[key]?.InnerText);
-				if (value != null && !List(value).Intersect(List(field.Value)).Any())
-				{
-					document.DocumentElement.RemoveChild(entry);
-					break;
-				}
-			}
+		{
+			if (!Matches(entry, fields, true))
+				document.DocumentElement.RemoveChild(entry);
+			else
+				foreach (XmlElement item in entry.ChildNodes.OfType<XmlElement>().ToList())
+					if (!Matches(item, fields, false))
+						entry.RemoveChild(item);
+		}
 		var settings = new XmlWriterSettings { OmitXmlDeclaration = true, Encoding = new UTF8Encoding(false) };
 		using var stream = new MemoryStream();
 		using (var writer = XmlWriter.Create(stream, settings)) document.Save(writer);
 		return stream.ToArray();
+	}
+
+	static bool Matches(XmlElement entry, List<KeyValuePair<string, string>> fields, bool topLevel)
+	{
+		foreach (var field in fields)
+		{
+			string key = topLevel && (field.Key == "partIds" || field.Key == "bundleIds") ? "id" : field.Key;
+			string value = entry.HasAttribute(key) ? entry.GetAttribute(key) : topLevel ? entry[key]?.InnerText : null;
+			if (value != null && !List(value).Intersect(List(field.Value)).Any())
+				return false;
+		}
+		return true;
 	}
 
 	static IEnumerable<string> List(string value) =>
