@@ -123,6 +123,14 @@ public class PartsTests
 			play.Press("DONE");
 			Assert.True(play.Shows("EXPLODED VIEW"));
 			Assert.Equal(new[] { 112, 122, 132, 101 }, new[] { PartId("UpperReceiver"), PartId("Barrel"), PartId("HandGuard"), PartId("LowerReceiver") });
+
+			// the flash hider's and the suppressor's bundles are either/or: each takes the other's place
+			Tap(play, "Btn_QDSuppressor");
+			play.Run("press thumb_211\nframes 60").Press("DONE");
+			Assert.Equal(new[] { 211, 0 }, new[] { PartId("QDSuppressor"), PartId("MuzzleDevice") });
+			Tap(play, "Btn_MuzzleDevice");
+			play.Run("press thumb_141\nframes 60").Press("DONE");
+			Assert.Equal(new[] { 0, 141 }, new[] { PartId("QDSuppressor"), PartId("MuzzleDevice") });
 		}
 	}
 }

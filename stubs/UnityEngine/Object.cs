@@ -65,7 +65,7 @@ namespace UnityEngine
             root.name = src.name + "(Clone)";
             if (position.HasValue) { root.transform.position = position.Value; root.transform.rotation = rotation.Value; }
             foreach (var pair in map)
-                if (pair.Value is Component c && !(c is Transform)) FixReferences(c, map);
+                if (pair.Value is Component c && !(c is Transform)) FixReferences(c, map, 10);
             foreach (var pair in map)
                 if (pair.Value is GameObject g && g.activeInHierarchy) foreach (var c in g.components.ToArray()) (c as MonoBehaviour)?.Wake();
             return map[original];
@@ -98,55 +98,47 @@ namespace UnityEngine
 
         static bool IsEngineBase(Type t) { return t == typeof(Object) || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour); }
 
-        // Points references into the original tree at the clones; lists and arrays are copied, and
-        // [Serializable] project objects inside them are copied one level deep.
-        static void FixReferences(object target, Dictionary<Object, Object> map)
+        // Points references into the original tree at the clones; lists and arrays are copied, and a
+        // [Serializable] project object in a serialized field (public, not [NonSerialized]) or in a list
+        // or array held there is copied, as Unity serializes it, its own fields fixed the same way down
+        // to Unity's serialization depth limit.
+        static void FixReferences(object target, Dictionary<Object, Object> map, int depth)
         {
             for (Type t = target.GetType(); t != null && !IsEngineBase(t); t = t.BaseType)
                 foreach (var f in t.GetFields(Fields))
                 {
                     object v = f.GetValue(target);
                     if (v == null || f.IsInitOnly && !(v is Object)) continue;
-                    object nv = Remap(v, map, true);
+                    object nv = Remap(v, map, f.IsPublic && (f.Attributes & FieldAttributes.NotSerialized) == 0 ? depth : 0);
                     if (!ReferenceEquals(nv, v)) f.SetValue(target, nv);
                 }
         }
 
-        static object Remap(object v, Dictionary<Object, Object> map, bool deep)
+        static object Remap(object v, Dictionary<Object, Object> map, int depth)
         {
+            if (v == null) return null;
             if (v is Object o) return map.TryGetValue(o, out var c) ? c : o;
             if (v is Array a)
             {
                 var copy = (Array)a.Clone();
                 if (!a.GetType().GetElementType().IsValueType)
-                    for (int i = 0; i < copy.Length; i++) copy.SetValue(RemapElement(copy.GetValue(i), map, deep), i);
+                    for (int i = 0; i < copy.Length; i++) copy.SetValue(Remap(copy.GetValue(i), map, depth), i);
                 return copy;
             }
             Type vt = v.GetType();
             if (v is IList list && vt.IsGenericType && vt.GetGenericTypeDefinition() == typeof(List<>))
             {
                 var copy = (IList)Activator.CreateInstance(vt);
-                foreach (var e in list) copy.Add(RemapElement(e, map, deep));
+                foreach (var e in list) copy.Add(Remap(e, map, depth));
+                return copy;
+            }
+            if (depth > 0 && IsProjectSerializable(vt))
+            {
+                object copy = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(v, null);
+                FixReferences(copy, map, depth - 1);
                 return copy;
             }
             return v;
-        }
-
-        static object RemapElement(object e, Dictionary<Object, Object> map, bool deep)
-        {
-            if (e == null || e is Object) return Remap(e, map, false);
-            if (deep && IsProjectSerializable(e.GetType()))
-            {
-                object copy = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(e, null);
-                for (Type t = copy.GetType(); t != null && t != typeof(object); t = t.BaseType)
-                    foreach (var f in t.GetFields(Fields))
-                    {
-                        object fv = f.GetValue(copy);
-                        if (fv != null && (fv is Object || fv is IList)) f.SetValue(copy, Remap(fv, map, false));
-                    }
-                return copy;
-            }
-            return e;
         }
 
         static bool IsProjectSerializable(Type t)
