@@ -96,7 +96,7 @@ public static class GamePlayer
 				else
 					Touch(control.Rect.center.x, control.Rect.center.y, control.Rect.center.x, control.Rect.center.y, 0);
 				break;
-			case "type": Input.HostType(rest); Engine.Step(); break;
+			case "type": foreach (char c in rest) { Input.HostType(c.ToString()); Engine.Step(); } break;	// a character a frame, as a keyboard gives them
 			case "key": Input.HostKey((KeyCode)Enum.Parse(typeof(KeyCode), rest)); Engine.Step(); break;
 			case "frames":
 				for (int i = 0; i < (int)n[0]; ++i)
