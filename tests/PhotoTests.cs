@@ -97,6 +97,8 @@ public class PhotoTests
 			Assert.Equal(16f / 9f, (float)png.width / png.height, 2);
 			Assert.Equal(512, png.height);
 
+			play.Press("OK", 5).Press("CAPTURE", 5).Press("SAVE TO GALLERY", 10);
+			Assert.True(File.Exists(Path.Combine(play.dataPath, "Gallery", "Screenshots-2.png")));	// the gallery keeps both
 			play.Press("OK", 5).Press("CAPTURE", 5).Press("FACEBOOK", 10);
 			Assert.True(play.Shows("Redirected you to login to Facebook.\nWhen you return, touch the Facebook button again!"));
 			play.Press("OK", 5);	// the message box is static UI state: left open, the next test would start under it

@@ -36,13 +36,16 @@ namespace Prime31
 
 	public static class EtceteraAndroid
 	{
-		// Copies the PNG at _path into <persistentDataPath>/Gallery/<_title>.png.
+		// Copies the PNG at _path into <persistentDataPath>/Gallery/<_title>.png, or <_title>-2.png,
+		// -3 and on when that name is taken, so the gallery keeps every picture.
 		public static bool saveImageToGallery(string _path, string _title)
 		{
 			string folder = Path.Combine(Application.persistentDataPath, "Gallery");
 			Directory.CreateDirectory(folder);
 			string target = Path.Combine(folder, _title + ".png");
-			File.Copy(_path, target, true);
+			for (int n = 2; File.Exists(target); ++n)
+				target = Path.Combine(folder, _title + "-" + n + ".png");
+			File.Copy(_path, target);
 			Debug.Log("[EtceteraAndroid] saveImageToGallery " + _path + " -> " + target);
 			return true;
 		}
