@@ -13,7 +13,10 @@ public static class GamePlayer
 	{
 		GameObject mainCamera = new GameObject("Main Camera");
 		mainCamera.tag = "MainCamera";
-		mainCamera.AddComponent<Camera>();
+		// The world is in inches: the clip planes are Unity's defaults (0.3 and 1000) taken as metres.
+		Camera camera = mainCamera.AddComponent<Camera>();
+		camera.nearClipPlane = 11.811f;
+		camera.farClipPlane = 39370f;
 		mainCamera.AddComponent<AudioSource>();
 		mainCamera.AddComponent<CustomCamera>();
 		// The screenshot camera carries the same effects: PhotoMode copies their state onto it.
@@ -44,7 +47,7 @@ public static class GamePlayer
 		// Where a new accessory appears: in the accessories manager's upper parts area, clear of the gun.
 		GameObject spawn = new GameObject("Default");
 		spawn.transform.parent = groups.transform;
-		spawn.transform.localPosition = new Vector3(0, 1.3f, 0.12f);
+		spawn.transform.localPosition = new Vector3(0, 51.181f, 4.724f);
 
 		// Inactive until its serialized values are set, as a scene's objects wake after loading.
 		GameObject managers = new GameObject("Managers");

@@ -5,8 +5,9 @@ using UnityEngine;
 /// transform or a CameraSettings preset) and an orbit around an orbit target, and places the
 /// camera each frame by its mode: Static leaves it where it was put; Orbit and LimitedOrbit turn
 /// it around the orbit target by one-finger drags and zoom by pinching; AimDownSight holds the
-/// target pose; ZPanAndZoom keeps the target rotation and looks at the orbit target from an offset
-/// that a two-finger drag pans and a pinch zooms. Touches that start on the UI are ignored.
+/// target pose; ZPanAndZoom keeps the target pose and moves the camera from it by an offset, in the
+/// camera's axes, that a two-finger drag pans and a pinch zooms. Touches that start on the UI are
+/// ignored. Distances are in the world's unit, the inch.
 /// </summary>
 public class CustomCamera : MonoBehaviour {
 	public delegate void TransitionEndedDelegate();
@@ -21,7 +22,7 @@ public class CustomCamera : MonoBehaviour {
 	/// Degrees of orbit per pixel of drag, and ZPanAndZoom offset units per pixel.
 	/// </summary>
 	public static float ORBIT_SPEED = 0.3f;
-	public static float PAN_SPEED = 0.01f;
+	public static float PAN_SPEED = 0.394f;
 
 	public OrbitCameraInfo orbit = new OrbitCameraInfo();
 
@@ -36,7 +37,7 @@ public class CustomCamera : MonoBehaviour {
 	private Transform orbitTarget;
 	private OrbitCameraInfo minimumOrbit;
 	private OrbitCameraInfo maximumOrbit;
-	private Vector3 panOffset;				// ZPanAndZoom: camera position from the orbit target, in the camera's axes
+	private Vector3 panOffset;				// ZPanAndZoom: camera position from the target pose, in the camera's axes
 
 	private bool inputEnabled = true;
 	private bool touchChecked = false;		// the UI has been asked about the current touch
@@ -90,7 +91,7 @@ public class CustomCamera : MonoBehaviour {
 			Vector3 pivot = orbitTarget.position;
 			Vector3 forward = targetRotation * Vector3.forward;
 			float distance = Vector3.Dot(pivot - targetPosition, forward);
-			if (distance < 0.01f) {
+			if (distance < 0.394f) {
 				distance = Vector3.Distance(pivot, targetPosition);
 			}
 			Vector3 angles = targetRotation.eulerAngles;
@@ -252,27 +253,27 @@ public class CustomCamera : MonoBehaviour {
 			minimumOrbit = new OrbitCameraInfo();
 			minimumOrbit.angleX = -85f;
 			minimumOrbit.angleY = -180f;
-			minimumOrbit.distance = 0.1f;
+			minimumOrbit.distance = 3.937f;
 		}
 		maximumOrbit = _maximumOrbit;
 		if (maximumOrbit == null) {
 			maximumOrbit = new OrbitCameraInfo();
 			maximumOrbit.angleX = 85f;
 			maximumOrbit.angleY = 180f;
-			maximumOrbit.distance = 1000f;
+			maximumOrbit.distance = 39370f;
 		}
 	}
 
 	/// <summary>
 	/// The pose to be at: around the orbit target when asked for and there is one (from the orbit,
-	/// or from the pan offset in ZPanAndZoom), otherwise the target pose, which follows the target
-	/// transform if the target came from one.
+	/// or in ZPanAndZoom the target pose moved by the pan offset), otherwise the target pose, which
+	/// follows the target transform if the target came from one.
 	/// </summary>
 	void GetGoalPose(bool _useOrbitTarget, out Vector3 _position, out Quaternion _rotation) {
 		if (_useOrbitTarget && orbitTarget != null) {
 			if (mode == CustomCameraMode.ZPanAndZoom) {
 				_rotation = targetRotation;
-				_position = orbitTarget.position + targetRotation * panOffset;
+				_position = targetPosition + targetRotation * panOffset;
 			} else {
 				_rotation = Quaternion.Euler(orbit.angleX, orbit.angleY, 0f);
 				_position = orbitTarget.position + orbit.positionOffset - _rotation * Vector3.forward * orbit.distance;

@@ -51,7 +51,7 @@ public class AccessoriesTests
 			Assert.Contains(dot, Floating());
 
 			Transform point = RailPoint("RAIL_PIC_TOP_002");
-			play.Run(Drag(dot, point.position + new Vector3(0, 0, 0.008f)));
+			play.Run(Drag(dot, point.position + new Vector3(0, 0, 0.315f)));
 			Assert.Equal(point, dot.transform.parent);
 			Assert.Contains(dot, GunModel.currentGun.parts);
 			Assert.Equal(msrp + 159, GunModel.currentGun.gunTotalMSRP);
@@ -59,7 +59,7 @@ public class AccessoriesTests
 			play.Press("COPY");
 			Assert.Single(Floating(), p => p.partInfo.id == 201);
 
-			play.Run(Drag(dot, dot.transform.position + new Vector3(0, 1.3f, 0)));
+			play.Run(Drag(dot, dot.transform.position + new Vector3(0, 51.181f, 0)));
 			Assert.DoesNotContain(dot, GunModel.currentGun.parts);
 			Assert.Equal(2, Floating().Count(p => p.partInfo.id == 201));
 			Assert.Equal(msrp, GunModel.currentGun.gunTotalMSRP);
@@ -81,7 +81,7 @@ public class AccessoriesTests
 			GunModelPart mount = AccessoriesManagerMode.partInfoPart;
 
 			// a tap on the mount's top, where it touches the scope, joins it to the scope's group
-			Vector2 top = ScreenOf(mount.transform.position + new Vector3(0, 0.035f, 0));
+			Vector2 top = ScreenOf(mount.transform.position + new Vector3(0, 1.378f, 0));
 			play.Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "tap {0} {1}\nframes 10", top.x, top.y));
 			Assert.Same(scope.scopeGroup, mount.scopeGroup);
 			ScopeMountInformation binding = scope.scopeGroup.mounts.Single();
@@ -106,7 +106,7 @@ public class AccessoriesTests
 			float closed = handle.localPosition.z;
 			Vector2 at = ScreenOf(handle.GetComponent<Collider>().bounds.center);
 			play.Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "tap {0} {1}\nframes 30", at.x, at.y));
-			Assert.Equal(closed - 0.04f, handle.localPosition.z, 3);
+			Assert.Equal(closed - 1.575f, handle.localPosition.z, 3);
 			play.Press("BACK", 30);
 
 			Vector3 viewer = Camera.main.transform.position;

@@ -34,11 +34,11 @@ public class GunTests
 			play.Press("HERO GUN");
 			Assert.True(play.Shows("PARTS"));
 			AssertMounted(GunModel.currentGun,
-				(111, 101, "MNT_UpperReceiver", new Vector3(0, 0.03f, 0)),
-				(121, 111, "MNT_Barrel", new Vector3(0, 0.015f, 0.1f)),
-				(141, 121, "MNT_MuzzleDevice", new Vector3(0, 0, 0.406f)),
-				(151, 181, "MNT_Stock", new Vector3(0, 0, -0.11f)),
-				(201, 111, "RAIL_PIC_TOP_004", new Vector3(0, 0.035f, -0.09f + 3 * 0.025f)));
+				(111, 101, "MNT_UpperReceiver", new Vector3(0, 1.181f, 0)),
+				(121, 111, "MNT_Barrel", new Vector3(0, 0.591f, 3.937f)),
+				(141, 121, "MNT_MuzzleDevice", new Vector3(0, 0, 15.984f)),
+				(151, 181, "MNT_Stock", new Vector3(0, 0, -4.331f)),
+				(201, 111, "RAIL_PIC_TOP_004", new Vector3(0, 1.378f, -3.543f + 3 * 0.984f)));
 		}
 	}
 
@@ -54,9 +54,9 @@ public class GunTests
 			Assert.Equal(Caliber.Diameter.cal300blk, GunModel.activeCaliber.calSize);
 			Assert.True(play.Shows("PARTS"));
 			AssertMounted(GunModel.currentGun,
-				(122, 111, "MNT_Barrel", new Vector3(0, 0.015f, 0.1f)),
-				(141, 122, "MNT_MuzzleDevice", new Vector3(0, 0, 0.292f)),
-				(191, 101, "MNT_Magazine", new Vector3(0, -0.03f, 0.04f)));
+				(122, 111, "MNT_Barrel", new Vector3(0, 0.591f, 3.937f)),
+				(141, 122, "MNT_MuzzleDevice", new Vector3(0, 0, 11.496f)),
+				(191, 101, "MNT_Magazine", new Vector3(0, -1.181f, 1.575f)));
 		}
 	}
 
@@ -77,9 +77,9 @@ public class GunTests
 			Assert.True(play.Shows("$1349.00"));
 			play.Press("SELECT", 10);
 			AssertMounted(GunModel.currentGun,
-				(142, 122, "MNT_MuzzleDevice", new Vector3(0, 0, 0.292f)),
-				(152, 182, "MNT_Stock", new Vector3(0, 0, -0.15f)),
-				(112, 102, "MNT_UpperReceiver", new Vector3(0, 0.03f, 0)));
+				(142, 122, "MNT_MuzzleDevice", new Vector3(0, 0, 11.496f)),
+				(152, 182, "MNT_Stock", new Vector3(0, 0, -5.905f)),
+				(112, 102, "MNT_UpperReceiver", new Vector3(0, 1.181f, 0)));
 		}
 	}
 }
