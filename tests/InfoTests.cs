@@ -105,6 +105,8 @@ public class InfoTests
 			// the hero AR15's parts weigh 93.5 oz; they are bundle 1000's, so the cost is the bundle's
 			play.Press("STATS", 30);
 			Assert.True(play.Shows("5 lbs 13.50 oz") && play.Shows("$1199.00"));
+			// the length, butt to muzzle device, and the length of pull, in inches
+			Assert.True(play.Shows("37.48 inches") && play.Shows("14.96 inches"));
 			play.Press("BACK", 30);
 			Picker("Btn_Barrel", play).Run("press thumb_122\nframes 60");
 			play.Press("DONE");
@@ -113,6 +115,8 @@ public class InfoTests
 			play.Press("STATS", 30);
 			// the 36 oz barrel gave way to a 31.5 oz one bought apart from the bundle for $259
 			Assert.True(play.Shows("5 lbs 9.00 oz") && play.Shows("$1458.00"));
+			// 4.49 in less barrel, but the 15 in handguard now reaches past the muzzle device
+			Assert.True(play.Shows("34.25 inches"));
 			play.Press("PART DETAIL", 5);
 			Assert.True(play.Shows("Northwind 11.5in Barrel") && play.Shows("Weight: 31.5 oz") && !play.Shows("5 lbs 9.00 oz"));
 			play.Press("OVERVIEW", 5);
