@@ -42,44 +42,58 @@ public class GunTests
 		}
 	}
 
-	[Fact]
-	public void ScratchBuildOfTheChosenCaliberShows()
+	public static TheoryData<string, string, Caliber.Diameter, (int, int, string, Vector3)[]> ScratchBuilds = new TheoryData<string, string, Caliber.Diameter, (int, int, string, Vector3)[]>
+	{
+		{ "AR15", "300 BLK", Caliber.Diameter.cal300blk, new[] { (122, 111, "MNT_Barrel", new Vector3(0, 0.591f, 3.937f)),
+			(141, 122, "MNT_MuzzleDevice", new Vector3(0, 0, 11.496f)), (191, 101, "MNT_Magazine", new Vector3(0, -1.181f, 1.575f)) } },
+		// the AK's calibers have scratch bundles of their own (gun.xml's ScratchBundleId545x39 and ScratchBundleId762x39)
+		{ "AK", "7.62X39", Caliber.Diameter.cal762x39, new[] { (302, 301, "MNT_Barrel", new Vector3(0, 0.394f, 4.921f)),
+			(307, 302, "MNT_MuzzleDevice", new Vector3(0, 0, 15.984f)) } },
+	};
+
+	[Theory]
+	[MemberData(nameof(ScratchBuilds))]
+	public void ScratchBuildOfTheChosenCaliberShows(string _gun, string _caliber, Caliber.Diameter _diameter, (int, int, string, Vector3)[] _mounted)
 	{
 		using (Play play = new Play().Run("frames 120"))
 		{
-			play.Press("AR15", 240);
+			play.Press(_gun, 240);
 			play.Press("BUILD", 5);
 			play.Press("SCRATCH", 5);
-			play.Press("300 BLK");
-			Assert.Equal(Caliber.Diameter.cal300blk, GunModel.activeCaliber.calSize);
+			play.Press(_caliber);
+			Assert.Equal(_diameter, GunModel.activeCaliber.calSize);
 			Assert.True(play.Shows("PARTS"));
-			AssertMounted(GunModel.currentGun,
-				(122, 111, "MNT_Barrel", new Vector3(0, 0.591f, 3.937f)),
-				(141, 122, "MNT_MuzzleDevice", new Vector3(0, 0, 11.496f)),
-				(191, 101, "MNT_Magazine", new Vector3(0, -1.181f, 1.575f)));
+			AssertMounted(GunModel.currentGun, _mounted);
 		}
 	}
 
-	[Fact]
-	public void TemplateFromAManufacturerShows()
+	public static TheoryData<string, string, string, string, string, (int, int, string, Vector3)[]> Templates = new TheoryData<string, string, string, string, string, (int, int, string, Vector3)[]>
+	{
+		{ "AR15", "thumb_acme", "555-0100", "thumb_1201", "$1349.00", new[] { (142, 122, "MNT_MuzzleDevice", new Vector3(0, 0, 11.496f)),
+			(152, 182, "MNT_Stock", new Vector3(0, 0, -5.905f)), (112, 102, "MNT_UpperReceiver", new Vector3(0, 1.181f, 0)) } },
+		// a maker with template guns for several platforms keeps only the AK's (listed under .223: the AK menu sets no caliber)
+		{ "AK", "thumb_summit", "AK and shotgun parts.", "thumb_3201", "$979.00", new[] { (302, 301, "MNT_Barrel", new Vector3(0, 0.394f, 4.921f)),
+			(307, 302, "MNT_MuzzleDevice", new Vector3(0, 0, 15.984f)), (306, 301, "MNT_Magazine", new Vector3(0, -1.378f, 1.181f)) } },
+	};
+
+	[Theory]
+	[MemberData(nameof(Templates))]
+	public void TemplateFromAManufacturerShows(string _gun, string _maker, string _makerInfo, string _template, string _msrp, (int, int, string, Vector3)[] _mounted)
 	{
 		using (Play play = new Play().Run("frames 120"))
 		{
-			play.Press("AR15", 240);
+			play.Press(_gun, 240);
 			play.Press("BUILD", 5);
 			play.Press("TEMPLATE");
 			// only the manufacturer with prebuilt guns is offered
-			Assert.Equal(new[] { "thumb_acme" }, GUI.Drawn.Where(c => c.Image != null && c.Image.StartsWith("thumb_")).Select(c => c.Image).Distinct());
-			play.Run("press thumb_acme\nframes 5");
-			Assert.True(play.Shows("555-0100"));
+			Assert.Equal(new[] { _maker }, GUI.Drawn.Where(c => c.Image != null && c.Image.StartsWith("thumb_")).Select(c => c.Image).Distinct());
+			play.Run("press " + _maker + "\nframes 5");
+			Assert.True(play.Shows(_makerInfo));
 			play.Press("SELECT");
-			play.Run("press thumb_1201\nframes 60");
-			Assert.True(play.Shows("$1349.00"));
+			play.Run("press " + _template + "\nframes 60");
+			Assert.True(play.Shows(_msrp));
 			play.Press("SELECT", 10);
-			AssertMounted(GunModel.currentGun,
-				(142, 122, "MNT_MuzzleDevice", new Vector3(0, 0, 11.496f)),
-				(152, 182, "MNT_Stock", new Vector3(0, 0, -5.905f)),
-				(112, 102, "MNT_UpperReceiver", new Vector3(0, 1.181f, 0)));
+			AssertMounted(GunModel.currentGun, _mounted);
 		}
 	}
 }

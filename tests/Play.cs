@@ -26,6 +26,11 @@ public sealed class Play : IDisposable
 		Engine.Reset();
 		Application.persistentDataPath = dataPath;
 		GamePlayer.BuildScene(_gunType, _gunRootCategory);
+		// as at a start of the game: no catalogue of an earlier Play's platform (cleared as BACK to the platform menu clears it),
+		// and the caliber the game starts with, which the AK and M870 menus keep
+		EitherOrGroup.ResetEitherOrGroup(); Manufacturer.ResetManufacturers(); Gun.ResetGun(); Category.ResetCategories();
+		PartInformation.ClearPartInformation(); BundleInformation.ClearBundleInformation();
+		GunModel.activeCaliber = new Caliber("cal223rem");
 	}
 
 	/// <summary>Runs player commands, one a line.</summary>
