@@ -131,6 +131,13 @@ public class PartsTests
 			Tap(play, "Btn_MuzzleDevice");
 			play.Run("press thumb_141\nframes 60").Press("DONE");
 			Assert.Equal(new[] { 0, 141 }, new[] { PartId("QDSuppressor"), PartId("MuzzleDevice") });
+			// and each side's bundle button offers a maker's kit
+			Tap(play, "Btn_Bundle_QDSuppressor");
+			play.Run("press thumb_1404\nframes 60").Press("DONE");
+			Assert.Equal(new[] { 212, 0 }, new[] { PartId("QDSuppressor"), PartId("MuzzleDevice") });
+			Tap(play, "Btn_Bundle_MuzzleDevice");
+			play.Run("press thumb_1403\nframes 60").Press("DONE");
+			Assert.Equal(new[] { 0, 142 }, new[] { PartId("QDSuppressor"), PartId("MuzzleDevice") });
 		}
 	}
 }
