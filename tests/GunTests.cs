@@ -48,7 +48,7 @@ public class GunTests
 			(141, 122, "MNT_MuzzleDevice", new Vector3(0, 0, 11.496f)), (191, 101, "MNT_Magazine", new Vector3(0, -1.181f, 1.575f)) } },
 		// the AK's calibers have scratch bundles of their own (gun.xml's ScratchBundleId545x39 and ScratchBundleId762x39)
 		{ "AK", "7.62X39", Caliber.Diameter.cal762x39, new[] { (302, 301, "MNT_Barrel", new Vector3(0, 0.394f, 4.921f)),
-			(307, 302, "MNT_MuzzleDevice", new Vector3(0, 0, 15.984f)) } },
+			(307, 302, "MNT_MuzzleDevice", new Vector3(0, 0, 15.984f)), (308, 301, "MNT_TriggerGroup", new Vector3(0, -1.181f, -1.181f)) } },
 	};
 
 	[Theory]
@@ -73,7 +73,8 @@ public class GunTests
 			(152, 182, "MNT_Stock", new Vector3(0, 0, -5.905f)), (112, 102, "MNT_UpperReceiver", new Vector3(0, 1.181f, 0)) } },
 		// a maker with template guns for several platforms keeps only the AK's (listed under .223: the AK menu sets no caliber)
 		{ "AK", "thumb_summit", "AK and shotgun parts.", "thumb_3201", "$979.00", new[] { (302, 301, "MNT_Barrel", new Vector3(0, 0.394f, 4.921f)),
-			(307, 302, "MNT_MuzzleDevice", new Vector3(0, 0, 15.984f)), (306, 301, "MNT_Magazine", new Vector3(0, -1.378f, 1.181f)) } },
+			(307, 302, "MNT_MuzzleDevice", new Vector3(0, 0, 15.984f)), (306, 301, "MNT_Magazine", new Vector3(0, -1.378f, 1.181f)),
+			(308, 301, "MNT_TriggerGroup", new Vector3(0, -1.181f, -1.181f)) } },
 	};
 
 	[Theory]
