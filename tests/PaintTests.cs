@@ -36,11 +36,12 @@ public class PaintTests
 		Tap(_play, at.x, Screen.height - at.y);
 	}
 
-	/// <summary>Taps the n-th swatch of the strip on show.</summary>
-	static void TapSwatch(Play _play, int _index)
+	/// <summary>Taps the n-th swatch of the strip on show: its cells stand on the strip's scroll bar.</summary>
+	static string TapSwatch(Play _play, int _index)
 	{
-		Rect r = GUI.Drawn.Where(c => c.Kind == "Button" && string.IsNullOrEmpty(c.Text)).OrderBy(c => c.Rect.x).ElementAt(_index).Rect;
-		Tap(_play, r.center.x, r.center.y);
+		Rect bar = GUI.Drawn.Single(c => c.Kind == "Scrollbar").Rect;
+		Rect r = GUI.Drawn.Where(c => c.Kind == "Label" && Mathf.Abs(c.Rect.yMax - bar.y) < 1).OrderBy(c => c.Rect.x).ElementAt(_index).Rect;
+		return _play.Log(string.Format(System.Globalization.CultureInfo.InvariantCulture, "tap {0} {1}\nframes 5", r.center.x, r.center.y));
 	}
 
 	[Fact]
@@ -50,7 +51,8 @@ public class PaintTests
 		{
 			Color magazine = Materials(191)[0].color;
 			play.Press("COLOR");
-			TapSwatch(play, 1);
+			// one tap on a swatch is one selection
+			Assert.Single(TapSwatch(play, 1).Split('\n'), l => l.StartsWith("[ModeManager] Processing Event: SelectColorSwatch"));
 			Assert.True(play.Shows("Desert Sand"));
 			Tap(play, 161);
 			Tap(play, 191);

@@ -24,6 +24,7 @@ public sealed class Play : IDisposable
 	{
 		dataPath = _dataPath ?? Path.Combine(Path.GetTempPath(), "gunstruction-test-" + Guid.NewGuid().ToString("N"));
 		Engine.Reset();
+		Manufacturer.ResetManufacturers();	// a new session loads the makers afresh: kept from an earlier Play, the main menu would list each twice
 		Application.persistentDataPath = dataPath;
 		GamePlayer.BuildScene(_gunType, _gunRootCategory);
 	}
