@@ -315,6 +315,8 @@ public class AccessoriesPartSelectMode : Mode
 			{
 				yield return ModeManager.Coroutine(PartInformation.DownloadImageInformation(downloadedGunModelParts));
 			}
+			// A picker that left meanwhile (part info's SELECT resumes it, then selects) stops here.
+			if (state == ModeState.Exitting) yield break;
 			if (!LoadSpecifiedCategory())
 			{
 				Debug.LogError("[AccessoriesPartSelectMode] Unable to load PartSelectMode - Exiting to previous mode");

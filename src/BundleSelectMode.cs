@@ -647,6 +647,9 @@ public class BundleSelectMode : Mode
 		
 		yield return ModeManager.Coroutine(BundleInformation.DownloadImageInformation(loadedBundles));
 		
+		// A picker that left meanwhile (bundle info's SELECT resumes it, then selects) stops here.
+		if(state == ModeState.Exitting) yield break;
+		
 		UIManager.DisplayDownloadingScene(false, false);
 		
 		downloadingState = DownloadingState.Finished;

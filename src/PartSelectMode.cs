@@ -390,6 +390,9 @@ public class PartSelectMode : Mode
             yield return ModeManager.Coroutine(PartInformation.DownloadImageInformation(downloadedGunModelParts));
         }
         
+        // A picker that left meanwhile (part info's SELECT resumes it, then selects) stops here.
+        if (state == ModeState.Exitting) yield break;
+
         // Filter out all of the parts that don't match this category
         if (!LoadSpecifiedCategory())
         {

@@ -37,8 +37,9 @@ public class InfoTests
 	[Fact]
 	public void PartInfoFromAPickerShowsTheCatalogueReticleAndDealerLink()
 	{
-		using (Play play = Picker("Btn_RedDot"))
+		using (Play play = HeroGun())
 		{
+			play.Press("ACCESSORIES").Press("ADD", 5).Press("RED DOT", 120).Run("press thumb_201\nframes 60");
 			play.Press("MORE INFO", 100);
 			foreach (string text in new[] { "RedDot", "Acme Red Dot", "$159.00", "Acme Arms", "5.00 oz", "DOT", "2", "Acme Red Dot for the AR15.", "SELECT" })
 				Assert.True(play.Shows(text), text);
@@ -47,8 +48,9 @@ public class InfoTests
 			play.Press("CLOSE RETICLE", 10);
 			Assert.False(play.Shows("CLOSE RETICLE"));
 			Assert.Contains("OpenURL: http://localhost/shop/guncounter?item=p201", play.Log("press logo_guncounter\nframes 5"));
-			play.Press("BACK", 60);
-			Assert.True(play.Shows("PART SELECT"));
+			// SELECT chooses the part as the picker's DONE does
+			Assert.DoesNotContain("Exception", play.Log("press SELECT\nframes 200"));
+			Assert.IsType<AccessoriesManagerMode>(ModeManager.CurrentMode());
 		}
 	}
 
@@ -60,6 +62,12 @@ public class InfoTests
 			play.Run("press thumb_122\nframes 60");
 			play.Press("MORE INFO", 100);
 			Assert.True(play.Shows("1 lbs 15.50 oz"));
+			play.Press("BACK", 60);
+			Assert.True(play.Shows("PART SELECT"));
+			// SELECT chooses the part as the picker's DONE does
+			play.Press("MORE INFO", 100).Press("SELECT", 200);
+			Assert.True(play.Shows("EXPLODED VIEW"));
+			Assert.Contains(GunModel.currentGun.parts, p => p.partInfo.id == 122);
 		}
 	}
 

@@ -102,13 +102,15 @@ public class PartsTests
 	{
 		using (Play play = ExplodedUpper())
 		{
-			Assert.Equal(201, PartId("RedDot"));
-			Tap(play, "Btn_RedDot");
+			// the red dot goes on a rail through the accessories manager only, so the exploded view offers it no button
+			Assert.DoesNotContain(Engine.AllGameObjects, o => o.name == "Btn_RedDot" && o.activeInHierarchy);
+			Assert.Equal(141, PartId("MuzzleDevice"));
+			Tap(play, "Btn_MuzzleDevice");
 			play.Press("REMOVE", 10);
 			play.Press("DONE");
 			Assert.True(play.Shows("EXPLODED VIEW"));
-			Assert.Equal(0, PartId("RedDot"));
-			Assert.Equal(111, PartId("UpperReceiver"));
+			Assert.Equal(0, PartId("MuzzleDevice"));
+			Assert.Equal(121, PartId("Barrel"));
 		}
 	}
 
@@ -123,6 +125,12 @@ public class PartsTests
 			play.Press("DONE");
 			Assert.True(play.Shows("EXPLODED VIEW"));
 			Assert.Equal(new[] { 112, 122, 132, 101 }, new[] { PartId("UpperReceiver"), PartId("Barrel"), PartId("HandGuard"), PartId("LowerReceiver") });
+			// the info page's SELECT chooses as DONE does
+			Tap(play, "Btn_Bundle_Upper");
+			play.Run("press thumb_1301\nframes 60").Press("MORE INFO", 100);
+			Assert.DoesNotContain("Exception", play.Log("press SELECT\nframes 200"));
+			Assert.True(play.Shows("EXPLODED VIEW"));
+			Assert.Equal(new[] { 111, 121, 131 }, new[] { PartId("UpperReceiver"), PartId("Barrel"), PartId("HandGuard") });
 		}
 	}
 }
