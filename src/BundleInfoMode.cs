@@ -352,6 +352,7 @@ public class BundleInfoMode : Mode
                 case "ARF_FORUMS":
                     element.hidden = false;
                     UIButton button = (UIButton)element;
+                    button.pressEvents.Clear();
                     button.pressEvents.Add(new UIEvent("LaunchURL", GearLocker_URL + selectedBundle.gearLockerID.ToString()));
                     break;
                 case "PartInfo_ReticleBackdrop":

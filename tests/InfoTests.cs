@@ -83,6 +83,9 @@ public class InfoTests
 			Assert.Contains(GunModel.currentGun.parts, p => p.partInfo.id == 122 && p.modelLoaded);
 			play.Press("BACK", 60);
 			Assert.True(play.Shows("NEW PARTS MODE"));
+			// a second visit's GEAR LOCKER opens the bundle's link once
+			play.Run("press newpart_1302\nframes 30").Press("INFO", 100);
+			Assert.Single(play.Log("press GEAR LOCKER\nframes 5").Split('\n'), l => l.StartsWith("OpenURL: "));
 		}
 	}
 
