@@ -43,6 +43,7 @@ public class ScopeGroup : MonoBehaviour {
     /// </summary>
     public void Detach(AccessoriesManagerMode _accessoryManagerMode) {
         GunModel.currentGun.RemoveScopeGroup(this);
+        GunModel.currentGun.CalculateTotalMSRP();
         transform.parent = SceneUtils.GetAccessoriesFloatAreaTransform();
         scope.transform.position += new Vector3(0, 1f, 0);
         scope.transform.localPosition = new Vector3(0, scope.transform.localPosition.y, scope.transform.localPosition.z);

@@ -93,6 +93,8 @@ public class AccessoriesTests
 			Assert.InRange(binding.GetT(), 0f, 1f);
 			Assert.Contains(scope, GunModel.currentGun.parts);
 			Assert.Equal(msrp + 449 + 89, GunModel.currentGun.gunTotalMSRP);
+			play.Press("DETACH");
+			Assert.Equal(msrp, GunModel.currentGun.gunTotalMSRP);
 		}
 	}
 
