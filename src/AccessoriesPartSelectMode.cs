@@ -330,7 +330,8 @@ public class AccessoriesPartSelectMode : Mode
 				// for them in HeroModelData.
 				foreach (PartInformation availablePart in availableParts)
 				{
-					if (availablePart != null && availablePart.isHeroPart != 0)
+					// The selected part, kept over a suspend, is not loaded again on resume.
+					if (availablePart != null && availablePart.isHeroPart != 0 && !downloadedParts.ContainsKey(availablePart.id))
 					{
 						hasHeroPart = true;
 						string instanceName = availablePart.id + "_" + availablePart.displayName + "_AccessoriesPartSelect";

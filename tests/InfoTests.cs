@@ -48,7 +48,9 @@ public class InfoTests
 			play.Press("CLOSE RETICLE", 10);
 			Assert.False(play.Shows("CLOSE RETICLE"));
 			Assert.Contains("OpenURL: http://localhost/shop/guncounter?item=p201", play.Log("press logo_guncounter\nframes 5"));
-			// SELECT chooses the part as the picker's DONE does
+			// BACK returns to the picker with the part still chosen, and SELECT chooses it as the picker's DONE does
+			Assert.DoesNotContain("Exception", play.Log("press BACK\nframes 100"));
+			play.Press("MORE INFO", 100);
 			Assert.DoesNotContain("Exception", play.Log("press SELECT\nframes 200"));
 			Assert.IsType<AccessoriesManagerMode>(ModeManager.CurrentMode());
 		}
