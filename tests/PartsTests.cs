@@ -60,6 +60,13 @@ public class PartsTests
 
 			play.Run("press thumb_122\nframes 60");
 			play.Press("DONE");
+			// a featured-plus part (131) is offered left of the strip, and its tile chooses it
+			Tap(play, "Btn_HandGuard");
+			Assert.Equal(new[] { "thumb_131", "thumb_131", "thumb_132" }, Thumbnails());
+			Rect tile = GUI.Drawn.Where(c => c.Image == "thumb_131").OrderBy(c => c.Rect.x).First().Rect;
+			play.Run("press thumb_132\nframes 60\ntap " + (int)tile.center.x + " " + (int)tile.center.y + "\nframes 60");
+			Assert.True(play.Shows("Acme 15in Quad Rail"));
+			play.Press("DONE");
 			play.Press("BACK");
 			play.Press("BACK");
 			Assert.True(play.Shows("PARTS"));
