@@ -909,12 +909,12 @@ public class MainMenuMode : Mode
             UIManager.CloseMessageScene();
             return true;
         case "NewPartsButtonPressed":
-            newPartsModeChosen = true;
             BundleInformation _newPartsBundleInfo = BundleInformation.GetBundleInformation(Gun.GetScratchGunBundleId(GunModel.activeCaliber.calSize));
             if(_newPartsBundleInfo == null)
             {
                 return true;
             }
+            newPartsModeChosen = true;
             if(GunModel.currentGun != null)
             {
                 GameObject.Destroy(GunModel.currentGun.gameObject);

@@ -49,6 +49,9 @@ public class GunTests
 		// the AK's calibers have scratch bundles of their own (gun.xml's ScratchBundleId545x39 and ScratchBundleId762x39)
 		{ "AK", "7.62X39", Caliber.Diameter.cal762x39, new[] { (302, 301, "MNT_Barrel", new Vector3(0, 0.394f, 4.921f)),
 			(307, 302, "MNT_MuzzleDevice", new Vector3(0, 0, 15.984f)), (308, 301, "MNT_TriggerGroup", new Vector3(0, -1.181f, -1.181f)) } },
+		// the M870 has one caliber: STANDARD builds the scratch gun of the active one (gun.xml's ScratchBundleId223)
+		{ "M870", "STANDARD", Caliber.Diameter.cal223rem, new[] { (402, 401, "MNT_Barrel", new Vector3(0, 0.394f, 4.331f)),
+			(403, 401, "MNT_HandGuard", new Vector3(0, -0.787f, 5.905f)), (405, 401, "MNT_TriggerGroup", new Vector3(0, -1.181f, -0.787f)) } },
 	};
 
 	[Theory]
@@ -64,6 +67,20 @@ public class GunTests
 			Assert.Equal(_diameter, GunModel.activeCaliber.calSize);
 			Assert.True(play.Shows("PARTS"));
 			AssertMounted(GunModel.currentGun, _mounted);
+		}
+	}
+
+	[Fact]
+	public void NewPartsWithNoScratchGunInTheCaliberLeavesTheNextScratchBuildInTheViewer()
+	{
+		using (Play play = new Play().Run("frames 120"))
+		{
+			play.Press("AK", 240);
+			GunModel.activeCaliber = new Caliber("cal300blk");	// as after an AR15 .300 BLK build: the AK has no scratch gun in it
+			play.Press("NEW PARTS", 100);
+			Assert.True(play.Shows("AK PLATFORM"));
+			play.Press("BUILD", 5).Press("SCRATCH", 5).Press("7.62X39", 120);
+			Assert.Equal(ModeType.ModelViewer, ModeManager.CurrentMode().type);
 		}
 	}
 

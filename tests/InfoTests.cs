@@ -5,10 +5,10 @@ using Xunit;
 
 public class InfoTests
 {
-	static Play NewParts()
+	static Play NewParts(string _gun = "AR15")
 	{
 		Play play = new Play().Run("frames 120");
-		play.Press("AR15", 240);
+		play.Press(_gun, 240);
 		play.Press("NEW PARTS", 200);
 		return play;
 	}
@@ -107,6 +107,18 @@ public class InfoTests
 			Assert.True(play.Shows("GEAR LOCKER") && !play.Shows("SELECT"));
 			play.Press("BACK", 60);
 			Assert.True(play.Shows("NEW PARTS MODE"));
+		}
+	}
+
+	[Fact]
+	public void NewPartsOfTheM870ListItsOwnAndBackLeaves()
+	{
+		using (Play play = NewParts("M870"))
+		{
+			Assert.True(play.Shows("Summit 870 Forend"));
+			Assert.DoesNotContain(GUI.Drawn, c => c.Image == "newpart_202");
+			play.Press("BACK", 60);
+			Assert.True(play.Shows("M870 PLATFORM"));
 		}
 	}
 
