@@ -135,6 +135,7 @@ public class BackpackMode : Mode
         if( downloadPartIds.Count == 0 )
         {
             // Leave
+            backpack.UpdateOwnedPartList();
             yield break;
         }
 

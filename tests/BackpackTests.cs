@@ -132,6 +132,12 @@ public class BackpackTests
 			play.Press("APPLY CHANGES").Press("OWNED PARTS", 30);
 			Assert.Equal(!wasOwned, UserInformation.backpack.ownedPartIds.Contains(101));
 			Assert.Equal(!wasOwned, play.Shows("Acme AR15 Lower"));
+			// a new session lists it on first opening, though the hero gun's parts are known already
+			using (Play restart = new Play(_dataPath: play.dataPath).Run("frames 120"))
+			{
+				restart.Press("AR15", 240).Press("HERO GUN", 120).Press("BACKPACK", 30).Press("OWNED PARTS", 30);
+				Assert.Equal(!wasOwned, restart.Shows("Acme AR15 Lower"));
+			}
 		}
 	}
 
