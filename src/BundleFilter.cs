@@ -43,7 +43,7 @@ public class BundleFilter
 				
 				// An unparsable filterValue filters every bundle out. With a limit of 100, msrp
 				// 100 is kept.
-				if(float.TryParse(filterValue, out minPrice) && _bundle.msrp >= minPrice)
+				if(float.TryParse(filterValue, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out minPrice) && _bundle.msrp >= minPrice)
 					return false;
 				
 				return true;
@@ -52,7 +52,7 @@ public class BundleFilter
 			{
 				float maxPrice = 0f;
 				
-				if(float.TryParse(filterValue, out maxPrice) && _bundle.msrp <= maxPrice)
+				if(float.TryParse(filterValue, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out maxPrice) && _bundle.msrp <= maxPrice)
 					return false;
 				
 				return true;
@@ -61,7 +61,7 @@ public class BundleFilter
 			{
 				float minLength = 0f;
 				
-				if(float.TryParse(filterValue, out minLength))
+				if(float.TryParse(filterValue, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out minLength))
 				{
 					// "Length" is tried first and "BarrelLength" only when it is missing or empty;
 					// bundles with neither are filtered out.
@@ -72,11 +72,11 @@ public class BundleFilter
 				
 					if(!string.IsNullOrEmpty(lengthValue))
 					{
-						// float.Parse throws on text like "16 in", unlike the regex path below,
-						// which strips units.
-						float barrelLength = float.Parse(lengthValue);
+						// The number is pulled from the text as in the regex path below, so "16 in"
+						// reads as 16; a length with no number filters the bundle out.
+						float barrelLength = 0f;
 						
-						if(barrelLength >= minLength)
+						if(float.TryParse(System.Text.RegularExpressions.Regex.Match(lengthValue, @"(([-+]?[0-9]*\.)?[0-9]+)").Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out barrelLength) && barrelLength >= minLength)
 							return false;
 					}
 				}
@@ -87,7 +87,7 @@ public class BundleFilter
 			{
 				float maxLength = 0f;
 				
-				if(float.TryParse(filterValue, out maxLength))
+				if(float.TryParse(filterValue, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out maxLength))
 				{
 					string lengthValue = _bundle.GetMetadataValue("Length");
 					
@@ -96,9 +96,9 @@ public class BundleFilter
 				
 					if(!string.IsNullOrEmpty(lengthValue))
 					{
-						float barrelLength = float.Parse(lengthValue);
+						float barrelLength = 0f;
 						
-						if(barrelLength <= maxLength)
+						if(float.TryParse(System.Text.RegularExpressions.Regex.Match(lengthValue, @"(([-+]?[0-9]*\.)?[0-9]+)").Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out barrelLength) && barrelLength <= maxLength)
 							return false;
 					}
 				}
@@ -121,11 +121,11 @@ public class BundleFilter
 			System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"(([-+]?[0-9]*\.)?[0-9]+)");
 			string result = regex.Match(metadataValue).Value;
 			
-			// Match.Value is never null; with no digits it is empty and float.Parse throws.
-			if(result == null)
-				return true;		// Shouldn't get here
+			// Match.Value is never null; with no digits it is empty and the bundle is filtered out.
+			if(string.IsNullOrEmpty(result))
+				return true;
 			
-			return FilterFloatValue(float.Parse(result));
+			return FilterFloatValue(float.Parse(result, System.Globalization.CultureInfo.InvariantCulture));
 		}
 
 		// It's a string field

@@ -84,7 +84,7 @@ public class PartFilter
 				
 				// Range-style filters read only the first value and throw on an empty list; a null
 				// list from the min/max constructor also throws here.
-				if(float.TryParse(filterValues[0], out minPrice) && _partInfo.msrp >= minPrice)
+				if(float.TryParse(filterValues[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out minPrice) && _partInfo.msrp >= minPrice)
 					return false;
 				
 				return true;
@@ -93,7 +93,7 @@ public class PartFilter
 			{
 				float maxPrice = 0f;
 				
-				if(float.TryParse(filterValues[0], out maxPrice) && _partInfo.msrp <= maxPrice)
+				if(float.TryParse(filterValues[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out maxPrice) && _partInfo.msrp <= maxPrice)
 					return false;
 				
 				return true;
@@ -102,7 +102,7 @@ public class PartFilter
 			{
 				float minLength = 0f;
 				
-				if(float.TryParse(filterValues[0], out minLength))
+				if(float.TryParse(filterValues[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out minLength))
 				{
 					string lengthValue = _partInfo.GetMetadataValue("Length");
 					
@@ -111,9 +111,9 @@ public class PartFilter
 				
 					if(!string.IsNullOrEmpty(lengthValue))
 					{
-						float barrelLength = float.Parse(lengthValue);
+						float barrelLength = 0f;
 						
-						if(barrelLength >= minLength)
+						if(float.TryParse(System.Text.RegularExpressions.Regex.Match(lengthValue, @"(([-+]?[0-9]*\.)?[0-9]+)").Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out barrelLength) && barrelLength >= minLength)
 							return false;
 					}
 				}
@@ -124,7 +124,7 @@ public class PartFilter
 			{
 				float maxLength = 0f;
 				
-				if(float.TryParse(filterValues[0], out maxLength))
+				if(float.TryParse(filterValues[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out maxLength))
 				{
 					string lengthValue = _partInfo.GetMetadataValue("Length");
 					
@@ -133,9 +133,9 @@ public class PartFilter
 				
 					if(!string.IsNullOrEmpty(lengthValue))
 					{
-						float barrelLength = float.Parse(lengthValue);
+						float barrelLength = 0f;
 						
-						if(barrelLength <= maxLength)
+						if(float.TryParse(System.Text.RegularExpressions.Regex.Match(lengthValue, @"(([-+]?[0-9]*\.)?[0-9]+)").Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out barrelLength) && barrelLength <= maxLength)
 							return false;
 					}
 				}
@@ -155,10 +155,11 @@ public class PartFilter
 			System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"(([-+]?[0-9]*\.)?[0-9]+)");
 			string result = regex.Match(metadataValue).Value;
 			
-			if(result == null)
-				return true;		// Shouldn't get here
+			// With no digits the match is empty and the part is filtered out.
+			if(string.IsNullOrEmpty(result))
+				return true;
 			
-			return FilterFloatValue(float.Parse(result));
+			return FilterFloatValue(float.Parse(result, System.Globalization.CultureInfo.InvariantCulture));
 		}
 
 		// It's a string field
