@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
+using System.Globalization;
 
 public class BundleInformationComparer : IComparer<BundleInformation>
 {	
@@ -123,12 +124,12 @@ public class BundleInformationComparer : IComparer<BundleInformation>
 			string data1 = _bundle1.GetMetadataValue(metadataField);
 			string data2 = _bundle2.GetMetadataValue(metadataField);
 
-			// A bundle that has the value sorts before one that lacks it.
+			// A bundle that has the value sorts before one that lacks it; two that lack it tie.
 			if (data1 == null || data2 == null)
 			{
 				if (data1 != null)
 					result = -1;
-				else result = 1;
+				else if (data2 != null) result = 1;
 			}
 			else
 			{
@@ -142,8 +143,8 @@ public class BundleInformationComparer : IComparer<BundleInformation>
 					// If either value holds no number, the raw strings are compared instead.
 					if (!string.IsNullOrEmpty(val1) && !string.IsNullOrEmpty(val2))
 					{
-						float floatVal1 = float.Parse(val1);
-						float floatVal2 = float.Parse(val2);
+						float floatVal1 = float.Parse(val1, CultureInfo.InvariantCulture);
+						float floatVal2 = float.Parse(val2, CultureInfo.InvariantCulture);
 						
 						result = floatVal1.CompareTo(floatVal2);
 					}
@@ -159,12 +160,11 @@ public class BundleInformationComparer : IComparer<BundleInformation>
 					string[] data1Splits = data1.Split(':');
 					string[] data2Splits = data2.Split(':');
 					// Only values with exactly one colon are compared, by the number after it.
-					// "1:10" compares as 10; any other form leaves the pair equal.
-					if (data1Splits.Length == 2 && data2Splits.Length == 2)
+					// "1:10" compares as 10 and "1:9.45" as 9.45; any other form leaves the pair equal.
+					float twistRate1 = 0;
+					float twistRate2 = 0;
+					if (data1Splits.Length == 2 && data2Splits.Length == 2 && float.TryParse(data1Splits[1], NumberStyles.Float, CultureInfo.InvariantCulture, out twistRate1) && float.TryParse(data2Splits[1], NumberStyles.Float, CultureInfo.InvariantCulture, out twistRate2))
 					{
-						int twistRate1 = int.Parse(data1Splits[1]);
-						int twistRate2 = int.Parse(data2Splits[1]);
-					
 						result = twistRate1.CompareTo(twistRate2);
 					}
 					break;
@@ -187,13 +187,13 @@ public class BundleInformationComparer : IComparer<BundleInformation>
 					
 					// The trailing character is dropped before parsing, and for a range only the
 					// part after '-' is kept. "3-9x" becomes "9".
-					string compMag1 = mag1.Substring(0,mag1.Length - 1);
-					string compMag2 = mag2.Substring(0,mag2.Length - 1);
+					string compMag1 = mag1.Substring(0,System.Math.Max(mag1.Length - 1, 0));
+					string compMag2 = mag2.Substring(0,System.Math.Max(mag2.Length - 1, 0));
 					
 					float mag1Val = 0;
 					float mag2Val = 0;
 					
-					if (float.TryParse(compMag1, out mag1Val) && float.TryParse(compMag2, out mag2Val))
+					if (float.TryParse(compMag1, NumberStyles.Float, CultureInfo.InvariantCulture, out mag1Val) && float.TryParse(compMag2, NumberStyles.Float, CultureInfo.InvariantCulture, out mag2Val))
 					{
 						result = mag1Val.CompareTo(mag2Val);
 					}

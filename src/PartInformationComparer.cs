@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
+using System.Globalization;
 
 /// <summary>
 /// Orders parts in a fixed chain: nulls, hero parts, parts from valid vendors, and conflicting
@@ -142,12 +143,10 @@ public class PartInformationComparer : IComparer<PartInformation>
         // can order differently on another gun.
         if (sortConflicts)
         {
-            // put conflicting parts towards the back
-            if (GunModel.currentGun.PartCausesConflict(_partInfo1, false))
-                return 1;
-
-            if (GunModel.currentGun.PartCausesConflict(_partInfo2, false))
-                return -1;
+            // put conflicting parts towards the back; two conflicting parts go on to the field
+            bool conflict1 = GunModel.currentGun.PartCausesConflict(_partInfo1, false);
+            if (conflict1 != GunModel.currentGun.PartCausesConflict(_partInfo2, false))
+                return conflict1 ? 1 : -1;
         }
 
         int comparisonResult = 0;
@@ -191,12 +190,12 @@ public class PartInformationComparer : IComparer<PartInformation>
             string metadataValue1 = _partInfo1.GetMetadataValue(metadataField);
             string metadataValue2 = _partInfo2.GetMetadataValue(metadataField);
 
-            // A part that has the field sorts before one that lacks it.
+            // A part that has the field sorts before one that lacks it; two that lack it tie.
             if (metadataValue1 == null || metadataValue2 == null)
             {
                 if (metadataValue1 != null)
                     comparisonResult = -1;
-                else
+                else if (metadataValue2 != null)
                     comparisonResult = 1;
             }
             else
@@ -214,8 +213,8 @@ public class PartInformationComparer : IComparer<PartInformation>
 
                         if (!string.IsNullOrEmpty(mat1) && !string.IsNullOrEmpty(mat2))
                         {
-                            float val1 = float.Parse(mat1);
-                            float val2 = float.Parse(mat2);
+                            float val1 = float.Parse(mat1, CultureInfo.InvariantCulture);
+                            float val2 = float.Parse(mat2, CultureInfo.InvariantCulture);
                             comparisonResult = val1.CompareTo(val2);
                         }
                         else
@@ -231,12 +230,13 @@ public class PartInformationComparer : IComparer<PartInformation>
                         string[] parts2 = metadataValue2.Split(':');
 
                         // Compares the number after the colon, e.g. "1:7" against "1:10" gives 7 <
-                        // 10. Values without exactly one colon tie.
-                        if (parts1.Length == 2 && parts2.Length == 2)
+                        // 10, and "1:9.45" reads as 9.45. Values without exactly one colon and a
+                        // number after it tie.
+                        float twist1 = 0.0f;
+                        float twist2 = 0.0f;
+                        if (parts1.Length == 2 && parts2.Length == 2 && float.TryParse(parts1[1], NumberStyles.Float, CultureInfo.InvariantCulture, out twist1) && float.TryParse(parts2[1], NumberStyles.Float, CultureInfo.InvariantCulture, out twist2))
                         {
-                            int val1 = Int32.Parse(parts1[1]);
-                            int val2 = Int32.Parse(parts2[1]);
-                            comparisonResult = val1.CompareTo(val2);
+                            comparisonResult = twist1.CompareTo(twist2);
 
                         }
                         break;
@@ -261,13 +261,13 @@ public class PartInformationComparer : IComparer<PartInformation>
                             commonOptics2 = commonOptics2Parts[1];
                         }
 
-                        string commonOpticsNumber1 = commonOptics1.Substring(0, commonOptics1.Length - 1);
-                        string commonOpticsNumber2 = commonOptics2.Substring(0, commonOptics2.Length - 1);
+                        string commonOpticsNumber1 = commonOptics1.Substring(0, Math.Max(commonOptics1.Length - 1, 0));
+                        string commonOpticsNumber2 = commonOptics2.Substring(0, Math.Max(commonOptics2.Length - 1, 0));
 
                         float commonOpticsFloat1 = 0.0f;
                         float commonOpticsFloat2 = 0.0f;
 
-                        if (float.TryParse(commonOpticsNumber1, out commonOpticsFloat1) && float.TryParse(commonOpticsNumber2, out commonOpticsFloat2))
+                        if (float.TryParse(commonOpticsNumber1, NumberStyles.Float, CultureInfo.InvariantCulture, out commonOpticsFloat1) && float.TryParse(commonOpticsNumber2, NumberStyles.Float, CultureInfo.InvariantCulture, out commonOpticsFloat2))
                         {
                             comparisonResult = commonOpticsFloat1.CompareTo(commonOpticsFloat2);
                         }

@@ -105,6 +105,32 @@ public class PartsTests
 	}
 
 	[Fact]
+	public void LengthSortAndFilterReadDottedLengthsUnderACommaDecimalLocale()
+	{
+		using (Play play = ExplodedUpper())
+		{
+			Tap(play, "Btn_Barrel");
+			System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				// the 11.5in barrel is shorter than the 16in one, and the only one up to 12in
+				Choose(play, "Default", "LENGTH");
+				Assert.Equal(new[] { "thumb_122", "thumb_121" }, Thumbnails());
+				play.Press("FILTER", 10);
+				Choose(play, "Select", "Length Max");
+				Choose(play, "5", "12");
+				play.Press("APPLY", 10);
+				Assert.Equal(new[] { "thumb_122" }, Thumbnails());
+			}
+			finally
+			{
+				System.Globalization.CultureInfo.CurrentCulture = culture;
+			}
+		}
+	}
+
+	[Fact]
 	public void RemovingAnOptionalPartTakesItOffTheGun()
 	{
 		using (Play play = ExplodedUpper())
