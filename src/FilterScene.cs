@@ -459,12 +459,16 @@ public class FilterScene : UIScene
 	}
 	
 	/// <summary>
-	/// Rebuilds the rows for a list of bundles. Temporary elements are cleared first, so old
-	/// checkboxes are not left drawn next to the new ones.
+	/// Rebuilds the rows for a list of bundles. Temporary elements and rows are cleared first, so
+	/// old checkboxes and pickers are not left drawn next to the new ones.
 	/// </summary>
 	public void CreateFromBundles(List<BundleInformation> bundles, List<BundleFilter> currentFilters)
 	{
 		ClearTemporaryElements();
+		dropDownInfos.Clear();
+		
+		// Loaded here as CreateFromParts does, since it is unloaded again below.
+		UIManager.LoadScene("Filter_DropDown", false, false);
 		
 		int totalAdded = 0;
 		float currentYPos = 0;
@@ -519,6 +523,7 @@ public class FilterScene : UIScene
 			// This must be assigned before the left picker is created, because restoring a current
 			// filter writes into the checkbox.
 			info.Value.checkbox = curVal;
+			info.Value.enabled = false;
 			
 			AddTemporaryElement(curVal);
 			
@@ -548,6 +553,7 @@ public class FilterScene : UIScene
 	public void CreateFromParts(List<PartInformation> parts, List<PartFilter> currentFilters)
 	{
 		ClearTemporaryElements();
+		dropDownInfos.Clear();
 		
 		UIDropDown curDrop = (UIDropDown)UIManager.LoadScene("Filter_DropDown", false, false);
 		curDrop.AllowSelectPassThru = true;
@@ -597,6 +603,7 @@ public class FilterScene : UIScene
 			curVal.CalculateBoundingBox();
 			curVal.scene = this;
 			info.Value.checkbox = curVal;
+			info.Value.enabled = false;
 			
 			AddTemporaryElement(curVal);
 			
