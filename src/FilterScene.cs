@@ -889,7 +889,8 @@ public class FilterScene : UIScene
 				return true;
 			// Any checkbox press first re-enables all pickers, which releases the lock set by
 			// "Expand". Unticking also resets the criterion to "Select" and refills the value
-			// picker, so a disabled row never keeps an old value.
+			// picker, so a disabled row never keeps an old value. A row whose criterion is still
+			// "Select" stays unticked, as choosing "Select" unticks it.
 			case "Toggle":
 				
 				foreach(DropdownInformation info in dropDownInfos)
@@ -905,7 +906,7 @@ public class FilterScene : UIScene
 					
 					if(info.checkbox.name == _value)
 					{
-						info.enabled = !info.enabled;
+						info.enabled = !info.enabled && info.dropDown_L.GetValue() != "Select";
 						if(info.enabled)
 						{
 							info.checkbox.SetDynamicText("X");

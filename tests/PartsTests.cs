@@ -105,7 +105,7 @@ public class PartsTests
 	}
 
 	[Fact]
-	public void LengthSortAndFilterReadDottedLengthsUnderACommaDecimalLocale()
+	public void LengthSortAndFilterReadDottedLengthsUnderACommaDecimalLocaleAndARowWithNoCriterionFiltersNothing()
 	{
 		using (Play play = ExplodedUpper())
 		{
@@ -127,6 +127,11 @@ public class PartsTests
 			{
 				System.Globalization.CultureInfo.CurrentCulture = culture;
 			}
+			// a row ticked beside it before a criterion is chosen filters nothing more
+			play.Press("FILTER", 10);
+			Rect box = GUI.Drawn.Where(c => c.Kind == "Button" && c.Text == "" && c.Rect.x < 150).OrderBy(c => c.Rect.y).First().Rect;
+			play.Run("tap " + (int)box.center.x + " " + (int)box.center.y + "\nframes 5").Press("APPLY", 10);
+			Assert.Equal(new[] { "thumb_122" }, Thumbnails());
 		}
 	}
 
