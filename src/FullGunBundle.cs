@@ -28,31 +28,30 @@ public class FullGunBundle {
 		}
 
 		// The first caliber attribute in the chain below with a non-empty value sets gunCaliber,
-		// and with none it stays null. Every attribute checked before the matching one must exist,
-		// since reading Value of a missing attribute throws.
+		// and with none it stays null. A missing attribute counts as empty.
 		fullGunBundle.filename = _node.Attributes["file"].Value;
 		//get the caliber as well
-		if (!string.IsNullOrEmpty(_node.Attributes["cal223rem"].Value))
+		if (!string.IsNullOrEmpty(_node.Attributes["cal223rem"]?.Value))
 			fullGunBundle.gunCaliber = new Caliber( "cal223rem");
-		else if (!string.IsNullOrEmpty(_node.Attributes["cal22lr"].Value))
+		else if (!string.IsNullOrEmpty(_node.Attributes["cal22lr"]?.Value))
 			fullGunBundle.gunCaliber = new Caliber( "cal22lr");
-		else if (!string.IsNullOrEmpty(_node.Attributes["cal65grendel"].Value))
+		else if (!string.IsNullOrEmpty(_node.Attributes["cal65grendel"]?.Value))
 			fullGunBundle.gunCaliber = new Caliber("cal65grendel");
-		else if (!string.IsNullOrEmpty(_node.Attributes["cal68spc"].Value))
+		else if (!string.IsNullOrEmpty(_node.Attributes["cal68spc"]?.Value))
 			fullGunBundle.gunCaliber = new Caliber("cal68spc");
-		else if (!string.IsNullOrEmpty(_node.Attributes["cal300blk"].Value))
+		else if (!string.IsNullOrEmpty(_node.Attributes["cal300blk"]?.Value))
 			fullGunBundle.gunCaliber = new Caliber("cal300blk");
-		else if (!string.IsNullOrEmpty(_node.Attributes["cal9mm"].Value))
+		else if (!string.IsNullOrEmpty(_node.Attributes["cal9mm"]?.Value))
 			fullGunBundle.gunCaliber = new Caliber("cal9mm");
-		else if (!string.IsNullOrEmpty(_node.Attributes["cal308Win"].Value))
+		else if (!string.IsNullOrEmpty(_node.Attributes["cal308Win"]?.Value))
 			fullGunBundle.gunCaliber = new Caliber("cal308Win");
-        else if (!string.IsNullOrEmpty(_node.Attributes["cal65cm"].Value))
+        else if (!string.IsNullOrEmpty(_node.Attributes["cal65cm"]?.Value))
 			fullGunBundle.gunCaliber = new Caliber("cal65cm");
-		else if (!string.IsNullOrEmpty(_node.Attributes["cal308GII"].Value))
+		else if (!string.IsNullOrEmpty(_node.Attributes["cal308GII"]?.Value))
 			fullGunBundle.gunCaliber = new Caliber("cal308GII");
-		else if (!string.IsNullOrEmpty(_node.Attributes["cal545x39"].Value))
+		else if (!string.IsNullOrEmpty(_node.Attributes["cal545x39"]?.Value))
 			fullGunBundle.gunCaliber = new Caliber("cal545x39");
-		else if (!string.IsNullOrEmpty(_node.Attributes["cal762x39"].Value))
+		else if (!string.IsNullOrEmpty(_node.Attributes["cal762x39"]?.Value))
 			fullGunBundle.gunCaliber = new Caliber("cal762x39");
 
 		return fullGunBundle;

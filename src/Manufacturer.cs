@@ -29,10 +29,9 @@ public class Manufacturer
 	Texture2D logo;
 	Texture2D thumbnail;
 	/// <summary>
-	/// Indexes the dictionary directly, so a platform with no Valid_ entry for this maker throws
-	/// KeyNotFoundException instead of returning false.
+	/// False for a platform with no Valid_ entry for this maker.
 	/// </summary>
-	public bool valid { get { return validPlatforms[SceneManager.GunType]; } }
+	public bool valid { get { bool isValid; return validPlatforms.TryGetValue(SceneManager.GunType, out isValid) && isValid; } }
 
 	/// <summary>
 	/// Filled only by LoadManufacturersFromXml; loading twice without ResetManufacturers appends

@@ -118,17 +118,15 @@ public class RailInformation
         __mountPoints.Add(_begin);
         _begin.name = keyName + "001";
 
-        // A rail shorter than one spacing keeps only the begin point. The end transform is
-        // destroyed, so callers must not hold on to it.
-        if (atan2 < _railSpacing)
+        // A rail shorter than one spacing, or of a type with no spacing, keeps only the begin
+        // point. The end transform is destroyed, so callers must not hold on to it.
+        if (atan2 < _railSpacing || _railSpacing <= 0)
         {
             GameObject.Destroy(_end.gameObject);
             return __mountPoints;
         }
 
         Transform _parent = _begin.parent;
-        // With spacing 0 this step is zero, so nextSpot never moves and the loop will not end
-        // unless the rail length is at most the tolerance.
         Vector3 v_normal = v_diff.normalized * _railSpacing;
         Vector3 nextSpot = _startPoint + v_normal;
         int mod = 2;

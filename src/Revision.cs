@@ -43,9 +43,7 @@ public class Revision
 	{
 		get
 		{
-			// This getter returns the bundle revision, so a FullGuns entry in the XML never
-			// changes the value read here.
-			return bundleRevision+clearCacheModifier;
+			return fullgunRevision+clearCacheModifier;
 		}
 	}
 	

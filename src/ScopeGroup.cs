@@ -657,7 +657,7 @@ public class ScopeGroup : MonoBehaviour {
             bool added = false;
             // Candidates here are tried without a distance limit. A mount that never fits stays in
             // the group but is marked incompatible.
-            for (int i = 0; i < 3; ++i) {
+            for (int i = 0; i < 3 && t != null; ++i) {
                 if (isNewMountPositionValid(mountInfo, t.transform.position)) {
                     mountInfo.mount.transform.position = t.transform.position;
                     added = true;
