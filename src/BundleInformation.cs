@@ -247,19 +247,26 @@ public class BundleInformation
 			if(currentCategory != bundleInformation.category.name)
 			{
 				currentCategory = bundleInformation.category.name;
+				// the previous category's bundle is freed before the next one replaces it
+				if(bundleRequest.www != null)
+				{
+					bundleRequest.www.assetBundle.Unload(false);
+					bundleRequest.www.Dispose();
+				}
 				bundleRequest = WebUtils.ImageBundleQuery(currentCategory);
 
 				yield return WebUtils.singleton.StartCoroutine(bundleRequest.WaitForDownloadRequest());
 				if(!string.IsNullOrEmpty(bundleRequest.error))
 				{
 					Debug.LogError("[PartInformation] DownloadImageInformation failed to load " + currentCategory + " error " + bundleRequest.error);
-					// Returns while downloadingState is still ImageData, so DownloadFailed() does
-					// not report this error.
+					downloadingState = DownloadingState.Failed;
 					yield break;
 				}
 				if(bundleRequest.www.assetBundle == null)
 				{
 					Debug.LogError("[PartInformation] Failed To Find AssetBundle. (NULL)");
+					downloadingState = DownloadingState.Failed;
+					yield break;
 				}
 			}
 			//load the part image out of the bundle
@@ -351,9 +358,9 @@ public class BundleInformation
 			return false;
 		//set the id and name
 		id = int.Parse(_node.Attributes["id"].Value);
-		// Throws if the lockerItemID attribute is missing. The log shows filename, which is still
-		// empty at this point, because the Data node is read later.
-		if(!int.TryParse(_node.Attributes["lockerItemID"].Value, out gearLockerID))
+		// The log shows filename, which is still empty at this point, because the Data node is
+		// read later.
+		if(!int.TryParse(_node.Attributes["lockerItemID"]?.Value, out gearLockerID))
 		{
 			Debug.Log("[BundleInformation] - Failed to parse lockerItemID from " + filename);
 		}

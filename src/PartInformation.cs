@@ -235,8 +235,8 @@ public class PartInformation {
 	}
 	
 	/// <summary>
-	/// Sets the shared state to ImageData but leaves it there on a request error, since that path
-	/// does not reach Finished.
+	/// Sets the shared state to ImageData, then to Failed on a request error or a missing bundle,
+	/// else to Finished.
 	/// </summary>
 	public static IEnumerator DownloadReticleImageInformation(PartInformation _part) {
 		float startTime = Time.time;
@@ -250,11 +250,14 @@ public class PartInformation {
 		
 		if(!string.IsNullOrEmpty(bundleRequest.error)) {
 			Debug.LogError("[PartInformation] DownloadImageInformation reticle bundle failed to load error " + bundleRequest.error);
+			downloadingState=DownloadingState.Failed;
 			yield break;
 		}
 		
 		if(bundleRequest.www.assetBundle == null) {
 			Debug.LogError("[PartInformation] Failed To Find Reticle AssetBundle. (NULL)");
+			downloadingState=DownloadingState.Failed;
+			yield break;
 		}
 		
 		// Only loads when the part names a reticle file; the bundle is still fetched and unloaded
@@ -292,11 +295,14 @@ public class PartInformation {
 		
 		if(!string.IsNullOrEmpty(bundleRequest.error)) {
 			Debug.LogError("[PartInformation] DownloadImageInformation reticle bundle failed to load error " + bundleRequest.error);
+			downloadingState=DownloadingState.Failed;
 			yield break;
 		}
 		
 		if(bundleRequest.www.assetBundle == null) {
 			Debug.LogError("[PartInformation] Failed To Find Reticle AssetBundle. (NULL)");
+			downloadingState=DownloadingState.Failed;
+			yield break;
 		}
 		
 		AssetBundle reticleAB=bundleRequest.www.assetBundle;
@@ -308,16 +314,26 @@ public class PartInformation {
 			// load the asset bundle for this category (deals with all of them)
 			if(currentCategory!=partInformation.category.name) {
 				currentCategory=partInformation.category.name;
+				// the previous category's bundle is freed before the next one replaces it; the reticle bundle stays open
+				if(bundleRequest.www.assetBundle!=reticleAB) {
+					bundleRequest.www.assetBundle.Unload(false);
+				}
+				bundleRequest.www.Dispose();
 				bundleRequest=WebUtils.ImageBundleQuery(currentCategory);
 				yield return WebUtils.singleton.StartCoroutine(bundleRequest.WaitForDownloadRequest());
 				
 				if(!string.IsNullOrEmpty(bundleRequest.error)) {
 					Debug.LogError("[PartInformation] DownloadImageInformation failed to load " + currentCategory + " error " + bundleRequest.error);
+					downloadingState=DownloadingState.Failed;
+					reticleAB.Unload(false);
 					yield break;
 				}
 				
 				if(bundleRequest.www.assetBundle == null) {
 					Debug.LogError("[PartInformation] Failed To Find AssetBundle. (NULL)");
+					downloadingState=DownloadingState.Failed;
+					reticleAB.Unload(false);
+					yield break;
 				}
 			}
 			
@@ -345,8 +361,7 @@ public class PartInformation {
 		
 		downloadingState=DownloadingState.Finished;
 		
-		// Only the last category bundle is unloaded here; earlier ones are replaced in the loop
-		// without being unloaded.
+		// The last category bundle is unloaded here; earlier ones are unloaded in the loop.
 		bundleRequest.www.assetBundle.Unload(false);
 		reticleAB.Unload (false);
 		bundleRequest.www.Dispose();
@@ -419,9 +434,10 @@ public class PartInformation {
 		}
 		
 		id=int.Parse(_node.Attributes["id"].Value);
-		// Throws if lockerItemID is missing or not a number, which aborts the whole XML load
-		// rather than skipping this part.
-		gearLockerID=int.Parse(_node.Attributes["lockerItemID"].Value);
+		// A missing or non-numeric lockerItemID is only logged, as for bundles.
+		if(!int.TryParse(_node.Attributes["lockerItemID"]?.Value, out gearLockerID)) {
+			Debug.Log("[PartInformation] - Failed to parse lockerItemID of part " + id);
+		}
 		if(availableGunParts.ContainsKey(id)) {
 			// no need to load again
 			return false;
