@@ -868,9 +868,9 @@ public class GunModel : MonoBehaviour
 				continue;
 			}
 
-			// Compares the part's own transform name, not its parent's, against _mountPoint.
+			// Compares the name of the mount point the part sits on against _mountPoint.
 			if (_mountPoint != null) {
-				if (part.transform.parent == null || !part.transform.name.Equals(_mountPoint)) {
+				if (part.transform.parent == null || !part.transform.parent.name.Equals(_mountPoint)) {
 					continue;
 				}
 			}
@@ -2187,7 +2187,8 @@ public class GunModel : MonoBehaviour
 							modelPart.Destroy();
 						}
 						else {						
-							scopeMountGroup.AddScopeMount(parentPart, bundlePart.mountPoint, mountPercent);
+							AddPart(modelPart, parentPart, bundlePart.mountPoint);
+							scopeMountGroup.AddScopeMount(modelPart, bundlePart.mountPoint, mountPercent);
 						}
 					}
 				}
@@ -2367,8 +2368,9 @@ public class GunModel : MonoBehaviour
 				_form.AddField("parentPartIndex_" + indexString, parentModelPart.uniqueIndex);
 				_form.AddField("parentPartCategoryId_" + indexString, parentModelPart.partInfo.category.id);
 				
-				// A mount point is saved only when it differs from the part's default one.
-				if (mountPoint == null && part.transform.parent != null && !part.transform.parent.name.Equals(part.partInfo.mountPointName)) {
+				// A mount point is saved only when it differs from the part's default one, or when the
+				// part is a scope group's mount, whose group name and percent are saved with it.
+				if (mountPoint == null && part.transform.parent != null && (mountInfo != null || !part.transform.parent.name.Equals(part.partInfo.mountPointName))) {
 					mountPoint = part.transform.parent.name;
 				}
 				
