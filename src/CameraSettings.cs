@@ -11,7 +11,7 @@ public class CameraSettings {
 	/// <summary>
 	/// Used only when the fov attribute is missing.
 	/// </summary>
-	public float fieldOfView = 179f;	// Vertical fov
+	public float fieldOfView = 60f;	// Vertical fov
 	public OrbitCameraInfo orbit;
 	
 	public static CameraSettings CreateFromXML(XmlNode _node) {

@@ -120,13 +120,17 @@ public class EitherOrGroup
                 continue;
 
             eitherOrGroup.name = node.Attributes["name"].Value;
-            // A failed TryParse sets the id to 0, not -1, so the group still passes the
-            // non-negative check below.
-            if (!int.TryParse(node.Attributes["bundleAId"].Value, out eitherOrGroup.groupAId))
+            // A failed TryParse sets the id to 0, so it is set to -1 to fail the non-negative
+            // check below.
+            if (!int.TryParse(node.Attributes["bundleAId"].Value, out eitherOrGroup.groupAId)) {
                 Debug.LogWarning("[PartInformation] Unable to parse group A bundle id " + node.Attributes["bundleAId"].Value + " for part " + eitherOrGroup.name);
+                eitherOrGroup.groupAId = -1;
+            }
 
-            if (!int.TryParse(node.Attributes["bundleBId"].Value, out eitherOrGroup.groupBId))
+            if (!int.TryParse(node.Attributes["bundleBId"].Value, out eitherOrGroup.groupBId)) {
                 Debug.LogWarning("[PartInformation] Unable to parse group A bundle id " + node.Attributes["bundleBId"].Value + " for part " + eitherOrGroup.name);
+                eitherOrGroup.groupBId = -1;
+            }
             
             // A group is kept only when both ids are non-negative.
             if (eitherOrGroup.groupAId >= 0 && eitherOrGroup.groupBId >= 0) {

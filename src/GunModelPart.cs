@@ -1654,6 +1654,10 @@ public class GunModelPart : MonoBehaviour
 	
 	public void GhostPart(bool _ghost)
 	{
+		// scratch parts keep their scratch material, as in the other setters below
+		if (isScratchPart)
+			return;
+
 		isGhosted = _ghost;
 		// While the part is incompatible, that material takes precedence. Only the flag is
 		// recorded here.

@@ -20,7 +20,7 @@ public class MountInformation
 			return;
 		modelPart = _modelPart;
 		railMountPointType = _railType;
-		rotation = round(mountPoint.localRotation.eulerAngles.y);
+		rotation = round(mountPoint.localRotation.eulerAngles.y) % 360f;
 	}
 
 	private float round(float _in)

@@ -23,10 +23,10 @@ public class PrefabInformation {
 			return null;
 		}
 		int prefabId=-1;
-		// A bad id is only warned about; prefabId is then 0 (or negative), and the prefab is still
-		// stored under that key.
+		// A bad id gives no prefab, so the part that names it is not loaded.
 		if(!int.TryParse(_node.Attributes["id"].Value, out prefabId) || prefabId<0) {
 			Debug.LogWarning("[PartInformation] LoadPrefabInformationFromXml() - Unable to parse prefab index " + _node.Attributes["id"].Value);
+			return null;
 		}
 		if(prefabs.ContainsKey(prefabId)) {
 			return prefabs[prefabId];
