@@ -52,7 +52,8 @@ public class FirstScreenTests
 			Assert.True(GunModel.heroGun.IsLoaded());
 			string[] fetched = Directory.GetFiles(cache).Except(before).ToArray();
 			Assert.NotEmpty(fetched);
-			Assert.All(fetched, f => Assert.EndsWith("_2", f));	// revision 1 + the cleared-cache modifier 1
+			// revision.xml's revisions + the cleared-cache modifier 1: the parts' 1, and the full gun's and its explode groups' 2
+			Assert.Equal(new[] { "_2", "_3" }, fetched.Select(f => f.Substring(f.LastIndexOf('_'))).Distinct().OrderBy(s => s));
 		}
 	}
 }

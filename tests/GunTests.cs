@@ -88,7 +88,8 @@ public class GunTests
 	{
 		{ "AR15", "thumb_acme", "555-0100", "thumb_1201", "$1349.00", new[] { (142, 122, "MNT_MuzzleDevice", new Vector3(0, 0, 11.496f)),
 			(152, 182, "MNT_Stock", new Vector3(0, 0, -5.905f)), (112, 102, "MNT_UpperReceiver", new Vector3(0, 1.181f, 0)) } },
-		// a maker with template guns for several platforms keeps only the AK's (listed under .223: the AK menu sets no caliber)
+		// a maker with template guns for several platforms keeps only the AK's (listed under .223: the AK menu sets no caliber;
+		// its 7.62x39 entry carries only that caliber's attribute)
 		{ "AK", "thumb_summit", "AK and shotgun parts.", "thumb_3201", "$979.00", new[] { (302, 301, "MNT_Barrel", new Vector3(0, 0.394f, 4.921f)),
 			(307, 302, "MNT_MuzzleDevice", new Vector3(0, 0, 15.984f)), (306, 301, "MNT_Magazine", new Vector3(0, -1.378f, 1.181f)),
 			(308, 301, "MNT_TriggerGroup", new Vector3(0, -1.181f, -1.181f)) } },

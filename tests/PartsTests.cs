@@ -128,6 +128,7 @@ public class PartsTests
 		{
 			Tap(play, "Btn_Bundle_Upper");
 			Assert.True(play.Shows("BUNDLE PART SELECT"));
+			// this kit names its barrel's mount point, and neither it nor that barrel carries a locker id
 			play.Run("press thumb_1302\nframes 60");
 			play.Press("DONE");
 			Assert.True(play.Shows("EXPLODED VIEW"));

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -29,7 +30,11 @@ public class StartTests
 			Assert.True(play.Shows("HERO GUN"));
 			Assert.Equal("M870", GunModel.heroGun.gunType);
 			Assert.True(GunModel.heroGun.IsLoaded());
-			Assert.All(Manufacturer.manufacturers, m => Assert.True(m.valid));	// each maker's Valid_M870 is read
+			// each maker's Valid_M870 is read, and a maker with none (Northwind) is not valid
+			Assert.All(Manufacturer.manufacturers, m => Assert.Equal(m.name != "Northwind Precision", m.valid));
+			// the forend's side rail, of a type RailSpacing.xml does not list, keeps only its begin point
+			GunModelPart forend = GunModel.heroGun.parts.Single(p => p.partInfo.id == 403);
+			Assert.Equal(new[] { "RAIL_Weaver_SIDE_001" }, forend.rails.Single(r => r.type == "Weaver").mountPoints.Select(t => t.name));
 		}
 	}
 
