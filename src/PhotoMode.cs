@@ -2,6 +2,7 @@ using Prime31;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Xml;
@@ -221,12 +222,12 @@ public class PhotoMode : Mode
 		
 		Debug.Log("[PhotoMode] Enter()");
 
-		// ExitCurrentMode is called without returning, so the setup below still runs and will
-		// dereference currentGun in LoadUI.
+		// Forced, since CanExit refuses a mode that is not Active yet; LoadUI needs a gun.
 		if ( GunModel.currentGun == null )
 		{
 			Debug.Log("[PhotoMode] Current gun is null - exitting mode");
-			ModeManager.ExitCurrentMode(false);
+			ModeManager.ExitCurrentMode(true);
+			return;
 		}
 
 		SetInitialCamera();
@@ -304,6 +305,9 @@ public class PhotoMode : Mode
 	{
 		base.Exit ();
 		Debug.Log("[PhotoMode] Exit()");
+
+		// Enter found no gun and set nothing up
+		if ( gunParent == null ) { return; }
 
 		if(ExplodeManager.InExplodeGroup(photoExplodeGroup))
 		{
@@ -418,8 +422,8 @@ public class PhotoMode : Mode
 			{
 				Vector3 horizontalAxis	= mainCamera.transform.right;
 				Vector3 verticalAxis	= mainCamera.transform.up;
-				moveObj.transform.Rotate(verticalAxis,InputManager.mouseDelta.y *16.0f);
-				moveObj.transform.Rotate(horizontalAxis,-InputManager.mouseDelta.x *16.0f);
+				moveObj.transform.RotateAround(moveObj.transform.position, verticalAxis,InputManager.mouseDelta.y *16.0f);
+				moveObj.transform.RotateAround(moveObj.transform.position, horizontalAxis,-InputManager.mouseDelta.x *16.0f);
 			}
 		}
 		#endregion
@@ -677,8 +681,8 @@ public class PhotoMode : Mode
 		camFXDropDown.hidden = true;
 		camFXDropDown.SelectingForcesToggleOn = true;
 		
-		// Effects are appended on every LoadUI and the list is never cleared, so Suspend and
-		// Resume cycles add duplicate instances.
+		// Rebuilt on every LoadUI: UnloadUI has unloaded the earlier instances' scenes.
+		camFX.Clear();
 		camFX.Add(new CameraFX_VignetteAndChromaticAberration());
 		camFX.Add(new CameraFX_ColorCorrection());
 		camFX.Add(new CameraFX_ContrastEnhance());
@@ -993,8 +997,8 @@ public class PhotoMode : Mode
 		// Format is enabled,R,G,B,intensity,| for the directional, main and fill lights, then the
 		// low-res enabled flag. Each group ends in a trailing comma, so Split(',') yields six
 		// entries and Set_LightValues reads only the first five. Example:
-		// "True,1,1,1,0.5,|False,...". The numbers use the current culture's ToString, and
-		// TryParse uses the same culture.
+		// "True,1,1,1,0.5,|False,...". The numbers use the current culture's ToString, while
+		// the Set_ functions parse them in the invariant culture that the preset files use.
 		lightData += directionalLight.enabled.ToString()+",";
 		lightData += directionalSlider_R.sliderValue.ToString()+",";
 		lightData += directionalSlider_G.sliderValue.ToString()+",";
@@ -1037,10 +1041,10 @@ public class PhotoMode : Mode
 		// allValid. Fewer than five comma fields, or fewer than four '|' sections, throws
 		// IndexOutOfRange.
 		bool allValid 	= bool.TryParse(directionalValues[0], out dirEnabled);	
-		allValid 		&= float.TryParse(directionalValues[1], out directionalSlider_R.sliderValue);
-		allValid 		&= float.TryParse(directionalValues[2], out directionalSlider_G.sliderValue);
-		allValid 		&= float.TryParse(directionalValues[3], out directionalSlider_B.sliderValue);
-		allValid 		&= float.TryParse(directionalValues[4], out directionalIntensity.sliderValue);
+		allValid 		&= float.TryParse(directionalValues[1], NumberStyles.Float, CultureInfo.InvariantCulture, out directionalSlider_R.sliderValue);
+		allValid 		&= float.TryParse(directionalValues[2], NumberStyles.Float, CultureInfo.InvariantCulture, out directionalSlider_G.sliderValue);
+		allValid 		&= float.TryParse(directionalValues[3], NumberStyles.Float, CultureInfo.InvariantCulture, out directionalSlider_B.sliderValue);
+		allValid 		&= float.TryParse(directionalValues[4], NumberStyles.Float, CultureInfo.InvariantCulture, out directionalIntensity.sliderValue);
 		
 		if(allValid)
 		{	
@@ -1057,10 +1061,10 @@ public class PhotoMode : Mode
 		
 		bool mainEnabled= false;
 		allValid 				= bool.TryParse(mainValues[0], out mainEnabled);	
-		allValid 				&= float.TryParse(mainValues[1], out mainSlider_R.sliderValue);
-		allValid 				&= float.TryParse(mainValues[2], out mainSlider_G.sliderValue);
-		allValid 				&= float.TryParse(mainValues[3], out mainSlider_B.sliderValue);
-		allValid 				&= float.TryParse(mainValues[4], out mainIntensity.sliderValue);
+		allValid 				&= float.TryParse(mainValues[1], NumberStyles.Float, CultureInfo.InvariantCulture, out mainSlider_R.sliderValue);
+		allValid 				&= float.TryParse(mainValues[2], NumberStyles.Float, CultureInfo.InvariantCulture, out mainSlider_G.sliderValue);
+		allValid 				&= float.TryParse(mainValues[3], NumberStyles.Float, CultureInfo.InvariantCulture, out mainSlider_B.sliderValue);
+		allValid 				&= float.TryParse(mainValues[4], NumberStyles.Float, CultureInfo.InvariantCulture, out mainIntensity.sliderValue);
 		
 		if(allValid)
 		{	
@@ -1077,10 +1081,10 @@ public class PhotoMode : Mode
 		
 		bool fillEnabled		= false;
 		allValid 				= bool.TryParse(fillValues[0], out fillEnabled);	
-		allValid 				&= float.TryParse(fillValues[1], out fillSlider_R.sliderValue);
-		allValid 				&= float.TryParse(fillValues[2], out fillSlider_G.sliderValue);
-		allValid 				&= float.TryParse(fillValues[3], out fillSlider_B.sliderValue);
-		allValid 				&= float.TryParse(fillValues[4], out fillIntensity.sliderValue);
+		allValid 				&= float.TryParse(fillValues[1], NumberStyles.Float, CultureInfo.InvariantCulture, out fillSlider_R.sliderValue);
+		allValid 				&= float.TryParse(fillValues[2], NumberStyles.Float, CultureInfo.InvariantCulture, out fillSlider_G.sliderValue);
+		allValid 				&= float.TryParse(fillValues[3], NumberStyles.Float, CultureInfo.InvariantCulture, out fillSlider_B.sliderValue);
+		allValid 				&= float.TryParse(fillValues[4], NumberStyles.Float, CultureInfo.InvariantCulture, out fillIntensity.sliderValue);
 		
 		if(allValid)
 		{	
@@ -1139,23 +1143,23 @@ public class PhotoMode : Mode
 		// TryParse sets fov to 0 on failure, overriding the 30 default, and the slider is assigned
 		// either way. Update then pushes that value into the camera's field of view on the next
 		// frame.
-		allValid &= float.TryParse(parsedCameraValues[0], out fov);
+		allValid &= float.TryParse(parsedCameraValues[0], NumberStyles.Float, CultureInfo.InvariantCulture, out fov);
 		fovSlider.sliderValue  = fov;
 
 		// X, Y Angles and Distance
 		CustomCamera cc = mainCamera.GetComponent<CustomCamera>();
 		string[] parsedOrbitValues = parsedCameraValues[1].Split(',');
-		allValid &= float.TryParse(parsedOrbitValues[0], out cc.orbit.angleX);
-		allValid &= float.TryParse(parsedOrbitValues[1], out cc.orbit.angleY);
-		allValid &= float.TryParse(parsedOrbitValues[2], out cc.orbit.distance);
+		allValid &= float.TryParse(parsedOrbitValues[0], NumberStyles.Float, CultureInfo.InvariantCulture, out cc.orbit.angleX);
+		allValid &= float.TryParse(parsedOrbitValues[1], NumberStyles.Float, CultureInfo.InvariantCulture, out cc.orbit.angleY);
+		allValid &= float.TryParse(parsedOrbitValues[2], NumberStyles.Float, CultureInfo.InvariantCulture, out cc.orbit.distance);
 
 		// Dats position, yo
 		string[] parsedPositionValues = parsedCameraValues[2].Split(',');
 		Vector3 loadedPos;
 		loadedPos = new Vector3();
-		allValid &= float.TryParse(parsedPositionValues[0], out loadedPos.x );
-		allValid &= float.TryParse(parsedPositionValues[1], out loadedPos.y );
-		allValid &= float.TryParse(parsedPositionValues[2], out loadedPos.z );
+		allValid &= float.TryParse(parsedPositionValues[0], NumberStyles.Float, CultureInfo.InvariantCulture, out loadedPos.x );
+		allValid &= float.TryParse(parsedPositionValues[1], NumberStyles.Float, CultureInfo.InvariantCulture, out loadedPos.y );
+		allValid &= float.TryParse(parsedPositionValues[2], NumberStyles.Float, CultureInfo.InvariantCulture, out loadedPos.z );
 		cc.orbit.positionOffset = loadedPos;
 
 		if(!allValid)
@@ -1193,9 +1197,9 @@ public class PhotoMode : Mode
 		// R,G,B Values
 		string[] parsedColorValues = parsedBackgroundValues[1].Split(',');
 		allValid = true;
-		allValid &= float.TryParse(parsedColorValues[0], out background_Color_R.sliderValue );
-		allValid &= float.TryParse(parsedColorValues[1], out background_Color_G.sliderValue );
-		allValid &= float.TryParse(parsedColorValues[2], out background_Color_B.sliderValue );
+		allValid &= float.TryParse(parsedColorValues[0], NumberStyles.Float, CultureInfo.InvariantCulture, out background_Color_R.sliderValue );
+		allValid &= float.TryParse(parsedColorValues[1], NumberStyles.Float, CultureInfo.InvariantCulture, out background_Color_G.sliderValue );
+		allValid &= float.TryParse(parsedColorValues[2], NumberStyles.Float, CultureInfo.InvariantCulture, out background_Color_B.sliderValue );
 
 		if(!allValid)
 		{
@@ -1285,9 +1289,9 @@ public class PhotoMode : Mode
 		string[] parsedTranslationValues = parsedMoveGunValues[1].Split(',');
 		Vector3 loadedPos;
 		loadedPos = new Vector3();
-		allValid &= float.TryParse(parsedTranslationValues[0], out loadedPos.x );
-		allValid &= float.TryParse(parsedTranslationValues[1], out loadedPos.y );
-		allValid &= float.TryParse(parsedTranslationValues[2], out loadedPos.z );
+		allValid &= float.TryParse(parsedTranslationValues[0], NumberStyles.Float, CultureInfo.InvariantCulture, out loadedPos.x );
+		allValid &= float.TryParse(parsedTranslationValues[1], NumberStyles.Float, CultureInfo.InvariantCulture, out loadedPos.y );
+		allValid &= float.TryParse(parsedTranslationValues[2], NumberStyles.Float, CultureInfo.InvariantCulture, out loadedPos.z );
 		// Position and rotation are set in world space, matching how Get_MoveGunValues recorded
 		// them.
 		useObj.transform.position = loadedPos;
@@ -1296,9 +1300,9 @@ public class PhotoMode : Mode
 		string[] parsedRotationValues = parsedMoveGunValues[2].Split(',');
 		Vector3 loadedRot;
 		loadedRot = new Vector3();
-		allValid &= float.TryParse(parsedRotationValues[0], out loadedRot.x );
-		allValid &= float.TryParse(parsedRotationValues[1], out loadedRot.y );
-		allValid &= float.TryParse(parsedRotationValues[2], out loadedRot.z );
+		allValid &= float.TryParse(parsedRotationValues[0], NumberStyles.Float, CultureInfo.InvariantCulture, out loadedRot.x );
+		allValid &= float.TryParse(parsedRotationValues[1], NumberStyles.Float, CultureInfo.InvariantCulture, out loadedRot.y );
+		allValid &= float.TryParse(parsedRotationValues[2], NumberStyles.Float, CultureInfo.InvariantCulture, out loadedRot.z );
 		useObj.transform.rotation = Quaternion.Euler(loadedRot);
 		
 		if(!allValid)

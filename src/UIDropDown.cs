@@ -422,7 +422,7 @@ public class UIDropDown : UIScene
 			float h = currentButton.boundingBox.height * UIManager.scaleY;
 			bRect = new Rect( xPos , yPos , w , h );
 			
-			bRect.width += downArrow.boundingBox.width;
+			bRect.width += downArrow.boundingBox.width * UIManager.scaleX;
 		}
 		
 		return bRect.Contains(_position);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -67,6 +68,44 @@ public class PhotoTests
 			Assert.False(main.enabled);
 			SetSlider(play, "MAIN LIGHT", 1, false);
 			Assert.Equal(new Color(1f, 0f, 0.7f, 1f), main.color);
+		}
+	}
+
+	[Fact]
+	public void PresetReadsTheSameOnACommaLocale()
+	{
+		using (Play play = OpenPhotoMode())
+		{
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try { play.Press("PRESETS").Press("PICK PRESET").Press("CONCRETE BUNKER"); }
+			finally { CultureInfo.CurrentCulture = culture; }
+			Assert.Equal(40f, Camera.main.fieldOfView);
+			Assert.Equal(new Color(1f, 0.85f, 0.7f, 1f), RoomLight("PornFill_Back").color);
+			Assert.Equal(1.2f, RoomLight("PornFill_Back").intensity, 3);
+		}
+	}
+
+	[Fact]
+	public void RotateTurnsTheGunAboutTheCameraAxesAndTheFilterArrowKeepsItsDrag()
+	{
+		using (Play play = OpenPhotoMode())
+		{
+			play.Press("MOVE GUN", 5).Run("tap 159 145\nframes 5");	// the ROTATE (DRAG) toggle
+			Transform gun = GunModel.currentGun.rootPart.transform.parent;
+			play.Run("drag 300 300 900 300\nframes 5");
+			Quaternion turned = gun.rotation;
+			play.Run("drag 500 100 500 500\nframes 5");
+			// a vertical drag turns the gun about the camera's up axis, however it was turned before
+			Vector3 up = Camera.main.transform.up;
+			Assert.True((gun.rotation * Quaternion.Inverse(turned) * up - up).magnitude < 0.001f);
+			Assert.NotEqual(turned, gun.rotation);
+
+			play.Run("tap 159 145\nframes 5").Press("FILTERS", 5);	// rotate off: a drag orbits the camera
+			GUI.DrawnControl arrow = GUI.Drawn.Single(c => c.Text == "PICK FILTER");
+			Vector3 camera = Camera.main.transform.position;
+			play.Run(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} 500 400\nframes 30", arrow.Rect.center.x, arrow.Rect.center.y));
+			Assert.Equal(camera, Camera.main.transform.position);
 		}
 	}
 
