@@ -24,9 +24,9 @@ public class AnimationMode : Mode
 		if( GunModel.currentGun == null )
 		{
 			Debug.Log("[AnimationMode] Current gun is null - exitting mode");
-			// Execution carries on after this call, so the setup below still runs;
-			// EnableMeshColliders reads GunModel.currentGun.parts and needs a gun to be present.
-			ModeManager.ExitCurrentMode(false);
+			// Forced, since CanExit refuses a mode that is not Active yet; the setup below needs a gun.
+			ModeManager.ExitCurrentMode(true);
+			return;
 		}
 
 		//Set the camera
@@ -169,6 +169,9 @@ public class AnimationMode : Mode
     //and only on parts that have animations (no point in clicking parts without animations)
 	private void EnableMeshColliders( bool _enable )
 	{
+		// Exit runs it too, also when Enter found no gun
+		if( GunModel.currentGun == null ) return;
+
 		foreach( GunModelPart part in GunModel.currentGun.parts )
 		{
 			// part has no animations - skip it
