@@ -320,7 +320,7 @@ public class MainerMenuMode : Mode
 			{
 				ShareGunDownloaded = false;
 				UIManager.DisplayDownloadingScene(true);
-				if(SceneManager.GunType.Equals("R700"))
+				if(SceneManager.GunType.Equals("R700") || SceneManager.GunType.Equals("AK") || SceneManager.GunType.Equals("M870"))
 				{
 					SceneManager.GunRootCategory = "Receiver";
 				}
@@ -511,6 +511,7 @@ public class MainerMenuMode : Mode
 		if(!String.IsNullOrEmpty(request.error))
 		{
 			Debug.LogWarning("[MainerMenu] ShareCurrentGunType Failed to save specified gun: " + request.error);
+			UIManager.DisplayDownloadingScene(false);
 		}
 		else
 		{
@@ -544,6 +545,12 @@ public class MainerMenuMode : Mode
 						UIManager.DisplayConfirmationScene(MainerMenuMode.AR308_PaidVersionMessage, "AR308");
 							}
 							break;
+						case "3":
+							SceneManager.GunType = "AK";
+							break;
+						case "4":
+							SceneManager.GunType = "M870";
+							break;
 						case "5":
 							if(UIManager.GUNSTRUCTION_R700)
 							{
@@ -572,6 +579,10 @@ public class MainerMenuMode : Mode
 				ShareGunDownloaded = true;
 			}
 		}
+			else
+			{
+				UIManager.DisplayDownloadingScene(false);
+			}
 		}
 		
 	}
@@ -599,7 +610,7 @@ public class MainerMenuMode : Mode
         
 		GameObject evnRoom = UnityEngine.Object.Instantiate(EVN_Room, Vector3.zero, Quaternion.identity) as GameObject;		                
 		ShaderCopyHACK.HACKFixShadersFromAssetBundle(evnRoom);
-		evnRoom.name = evnRoom.name.TrimEnd("(Clone)".ToCharArray());
+		evnRoom.name = evnRoom.name.Replace("(Clone)", string.Empty);
 		
 		GameObject roomNode = GameObject.Find("Room_Node");
 		SceneUtils.ParentAndResetTransform(evnRoom.transform, roomNode.transform);

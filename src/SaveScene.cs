@@ -297,7 +297,8 @@ public class SaveScene : UIScene
             return false;
         }
 
-        SavedGunUIElements uiCluster = savedGunUIElements[saveSlot];
+        // Left during the upload, Unload has cleared the slots: there is no field to update, and the GUID is stored all the same
+        SavedGunUIElements uiCluster = savedGunUIElements.ContainsKey(saveSlot) ? savedGunUIElements[saveSlot] : new SavedGunUIElements();
         uiCluster.saveName = saveName;
 
         UITextField savedNameField = uiCluster.textField;

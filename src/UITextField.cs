@@ -167,8 +167,8 @@ public class UITextField: UIElement
 			hasFocus = true;
 			
 			// The placeholder is cleared on focus unless select-on-enter is set, in which case the
-			// text stays and is selected.
-			text = nonFocusedText.Length > 0 && !selectTextOnEnter? string.Empty:text;
+			// text stays and is selected. Text the user typed stays.
+			text = nonFocusedText.Length > 0 && !selectTextOnEnter && text == nonFocusedText? string.Empty:text;
 			
 			if(selectTextOnEnter)
 			{
@@ -209,9 +209,8 @@ public class UITextField: UIElement
 		getFocus = false;
 		hasFocus = false;
 		
-		// The placeholder replaces the typed text on losing focus, so with nonFocusedText set the
-		// user's input is not kept in text.
-		text = (nonFocusedText.Length > 0)?nonFocusedText:text;
+		// The placeholder comes back on losing focus only where nothing was typed.
+		text = (nonFocusedText.Length > 0 && text.Length == 0)?nonFocusedText:text;
 		UIManager.DropFocus(name);
 	}
 	

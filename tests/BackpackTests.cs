@@ -64,12 +64,38 @@ public class BackpackTests
 			string link = SaveSlot1(play, "My Build");
 			Assert.True(play.Shows("SAVE SUCCESSFUL"));
 			Assert.Matches("^http://localhost/gunstruction/\\?guid=[A-F0-9-]{36}$", link);
-			play.Press("OK", 5).Press("SAVE SLOT 1", 5);
+			play.Press("OK", 5);
+			// a new name typed over the saved one is kept when a tap elsewhere ends the typing
+			Tap(play, Drawn("TextField"), 2);
+			play.Run("type Second Build\nframes 2\ntap 900 250\nframes 5");
+			play.Press("SAVE SLOT 1", 5);
 			Assert.True(play.Shows("OVERWRITE SAVED GUN?"));
 			play.Press("YES");
 			Assert.True(play.Shows("SAVE SUCCESSFUL"));
 			Assert.NotEqual(link, Link());
 			play.Press("OK", 5);
+			Assert.Equal("Second Build", PlayerPrefs.GetString("AR15_SlotName_1"));
+			Assert.True(play.Shows("Second Build"));
+		}
+	}
+
+	[Fact]
+	public void AKLinkOpensTheAKFromTheStart()
+	{
+		using (Play play = new Play().Run("frames 120"))
+		{
+			play.Press("AK", 240).Press("HERO GUN", 120).Press("BACKPACK", 30);
+			string link = SaveSlot1(play, "My AK");
+			play.Press("OK", 5);
+			using (Play restart = new Play().Run("frames 120"))
+			{
+				restart.Press("WEB LINK", 5);
+				Tap(restart, Drawn("TextField"), 2);
+				restart.Run("type " + link + "\nframes 300");
+				Assert.True(restart.Shows("BACKPACK"));
+				Assert.Equal("AK", GunModel.currentGun.gunType);
+				Assert.Equal("Receiver", SceneManager.GunRootCategory);
+			}
 		}
 	}
 

@@ -48,6 +48,19 @@ public class StartTests
 	}
 
 	[Fact]
+	public void UnknownGunLinkOfThisSiteLeavesTheLinkPanelInReach()
+	{
+		using (Play play = new Play().Run("frames 120"))
+		{
+			play.Press("WEB LINK", 5);
+			play.Run("tap 560 310\nframes 2\ntype http://localhost/gunstruction/?guid=0F8FAD5B-D9CB-469F-A165-70867728950E\nframes 60");
+			Assert.False(play.Shows("DOWNLOADING..."));
+			play.Press("CANCEL", 5);
+			Assert.True(play.Shows("CHOOSE A PLATFORM"));
+		}
+	}
+
+	[Fact]
 	public void ForeignWebLinkLoadsNothing()
 	{
 		using (Play play = new Play().Run("frames 120"))
