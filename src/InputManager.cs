@@ -344,9 +344,9 @@ public class InputManager : MonoBehaviour
 						// Position is set from the touch-down point, not accumulated. For example,
 						// with a start of (0,0) and the finger 100 px right, x becomes -100 *
 						// horizontalTouchDrag.
-						scrollPosition.x = (scrollStartPos.x - deltaPos.x) * horizontalTouchDrag;
+						scrollPosition.x = scrollStartPos.x - deltaPos.x * horizontalTouchDrag;
 
-						scrollPosition.y = (scrollStartPos.y + deltaPos.y) * verticalTouchDrag;
+						scrollPosition.y = scrollStartPos.y + deltaPos.y * verticalTouchDrag;
 
 				}
 			}

@@ -618,6 +618,7 @@ public class PaintMode : Mode
 								// the next Update sees no change and does not rewrite it.
 								camoSlider.sliderValue = selectedPart.camoScale;
 								camoSliderBottom.sliderValue = selectedPart.camoScale;
+								currentCamoScale = selectedPart.camoScale;
 							}
 							
 							UpdateSwatchPreview(selectedPart);

@@ -25,6 +25,11 @@ public class UIAnimation : UIElement
 			return;
 
 		base.CopyInformation( _element );
+
+		UIAnimation animation = (UIAnimation)_element;
+		textures = new List< Texture2D >( animation.textures );
+		currentTexture = animation.currentTexture;
+		framesPerTexture = animation.framesPerTexture;
 	}
 	
 	public override void Display( bool _useAnchor , bool _allowInput )

@@ -97,7 +97,7 @@ public class UIScrollBar: UIElement
 			scrollValue = _scrollPosition.y;
 	}
 	
-	public void Display(bool _useAnchor, bool _allowInput)
+	public override void Display(bool _useAnchor, bool _allowInput)
 	{
 		if(_useAnchor)
 			GUI.matrix = anchor.matrix;

@@ -125,10 +125,11 @@ public class UIScrollViewScene: UIScene
 		float captureWidth = boundingBox.width * UIManager.scaleX;
 		float captureHeight = boundingBox.height * UIManager.scaleY;
 		
+		// Display draws at the matrix's position plus its shifted rect, so the scene position cancels out
 		if(screenAlignment == UIElement.ScreenAlignment.Left)
-			captureX = -captureX + Screen.height * screenAlignmentOffset;
+			captureX = Screen.height * screenAlignmentOffset;
 		else if(screenAlignment == UIElement.ScreenAlignment.Right)
-			captureX = Screen.width - captureX - displayBoundingBox.width + Screen.height * screenAlignmentOffset;
+			captureX = Screen.width - displayBoundingBox.width + Screen.height * screenAlignmentOffset;
 		
 		Rect captureBoundingBox = new Rect(captureX, captureY, captureWidth, captureHeight);
 		return captureBoundingBox.Contains(_position);
