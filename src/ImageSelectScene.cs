@@ -428,7 +428,7 @@ public class ImageSelectScene : UIScrollViewScene {
         // When the first item is featuredPlus and has no conflict, the Prev button goes after it
         // rather than before it. With spacing 100, that gives the item x=0, Prev x=100 and the
         // next item x=200.
-        if (selectionDatum[0].featuredPlus && !selectionDatum[0].conflicts) {
+        if (selectionDatum[0].featuredPlus && !selectionDatum[0].conflicts && selectionDatum.Count > 1) {
             first_index = 1;
         }
 

@@ -217,9 +217,9 @@ public class MainMenuMode : Mode
             }
         }
 
-        if(flavorHeader != null && flavorBody != null)
+        if(flavorHeader != null && flavorBody != null && FlavorTxtData.Count > 0)
         {
-            int roll = UnityEngine.Random.Range(0, FlavorTxtData.Count-1);
+            int roll = UnityEngine.Random.Range(0, FlavorTxtData.Count);
             _FlavorTxtData flavorData = FlavorTxtData[roll];
             flavorHeader.SetDynamicText(flavorData.Header);
             flavorBody.SetDynamicText(flavorData.Body);
@@ -268,7 +268,7 @@ public class MainMenuMode : Mode
 #else
         ShaderCopyHACK.HACKFixShadersFromAssetBundle(newExploder,false);
 #endif
-        newExploder.name = newExploder.name.TrimEnd("(Clone)".ToCharArray());
+        newExploder.name = newExploder.name.Replace("(Clone)", string.Empty);
 
         GameObject parent = GameObject.Find("Gunstruction");
 
@@ -304,7 +304,7 @@ public class MainMenuMode : Mode
 #else
         ShaderCopyHACK.HACKFixShadersFromAssetBundle(newRoom,false);
 #endif
-        newRoom.name = newRoom.name.TrimEnd("(Clone)".ToCharArray());
+        newRoom.name = newRoom.name.Replace("(Clone)", string.Empty);
 
         GameObject roomNode = GameObject.Find("Room_Node");
         for(int _childIndex = roomNode.transform.childCount - 1; _childIndex >= 0; _childIndex--)
