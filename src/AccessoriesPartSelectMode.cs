@@ -99,6 +99,7 @@ public class AccessoriesPartSelectMode : Mode
 		{
 			Debug.Log("[AccessoriesPartSelectMode] Failed to load specified category: " + categoryName);
 			ModeManager.ExitCurrentMode(true);
+			return;
 		}
 		SplytUtils.SetCategory(transaction, categoryName);
 		GunModel.currentGun.GhostAllPartsExceptAccessories();
@@ -286,7 +287,10 @@ public class AccessoriesPartSelectMode : Mode
 		UIManager.UnloadScene("PartSelect_Scene");
 		UIManager.UnloadScene("PartSelectInfoBox_Scene");
 		UIManager.UnloadScene("ImageSelection_PanelScene");
-		sortDropDown.Unload();
+		if ((bool)sortDropDown)
+		{
+			sortDropDown.Unload();
+		}
 		UIManager.UnloadScene("Sort_DropDown");
 		sortDropDown = null;
 		imageSelectionScene = null;
@@ -855,9 +859,10 @@ public class AccessoriesPartSelectMode : Mode
 		{
 			UIManager.ClosePartSelectOverlay();
 		}
-		// An empty result for these two categories means the gun cannot take such parts, so a
-		// message explains why; its event leaves the mode.
-		if (displayAvailableParts.Count <= 0)
+		// An empty result of listed parts for these two categories means the gun cannot take such
+		// parts, so a message explains why; its event leaves the mode. Lists that Suspend cleared,
+		// before the download on Resume fills them again, show no message.
+		if (displayAvailableParts.Count <= 0 && availableParts.Count > 0)
 		{
 			if (categoryName == "Modular")
 			{

@@ -120,6 +120,31 @@ public class AccessoriesTests
 	}
 
 	[Fact]
+	public void ModularPickerOfTheTemplateKeepsItsListOverPartInfo()
+	{
+		using (Play play = new Play().Run("frames 120\npress AR15\nframes 240\npress BUILD\nframes 5\npress TEMPLATE\nframes 60\npress thumb_acme\nframes 5"))
+		{
+			play.Press("SELECT").Run("press thumb_1201\nframes 60").Press("SELECT", 400);
+			play.Press("ACCESSORIES").Press("ADD", 5).Press("MODULAR", 120).Run("press thumb_241\nframes 60");
+			play.Press("MORE INFO", 100).Press("BACK", 100);
+			Assert.False(play.Shows("Your current handguard does not support\nmodular parts. To use modular parts, please\nselect a modular handguard."));
+			Assert.Contains(GUI.Drawn, c => c.Kind == "Button" && c.Text == "MORE INFO");
+		}
+	}
+
+	[Fact]
+	public void AKWithoutQDSuppressorsStaysInTheManager()
+	{
+		using (Play play = new Play().Run("frames 120"))
+		{
+			play.Press("AK", 240).Press("HERO GUN", 400).Press("ACCESSORIES").Press("ADD", 5);
+			Assert.DoesNotContain("Exception", play.Log("press QD SUPPRESSOR\nframes 60"));
+			Assert.IsType<AccessoriesManagerMode>(ModeManager.CurrentMode());
+			Assert.True(play.Shows("ADD"));
+		}
+	}
+
+	[Fact]
 	public void GoingHomeWithAnUnattachedPartAsksAndYesDeletesIt()
 	{
 		using (Play play = new Play().Run(Viewer))
