@@ -1353,7 +1353,7 @@ public class PartSelectMode : Mode
             switch (uiElement.name)
             {
                 case "PartSelect_VendorLogo":
-                    if (!_partInfo.manufacturer.valid)
+                    if (_partInfo.manufacturer == null || !_partInfo.manufacturer.valid)
                     {
                         uiElement.hidden = true;
                         break;
