@@ -718,18 +718,20 @@ public class PartListScene : UIScrollViewScene
             float pricePaid = 0f;
             string dynamicText = string.Empty;
 
-            if (float.TryParse(newValue, out pricePaid))
+            if (float.TryParse(newValue.TrimStart('$'), out pricePaid))
             {
                 // The field is rewritten in currency form, so "12.5" comes back as "$12.50".
                 dynamicText = pricePaid.ToString("$0.00");
-                if (selectionData.modelPart != null)
-                {
-                    selectionData.modelPart.userPrice = pricePaid;
-                }
-                else if (selectionData.bundleInfo != null)
-                {
-                    GunModel.currentGun.SetUserBundlePrice(selectionData.bundleInfo, pricePaid);
-                }
+            }
+            // A field left empty, or that does not parse, is blanked and its price reset to 0, so
+            // the total counts the MSRP again.
+            if (selectionData.modelPart != null)
+            {
+                selectionData.modelPart.userPrice = pricePaid;
+            }
+            else if (selectionData.bundleInfo != null)
+            {
+                GunModel.currentGun.SetUserBundlePrice(selectionData.bundleInfo, pricePaid);
             }
 
             selectionData.priceTextField.SetDynamicText(dynamicText);

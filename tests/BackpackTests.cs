@@ -129,6 +129,13 @@ public class BackpackTests
 			play.Run("type 999\nkey Return\nframes 10");
 			Assert.Equal(2, GUI.Drawn.Count(c => c.Text == "$999.00"));
 			Assert.True(play.Shows("$1199.00"));
+			// the price shown in currency form is kept on Return; emptied, the paid total counts the MSRP again
+			Tap(play, Drawn("TextField"), 2);
+			play.Run("key Return\nframes 10");
+			Assert.Equal(2, GUI.Drawn.Count(c => c.Text == "$999.00"));
+			Tap(play, Drawn("TextField"), 2);
+			play.Run(string.Concat(Enumerable.Repeat("key Backspace\n", 7)) + "key Return\nframes 10");
+			Assert.DoesNotContain(GUI.Drawn, c => c.Text == "$999.00");
 			play.Press("APPLY CHANGES").Press("OWNED PARTS", 30);
 			Assert.Equal(!wasOwned, UserInformation.backpack.ownedPartIds.Contains(101));
 			Assert.Equal(!wasOwned, play.Shows("Acme AR15 Lower"));
