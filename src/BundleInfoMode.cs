@@ -240,15 +240,15 @@ public class BundleInfoMode : Mode
                 case "PartInfo_ReviewNumber":
                     break;
                 case "PartInfo_ManufacturerLogoFrame":
-                    // The frame and the logo are hidden together when the manufacturer is not
-                    // valid.
-                    if (!selectedBundle.manufacturer.valid)
+                    // The frame and the logo are hidden together when there is no manufacturer or
+                    // it is not valid.
+                    if (selectedBundle.manufacturer == null || !selectedBundle.manufacturer.valid)
                     {
                         element.hidden = true;
                     }
                     break;
                 case "BundlePartInfo_ManufacturerLogo":
-                    if (!selectedBundle.manufacturer.valid)
+                    if (selectedBundle.manufacturer == null || !selectedBundle.manufacturer.valid)
                     {
                         element.hidden = true;
                     }
@@ -428,9 +428,9 @@ public class BundleInfoMode : Mode
                 // URL, dealer name. When the dealer has a prefix URL, the stored value is appended
                 // to it to form the link.
                 if (!string.IsNullOrEmpty(kvp.Key.dealerPreURL))
-                    buttonEventData = selectedBundle.displayName + "," + selectedBundle.category.name + "," + selectedBundle.manufacturer.name + "," + selectedBundle.msrp.ToString() + "," + kvp.Key.dealerPreURL + kvp.Value + "," + kvp.Key.name;
+                    buttonEventData = selectedBundle.displayName + "," + selectedBundle.category.name + "," + (selectedBundle.manufacturer != null ? selectedBundle.manufacturer.name : string.Empty) + "," + selectedBundle.msrp.ToString() + "," + kvp.Key.dealerPreURL + kvp.Value + "," + kvp.Key.name;
                 else
-                    buttonEventData = selectedBundle.displayName + "," + selectedBundle.category.name + "," + selectedBundle.manufacturer.name + "," + selectedBundle.msrp.ToString() + "," + kvp.Value + "," + kvp.Key.name;
+                    buttonEventData = selectedBundle.displayName + "," + selectedBundle.category.name + "," + (selectedBundle.manufacturer != null ? selectedBundle.manufacturer.name : string.Empty) + "," + selectedBundle.msrp.ToString() + "," + kvp.Value + "," + kvp.Key.name;
 
                 DealerButtons[count].pressEvents.Add(new UIEvent("LaunchDealerLink", buttonEventData));
                 ++count;

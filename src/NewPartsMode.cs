@@ -197,6 +197,7 @@ public class NewPartsMode : Mode {
 		
 		if (bundleRequest.www.assetBundle == null) {
 			Debug.LogError("[NewPartsMode] Failed To Find AssetBundle. (NULL)");
+			yield break;
 		}
 		
 		for (int i = 0; i < downloadedNewPartList.Count; i++)
@@ -233,8 +234,10 @@ public class NewPartsMode : Mode {
 		yield return WebUtils.singleton.StartCoroutine(request.WaitForDownloadRequest());
 
 		XmlNode rootNode = XML.LoadRootXmlNode(request.www.text, "NewPartList");
-		// A missing or malformed root ends the download without hiding the downloading scene.
+		// A missing or malformed root fails the download; Update then hides the downloading scene
+		// and shows the failure message.
 		if (rootNode == null) {
+			downloadingState = DownloadingState.Failed;
 			yield break;
 		}
 		
@@ -450,9 +453,9 @@ public class NewPartsMode : Mode {
 			return true;
 		case "Buy":
 			if (selectedPartInfo != null) {
-				UIManager.DisplayBuyScene(ref selectedPartInfo.dealers, selectedPartInfo.displayName, selectedPartInfo.manufacturer.name, selectedPartInfo.category.name, selectedPartInfo.msrp.ToString(), selectedPartInfo.isHeroPart);
+				UIManager.DisplayBuyScene(ref selectedPartInfo.dealers, selectedPartInfo.displayName, selectedPartInfo.manufacturer != null ? selectedPartInfo.manufacturer.name : string.Empty, selectedPartInfo.category.name, selectedPartInfo.msrp.ToString(), selectedPartInfo.isHeroPart);
 			} else if (selectedBundleInfo != null) {
-				UIManager.DisplayBuyScene(ref selectedBundleInfo.dealers, selectedBundleInfo.displayName, selectedBundleInfo.manufacturer.name, selectedBundleInfo.category.name, selectedBundleInfo.msrp.ToString(), selectedBundleInfo.isHeroBundle);
+				UIManager.DisplayBuyScene(ref selectedBundleInfo.dealers, selectedBundleInfo.displayName, selectedBundleInfo.manufacturer != null ? selectedBundleInfo.manufacturer.name : string.Empty, selectedBundleInfo.category.name, selectedBundleInfo.msrp.ToString(), selectedBundleInfo.isHeroBundle);
 			}
 			break;
 		case "BuyClose":
@@ -537,9 +540,8 @@ public class NewPartsMode : Mode {
 			switch (element.name)
 			{
 			case "NewPartsSelect_VendorLogo":
-				// The valid flag is read before the null check below, so this path expects a
-				// manufacturer to be set on every displayed item.
-				if (!_partInfo.manufacturer.valid) {
+				// An item without a manufacturer shows no logo.
+				if (_partInfo.manufacturer == null || !_partInfo.manufacturer.valid) {
 					element.hidden = true;
 				} else {
 					Texture2D manufacturerLogo = null;
@@ -675,7 +677,7 @@ public class NewPartsMode : Mode {
 			switch (element.name)
 			{
 			case "NewPartsSelect_VendorLogo":
-				if (!_partInfo.manufacturer.valid) {
+				if (_partInfo.manufacturer == null || !_partInfo.manufacturer.valid) {
 					element.hidden = true;
 				} else {
 					Texture2D manufacturerLogo = null;

@@ -48,7 +48,7 @@ public class PartInfoMode : Mode {
 		
 		state = ModeState.Active;
 		
-		// Touch input is set up on Enter and restored on Exit, but not on Suspend or Resume.
+		// Touch input is set up on Enter and Resume, and restored on Exit, which Suspend runs.
 		InputManager.SetupTouch(1, 0);
 	}
 
@@ -75,6 +75,7 @@ public class PartInfoMode : Mode {
 		ModeManager.Coroutine(LoadModel());
 		
 		state = ModeState.Active;
+		InputManager.SetupTouch(1, 0);
 	}
 	
 	public override bool CanExit() {
@@ -170,15 +171,13 @@ public class PartInfoMode : Mode {
 				case "PartInfo_ReviewNumber": // Do Nothing
 					break;
 				case "PartInfo_ManufacturerLogoFrame":
-					// The manufacturer is dereferenced here before the null check further down.
-					// That later check only protects against a manufacturer that is not null but
-					// is invalid.
-					if (!partInfo.manufacturer.valid) {
+					// A part without a manufacturer, or with an invalid one, shows no logo.
+					if (partInfo.manufacturer == null || !partInfo.manufacturer.valid) {
 						element.hidden = true;
 					}
 					break;
 				case "PartInfo_ManufacturerLogo":
-					if (!partInfo.manufacturer.valid) {
+					if (partInfo.manufacturer == null || !partInfo.manufacturer.valid) {
 						element.hidden = true;
 					}
 					else {
@@ -332,10 +331,10 @@ public class PartInfoMode : Mode {
 					// The fields are joined with commas, so a comma inside a name or link shifts
 					// every later field for the LaunchDealerLink handler. A dealerPreURL is put in
 					// front of the stored value only when it is set.
-					dealerString = partInfo.displayName + "," + partInfo.category.name + "," + partInfo.manufacturer.name 
+					dealerString = partInfo.displayName + "," + partInfo.category.name + "," + (partInfo.manufacturer != null ? partInfo.manufacturer.name : string.Empty)
 						+ "," + partInfo.msrp.ToString() + "," + pair.Key.dealerPreURL + pair.Value + "," + pair.Key.name;
 				} else {
-					dealerString = partInfo.displayName + "," + partInfo.category.name + "," + partInfo.manufacturer.name 
+					dealerString = partInfo.displayName + "," + partInfo.category.name + "," + (partInfo.manufacturer != null ? partInfo.manufacturer.name : string.Empty)
 						+ "," + partInfo.msrp.ToString() + "," + pair.Value + "," + pair.Key.name;
 				}
                 DealerButtons[count].pressEvents.Add(new UIEvent("LaunchDealerLink", dealerString));
@@ -461,9 +460,8 @@ public class PartInfoMode : Mode {
 				UIManager.CloseFullImageScene();
 				return true;
 			case "LoadPartURL":
-				// As with the logo, valid is read before the null check below, so a missing
-				// manufacturer reaches the valid check first.
-				if (partInfo.manufacturer.valid) {
+				// A part without a manufacturer has no link to open.
+				if (partInfo.manufacturer != null && partInfo.manufacturer.valid) {
 					string url = null;
 					if (partInfo.manufacturer != null) {
 						url = partInfo.manufacturer.url;

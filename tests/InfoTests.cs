@@ -111,6 +111,26 @@ public class InfoTests
 	}
 
 	[Fact]
+	public void NewPartWithNoMakerShowsItsInfoBuyAndDealer()
+	{
+		using (Play play = NewParts())
+		{
+			Assert.DoesNotContain("Exception", play.Log("press newpart_163\nframes 30"));
+			Assert.True(play.Shows("Overmolded Grip") && play.Shows("$19.00"));
+			play.Press("BUY", 10);
+			Assert.Contains(GUI.Drawn, c => c.Kind == "Button" && c.Image == "logo_rangesupply");
+			play.Press("CLOSE", 10);
+			Assert.DoesNotContain("Exception", play.Log("press INFO\nframes 100"));
+			Assert.IsType<PartInfoMode>(ModeManager.CurrentMode());
+			// its dealer's button is offered
+			Assert.True(play.Shows("Overmolded Grip") && play.Shows("3.00 oz"));
+			Assert.Contains(GUI.Drawn, c => c.Kind == "Button" && c.Image == "logo_rangesupply");
+			play.Press("BACK", 60);
+			Assert.True(play.Shows("NEW PARTS MODE"));
+		}
+	}
+
+	[Fact]
 	public void NewPartsOfTheM870ListItsOwnAndBackLeaves()
 	{
 		using (Play play = NewParts("M870"))
