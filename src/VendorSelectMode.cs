@@ -74,7 +74,7 @@ public class VendorSelectMode : Mode
 		InputManager.ResetAllButtons();
 		SetInitialCamera();
 
-		// LoadUI is not called here; the caliber download calls it when it succeeds, because the
+		// LoadUI is not called here; the caliber download calls it when it ends, because the
 		// vendor panel needs the downloaded id list.
 		ModeManager.Coroutine( DownloadManufacturerCalibers() );
 		
@@ -409,6 +409,7 @@ public class VendorSelectMode : Mode
 		{
 			Debug.LogError( "[VendorSelectMode] Failed to load manufacturer caliber information from the web " + request.error );
 			downloadingState = DownloadingState.Failed;
+			LoadUI();
 			yield break;
 		}
 
