@@ -525,9 +525,9 @@ public class AccessoriesManagerMode : Mode
 		
 			mp.UpdateRotation(inverse);
 			
-			// Exact float comparison: a mount point is active only if its recomputed yaw equals a
-			// view stop bit for bit, unless AlwaysOn holds.
-			if (mp.AlwaysOn() || mp.rotation == rotation || mp.rotation == rotVal)
+			// A mount point is active if its recomputed yaw is within 0.01 degrees of a view stop,
+			// which sums local yaws, or if AlwaysOn holds.
+			if (mp.AlwaysOn() || Mathf.Abs(Mathf.DeltaAngle(mp.rotation, rotation)) < 0.01f || Mathf.Abs(Mathf.DeltaAngle(mp.rotation, rotVal)) < 0.01f)
 			{
 				enableColliders = true;
 				
