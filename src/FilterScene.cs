@@ -473,17 +473,17 @@ public class FilterScene : UIScene
 		int totalAdded = 0;
 		float currentYPos = 0;
 		
-		foreach(BundleInformation part in bundles)
+		foreach(BundleInformation bundle in bundles)
 		{
-			AddHardCodedMetadata(null, part);
+			AddHardCodedMetadata(null, bundle);
 			
-			foreach(CategoryMetadata metadata in part.category.relevantMetadata)
+			foreach(CategoryMetadata metadata in bundle.category.relevantMetadata)
 			{
 				// Metadata with a negative displayOrder is never offered as a filter, and items
 				// lacking the value add nothing.
 				if(metadata.displayOrder < 0)
 					continue;
-				string metaValue = part.GetMetadataValue(metadata.name);
+				string metaValue = bundle.GetMetadataValue(metadata.name);
 				if(metaValue == null)
 					continue;
 				// Metadata criteria are keyed by displayName. Two metadata entries that share a
