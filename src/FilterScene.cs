@@ -252,7 +252,7 @@ public class FilterScene : UIScene
 	/// </summary>
 	private void AddHardCodedMetadata(PartInformation partInfo, BundleInformation bundleInfo)
 	{
-		bool extra = false;
+		bool addLengthCriteria = false;
 		
 		// "Select" is kept as a key so the criterion picker can offer it as the "off" choice. Row
 		// building skips it, so it never gets a row of its own.
@@ -353,7 +353,7 @@ public class FilterScene : UIScene
 				partInfo.category.name == "HandGuard" || 
 				partInfo.category.name == "HandGuardMono")
 			{
-				extra = true;
+				addLengthCriteria = true;
 			}
 		}
 		else if(bundleInfo != null)
@@ -364,11 +364,11 @@ public class FilterScene : UIScene
 			}
 			if(bundleInfo.category.name == "Bundle_BarrelNut")
 			{
-				extra = true;
+				addLengthCriteria = true;
 			}
 		}
 		
-		if(extra)
+		if(addLengthCriteria)
 		{
 			if(!dropDowns.ContainsKey("Length Min"))
 			{
