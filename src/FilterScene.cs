@@ -509,23 +509,23 @@ public class FilterScene : UIScene
 			
 			// The checkbox is created from the hidden template and moved down to this row's y. Its
 			// press event carries its own name, which "Toggle" uses to find the row.
-			UIButton curVal = (UIButton)UIElement.Create(UIElementType.Button, null);
-			curVal.name = info.Value.name + "Checkbox";
-			curVal.boundingBox = CheckboxTemplate.boundingBox;
-			curVal.style = CheckboxTemplate.style;
-			curVal.anchor = UIManager.FindAnchor("Center");
-			curVal.boundingBox.y = currentYPos;
-			curVal.dynamicText = true;
-			curVal.SetDynamicText(string.Empty);
-			curVal.pressEvents.Add(new UIEvent("Toggle", curVal.name));
-			curVal.CalculateBoundingBox();
-			curVal.scene = this;
+			UIButton checkbox = (UIButton)UIElement.Create(UIElementType.Button, null);
+			checkbox.name = info.Value.name + "Checkbox";
+			checkbox.boundingBox = CheckboxTemplate.boundingBox;
+			checkbox.style = CheckboxTemplate.style;
+			checkbox.anchor = UIManager.FindAnchor("Center");
+			checkbox.boundingBox.y = currentYPos;
+			checkbox.dynamicText = true;
+			checkbox.SetDynamicText(string.Empty);
+			checkbox.pressEvents.Add(new UIEvent("Toggle", checkbox.name));
+			checkbox.CalculateBoundingBox();
+			checkbox.scene = this;
 			// This must be assigned before the left picker is created, because restoring a current
 			// filter writes into the checkbox.
-			info.Value.checkbox = curVal;
+			info.Value.checkbox = checkbox;
 			info.Value.enabled = false;
 			
-			AddTemporaryElement(curVal);
+			AddTemporaryElement(checkbox);
 			
 			CreateLeftDropDownBundle(dropDowns, info.Value, info.Key, currentYPos, currentFilters);
 			
@@ -591,21 +591,21 @@ public class FilterScene : UIScene
 			if(info.Value.name == "Select")
 				continue;
 			
-			UIButton curVal = (UIButton)UIElement.Create(UIElementType.Button, null);
-			curVal.name = info.Value.name + "Checkbox";
-			curVal.boundingBox = CheckboxTemplate.boundingBox;
-			curVal.style = CheckboxTemplate.style;
-			curVal.anchor = UIManager.FindAnchor("Center");
-			curVal.boundingBox.y = currentYPos;
-			curVal.dynamicText = true;
-			curVal.SetDynamicText(string.Empty);
-			curVal.pressEvents.Add(new UIEvent("Toggle", curVal.name));
-			curVal.CalculateBoundingBox();
-			curVal.scene = this;
-			info.Value.checkbox = curVal;
+			UIButton checkbox = (UIButton)UIElement.Create(UIElementType.Button, null);
+			checkbox.name = info.Value.name + "Checkbox";
+			checkbox.boundingBox = CheckboxTemplate.boundingBox;
+			checkbox.style = CheckboxTemplate.style;
+			checkbox.anchor = UIManager.FindAnchor("Center");
+			checkbox.boundingBox.y = currentYPos;
+			checkbox.dynamicText = true;
+			checkbox.SetDynamicText(string.Empty);
+			checkbox.pressEvents.Add(new UIEvent("Toggle", checkbox.name));
+			checkbox.CalculateBoundingBox();
+			checkbox.scene = this;
+			info.Value.checkbox = checkbox;
 			info.Value.enabled = false;
 			
-			AddTemporaryElement(curVal);
+			AddTemporaryElement(checkbox);
 			
 			CreateLeftDropDownParts(dropDowns, info.Value, info.Key, currentYPos, currentFilters);
 			
