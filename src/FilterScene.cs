@@ -629,30 +629,30 @@ public class FilterScene : UIScene
 	/// </summary>
 	private void CreateLeftDropDownParts(Dictionary<string, DropdownInformation> dropDowns, DropdownInformation _info, string name, float currentYPos, List<PartFilter> currentFilters)
 	{
-		UIDropDown curVal = (UIDropDown)UIScene.Create(name, UISceneType.DropDown, new Rect(0.2f, 0.2f, 0.5f, 0.5f));
-		curVal.CopyFrom(dropDownTemplate);
-		curVal.AllowSelectPassThru = true;
+		UIDropDown leftDropDown = (UIDropDown)UIScene.Create(name, UISceneType.DropDown, new Rect(0.2f, 0.2f, 0.5f, 0.5f));
+		leftDropDown.CopyFrom(dropDownTemplate);
+		leftDropDown.AllowSelectPassThru = true;
 		foreach(KeyValuePair<string, DropdownInformation> info in dropDowns)
 		{
-			curVal.AddSelection(info.Key, false);
+			leftDropDown.AddSelection(info.Key, false);
 			Debug.Log("Name " + info.Key);
 		}
-		curVal.boundingBox = dropDownTemplate.boundingBox;
+		leftDropDown.boundingBox = dropDownTemplate.boundingBox;
 		// y is offset by the panel's own y because these pickers are drawn outside the translated
 		// scroll view. For example, panel y -0.3 with row y 0.09 gives -0.21.
-		curVal.boundingBox.x = FilterLabelTemplate.boundingBox.x;
-		curVal.boundingBox.y = currentYPos;
-		curVal.boundingBox.y += boundingBox.y;
+		leftDropDown.boundingBox.x = FilterLabelTemplate.boundingBox.x;
+		leftDropDown.boundingBox.y = currentYPos;
+		leftDropDown.boundingBox.y += boundingBox.y;
 		
-		curVal.CalculateBoundingBox();
+		leftDropDown.CalculateBoundingBox();
 		
-		_info.dropDown_L = curVal;
+		_info.dropDown_L = leftDropDown;
 		
 		foreach(PartFilter info in currentFilters)
 		{
 			if(_info.name == info.filterName)
 			{
-				curVal.ProcessEvent("SetInitialValue", info.filterDisplayField, null);
+				leftDropDown.ProcessEvent("SetInitialValue", info.filterDisplayField, null);
 				_info.enabled = true;
 				_info.checkbox.SetDynamicText("X");
 			}
@@ -664,7 +664,7 @@ public class FilterScene : UIScene
 		
 		foreach(KeyValuePair<string, DropdownInformation> item in dropDowns)
 		{
-			if(item.Key == curVal.GetValue())
+			if(item.Key == leftDropDown.GetValue())
 			{
 				selectedInfo = item.Value;
 				break;
@@ -680,29 +680,29 @@ public class FilterScene : UIScene
 	/// </summary>
 	private void CreateRightDropDownParts(DropdownInformation _options, DropdownInformation _info, string name, float currentYPos, List<PartFilter> currentFilters)
 	{
-		UIDropDown curVal = (UIDropDown)UIScene.Create(name, UISceneType.DropDown, new Rect(0.2f, 0.2f, 0.5f, 0.5f));
-		curVal.CopyFrom(dropDownTemplate);
-		curVal.AllowSelectPassThru = true;
+		UIDropDown rightDropDown = (UIDropDown)UIScene.Create(name, UISceneType.DropDown, new Rect(0.2f, 0.2f, 0.5f, 0.5f));
+		rightDropDown.CopyFrom(dropDownTemplate);
+		rightDropDown.AllowSelectPassThru = true;
 		foreach(string info in _options.options)
 		{
-			curVal.AddSelection(info, false);
+			rightDropDown.AddSelection(info, false);
 			Debug.Log("Option " + info);
 		}
-		curVal.boundingBox = dropDownTemplate.boundingBox;
-		curVal.boundingBox.y = currentYPos;
-		curVal.boundingBox.y += boundingBox.y;
+		rightDropDown.boundingBox = dropDownTemplate.boundingBox;
+		rightDropDown.boundingBox.y = currentYPos;
+		rightDropDown.boundingBox.y += boundingBox.y;
 		
-		curVal.CalculateBoundingBox();
+		rightDropDown.CalculateBoundingBox();
 		
 		foreach(PartFilter info in currentFilters)
 		{
 			if(_info.name == info.filterName)
 			{
-				curVal.ProcessEvent("SetInitialValue", info.filterValues[0], null);
+				rightDropDown.ProcessEvent("SetInitialValue", info.filterValues[0], null);
 			}
 		}
 		
-		_info.dropDown_R = curVal;
+		_info.dropDown_R = rightDropDown;
 	}
 	
 	//call with DropdownInformation that is expecting a new right drop down value
@@ -736,28 +736,28 @@ public class FilterScene : UIScene
 	
 	private void CreateLeftDropDownBundle(Dictionary<string, DropdownInformation> dropDowns, DropdownInformation _info, string name, float currentYPos, List<BundleFilter> currentFilters)
 	{
-		UIDropDown curVal = (UIDropDown)UIScene.Create(name, UISceneType.DropDown, new Rect(0.2f, 0.2f, 0.5f, 0.5f));
-		curVal.CopyFrom(dropDownTemplate);
-		curVal.AllowSelectPassThru = true;
+		UIDropDown leftDropDown = (UIDropDown)UIScene.Create(name, UISceneType.DropDown, new Rect(0.2f, 0.2f, 0.5f, 0.5f));
+		leftDropDown.CopyFrom(dropDownTemplate);
+		leftDropDown.AllowSelectPassThru = true;
 		foreach(KeyValuePair<string, DropdownInformation> info in dropDowns)
 		{
-			curVal.AddSelection(info.Key, false);
+			leftDropDown.AddSelection(info.Key, false);
 			Debug.Log("Name " + info.Key);
 		}
-		curVal.boundingBox = dropDownTemplate.boundingBox;
-		curVal.boundingBox.x = FilterLabelTemplate.boundingBox.x;
-		curVal.boundingBox.y = currentYPos;
-		curVal.boundingBox.y += boundingBox.y;
+		leftDropDown.boundingBox = dropDownTemplate.boundingBox;
+		leftDropDown.boundingBox.x = FilterLabelTemplate.boundingBox.x;
+		leftDropDown.boundingBox.y = currentYPos;
+		leftDropDown.boundingBox.y += boundingBox.y;
 		
-		curVal.CalculateBoundingBox();
+		leftDropDown.CalculateBoundingBox();
 		
-		_info.dropDown_L = curVal;
+		_info.dropDown_L = leftDropDown;
 		
 		foreach(BundleFilter info in currentFilters)
 		{
 			if(_info.name == info.filterName)
 			{
-				curVal.ProcessEvent("SetInitialValue", info.filterDisplayField, null);
+				leftDropDown.ProcessEvent("SetInitialValue", info.filterDisplayField, null);
 				_info.enabled = true;
 				_info.checkbox.SetDynamicText("X");
 			}
@@ -767,7 +767,7 @@ public class FilterScene : UIScene
 		
 		foreach(KeyValuePair<string, DropdownInformation> item in dropDowns)
 		{
-			if(item.Key == curVal.GetValue())
+			if(item.Key == leftDropDown.GetValue())
 			{
 				selectedInfo = item.Value;
 				break;
@@ -779,29 +779,29 @@ public class FilterScene : UIScene
 	
 	private void CreateRightDropDownBundle(DropdownInformation _options, DropdownInformation _info, string name, float currentYPos, List<BundleFilter> currentFilters)
 	{
-		UIDropDown curVal = (UIDropDown)UIScene.Create(name, UISceneType.DropDown, new Rect(0.2f, 0.2f, 0.5f, 0.5f));
-		curVal.CopyFrom(dropDownTemplate);
-		curVal.AllowSelectPassThru = true;
+		UIDropDown rightDropDown = (UIDropDown)UIScene.Create(name, UISceneType.DropDown, new Rect(0.2f, 0.2f, 0.5f, 0.5f));
+		rightDropDown.CopyFrom(dropDownTemplate);
+		rightDropDown.AllowSelectPassThru = true;
 		foreach(string info in _options.options)
 		{
-			curVal.AddSelection(info, false);
+			rightDropDown.AddSelection(info, false);
 			Debug.Log("Option " + info);
 		}
-		curVal.boundingBox = dropDownTemplate.boundingBox;
-		curVal.boundingBox.y = currentYPos;
-		curVal.boundingBox.y += boundingBox.y;
+		rightDropDown.boundingBox = dropDownTemplate.boundingBox;
+		rightDropDown.boundingBox.y = currentYPos;
+		rightDropDown.boundingBox.y += boundingBox.y;
 		
-		curVal.CalculateBoundingBox();
+		rightDropDown.CalculateBoundingBox();
 		
 		foreach(BundleFilter info in currentFilters)
 		{
 			if(_info.name == info.filterName)
 			{
-				curVal.ProcessEvent("SetInitialValue", info.filterValue, null);
+				rightDropDown.ProcessEvent("SetInitialValue", info.filterValue, null);
 			}
 		}
 		
-		_info.dropDown_R = curVal;
+		_info.dropDown_R = rightDropDown;
 	}
 	
 	/// <summary>
