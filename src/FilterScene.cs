@@ -648,11 +648,11 @@ public class FilterScene : UIScene
 		
 		_info.dropDown_L = leftDropDown;
 		
-		foreach(PartFilter info in currentFilters)
+		foreach(PartFilter filter in currentFilters)
 		{
-			if(_info.name == info.filterName)
+			if(_info.name == filter.filterName)
 			{
-				leftDropDown.ProcessEvent("SetInitialValue", info.filterDisplayField, null);
+				leftDropDown.ProcessEvent("SetInitialValue", filter.filterDisplayField, null);
 				_info.enabled = true;
 				_info.checkbox.SetDynamicText("X");
 			}
@@ -683,10 +683,10 @@ public class FilterScene : UIScene
 		UIDropDown rightDropDown = (UIDropDown)UIScene.Create(name, UISceneType.DropDown, new Rect(0.2f, 0.2f, 0.5f, 0.5f));
 		rightDropDown.CopyFrom(dropDownTemplate);
 		rightDropDown.AllowSelectPassThru = true;
-		foreach(string info in _options.options)
+		foreach(string option in _options.options)
 		{
-			rightDropDown.AddSelection(info, false);
-			Debug.Log("Option " + info);
+			rightDropDown.AddSelection(option, false);
+			Debug.Log("Option " + option);
 		}
 		rightDropDown.boundingBox = dropDownTemplate.boundingBox;
 		rightDropDown.boundingBox.y = currentYPos;
@@ -694,11 +694,11 @@ public class FilterScene : UIScene
 		
 		rightDropDown.CalculateBoundingBox();
 		
-		foreach(PartFilter info in currentFilters)
+		foreach(PartFilter filter in currentFilters)
 		{
-			if(_info.name == info.filterName)
+			if(_info.name == filter.filterName)
 			{
-				rightDropDown.ProcessEvent("SetInitialValue", info.filterValues[0], null);
+				rightDropDown.ProcessEvent("SetInitialValue", filter.filterValues[0], null);
 			}
 		}
 		
@@ -722,14 +722,14 @@ public class FilterScene : UIScene
 		
 		string firstValue = null;
 		
-		foreach(string info in _options.options)
+		foreach(string option in _options.options)
 		{
-			_startInfo.dropDown_R.AddSelection(info, false);
+			_startInfo.dropDown_R.AddSelection(option, false);
 			if(string.IsNullOrEmpty(firstValue))
 			{
-				firstValue = info;
+				firstValue = option;
 			}
-			Debug.Log("Option " + info);
+			Debug.Log("Option " + option);
 		}
 		_startInfo.dropDown_R.ProcessEvent("SetInitialValue", firstValue, null);
 	}
@@ -753,11 +753,11 @@ public class FilterScene : UIScene
 		
 		_info.dropDown_L = leftDropDown;
 		
-		foreach(BundleFilter info in currentFilters)
+		foreach(BundleFilter filter in currentFilters)
 		{
-			if(_info.name == info.filterName)
+			if(_info.name == filter.filterName)
 			{
-				leftDropDown.ProcessEvent("SetInitialValue", info.filterDisplayField, null);
+				leftDropDown.ProcessEvent("SetInitialValue", filter.filterDisplayField, null);
 				_info.enabled = true;
 				_info.checkbox.SetDynamicText("X");
 			}
@@ -782,10 +782,10 @@ public class FilterScene : UIScene
 		UIDropDown rightDropDown = (UIDropDown)UIScene.Create(name, UISceneType.DropDown, new Rect(0.2f, 0.2f, 0.5f, 0.5f));
 		rightDropDown.CopyFrom(dropDownTemplate);
 		rightDropDown.AllowSelectPassThru = true;
-		foreach(string info in _options.options)
+		foreach(string option in _options.options)
 		{
-			rightDropDown.AddSelection(info, false);
-			Debug.Log("Option " + info);
+			rightDropDown.AddSelection(option, false);
+			Debug.Log("Option " + option);
 		}
 		rightDropDown.boundingBox = dropDownTemplate.boundingBox;
 		rightDropDown.boundingBox.y = currentYPos;
@@ -793,11 +793,11 @@ public class FilterScene : UIScene
 		
 		rightDropDown.CalculateBoundingBox();
 		
-		foreach(BundleFilter info in currentFilters)
+		foreach(BundleFilter filter in currentFilters)
 		{
-			if(_info.name == info.filterName)
+			if(_info.name == filter.filterName)
 			{
-				rightDropDown.ProcessEvent("SetInitialValue", info.filterValue, null);
+				rightDropDown.ProcessEvent("SetInitialValue", filter.filterValue, null);
 			}
 		}
 		
