@@ -710,19 +710,19 @@ public class FilterScene : UIScene
 	{
 		_startInfo.dropDown_R.ClearTemporaryElements();
 		
-		DropdownInformation _options = null;
+		DropdownInformation selectedInfo = null;
 		
 		foreach(KeyValuePair<string, DropdownInformation> item in dropDowns)
 		{
 			if(item.Key == _startInfo.dropDown_L.GetValue())
 			{
-				_options = item.Value;
+				selectedInfo = item.Value;
 			}
 		}
 		
 		string firstValue = null;
 		
-		foreach(string option in _options.options)
+		foreach(string option in selectedInfo.options)
 		{
 			_startInfo.dropDown_R.AddSelection(option, false);
 			if(string.IsNullOrEmpty(firstValue))
