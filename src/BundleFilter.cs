@@ -119,13 +119,13 @@ public class BundleFilter
 		{
 			// Pulls the first number from the text, e.g. "16.5 in" gives 16.5 and "-3" gives -3.
 			System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"(([-+]?[0-9]*\.)?[0-9]+)");
-			string result = regex.Match(metadataValue).Value;
+			string numberText = regex.Match(metadataValue).Value;
 			
 			// Match.Value is never null; with no digits it is empty and the bundle is filtered out.
-			if(string.IsNullOrEmpty(result))
+			if(string.IsNullOrEmpty(numberText))
 				return true;
 			
-			return FilterFloatValue(float.Parse(result, System.Globalization.CultureInfo.InvariantCulture));
+			return FilterFloatValue(float.Parse(numberText, System.Globalization.CultureInfo.InvariantCulture));
 		}
 
 		// It's a string field

@@ -153,13 +153,13 @@ public class PartFilter
 		if(filterValues == null || filterValues.Count == 0)
 		{
 			System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"(([-+]?[0-9]*\.)?[0-9]+)");
-			string result = regex.Match(metadataValue).Value;
+			string numberText = regex.Match(metadataValue).Value;
 			
 			// With no digits the match is empty and the part is filtered out.
-			if(string.IsNullOrEmpty(result))
+			if(string.IsNullOrEmpty(numberText))
 				return true;
 			
-			return FilterFloatValue(float.Parse(result, System.Globalization.CultureInfo.InvariantCulture));
+			return FilterFloatValue(float.Parse(numberText, System.Globalization.CultureInfo.InvariantCulture));
 		}
 
 		// It's a string field
