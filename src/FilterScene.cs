@@ -252,7 +252,7 @@ public class FilterScene : UIScene
 	/// </summary>
 	private void AddHardCodedMetadata(PartInformation partInfo, BundleInformation bundleInfo)
 	{
-		bool extra = false;
+		bool addLengthCriteria = false;
 		
 		// "Select" is kept as a key so the criterion picker can offer it as the "off" choice. Row
 		// building skips it, so it never gets a row of its own.
@@ -353,7 +353,7 @@ public class FilterScene : UIScene
 				partInfo.category.name == "HandGuard" || 
 				partInfo.category.name == "HandGuardMono")
 			{
-				extra = true;
+				addLengthCriteria = true;
 			}
 		}
 		else if(bundleInfo != null)
@@ -364,11 +364,11 @@ public class FilterScene : UIScene
 			}
 			if(bundleInfo.category.name == "Bundle_BarrelNut")
 			{
-				extra = true;
+				addLengthCriteria = true;
 			}
 		}
 		
-		if(extra)
+		if(addLengthCriteria)
 		{
 			if(!dropDowns.ContainsKey("Length Min"))
 			{
@@ -473,17 +473,17 @@ public class FilterScene : UIScene
 		int totalAdded = 0;
 		float currentYPos = 0;
 		
-		foreach(BundleInformation part in bundles)
+		foreach(BundleInformation bundle in bundles)
 		{
-			AddHardCodedMetadata(null, part);
+			AddHardCodedMetadata(null, bundle);
 			
-			foreach(CategoryMetadata metadata in part.category.relevantMetadata)
+			foreach(CategoryMetadata metadata in bundle.category.relevantMetadata)
 			{
 				// Metadata with a negative displayOrder is never offered as a filter, and items
 				// lacking the value add nothing.
 				if(metadata.displayOrder < 0)
 					continue;
-				string metaValue = part.GetMetadataValue(metadata.name);
+				string metaValue = bundle.GetMetadataValue(metadata.name);
 				if(metaValue == null)
 					continue;
 				// Metadata criteria are keyed by displayName. Two metadata entries that share a
@@ -509,23 +509,23 @@ public class FilterScene : UIScene
 			
 			// The checkbox is created from the hidden template and moved down to this row's y. Its
 			// press event carries its own name, which "Toggle" uses to find the row.
-			UIButton curVal = (UIButton)UIElement.Create(UIElementType.Button, null);
-			curVal.name = info.Value.name + "Checkbox";
-			curVal.boundingBox = CheckboxTemplate.boundingBox;
-			curVal.style = CheckboxTemplate.style;
-			curVal.anchor = UIManager.FindAnchor("Center");
-			curVal.boundingBox.y = currentYPos;
-			curVal.dynamicText = true;
-			curVal.SetDynamicText(string.Empty);
-			curVal.pressEvents.Add(new UIEvent("Toggle", curVal.name));
-			curVal.CalculateBoundingBox();
-			curVal.scene = this;
+			UIButton checkbox = (UIButton)UIElement.Create(UIElementType.Button, null);
+			checkbox.name = info.Value.name + "Checkbox";
+			checkbox.boundingBox = CheckboxTemplate.boundingBox;
+			checkbox.style = CheckboxTemplate.style;
+			checkbox.anchor = UIManager.FindAnchor("Center");
+			checkbox.boundingBox.y = currentYPos;
+			checkbox.dynamicText = true;
+			checkbox.SetDynamicText(string.Empty);
+			checkbox.pressEvents.Add(new UIEvent("Toggle", checkbox.name));
+			checkbox.CalculateBoundingBox();
+			checkbox.scene = this;
 			// This must be assigned before the left picker is created, because restoring a current
 			// filter writes into the checkbox.
-			info.Value.checkbox = curVal;
+			info.Value.checkbox = checkbox;
 			info.Value.enabled = false;
 			
-			AddTemporaryElement(curVal);
+			AddTemporaryElement(checkbox);
 			
 			CreateLeftDropDownBundle(dropDowns, info.Value, info.Key, currentYPos, currentFilters);
 			
@@ -591,21 +591,21 @@ public class FilterScene : UIScene
 			if(info.Value.name == "Select")
 				continue;
 			
-			UIButton curVal = (UIButton)UIElement.Create(UIElementType.Button, null);
-			curVal.name = info.Value.name + "Checkbox";
-			curVal.boundingBox = CheckboxTemplate.boundingBox;
-			curVal.style = CheckboxTemplate.style;
-			curVal.anchor = UIManager.FindAnchor("Center");
-			curVal.boundingBox.y = currentYPos;
-			curVal.dynamicText = true;
-			curVal.SetDynamicText(string.Empty);
-			curVal.pressEvents.Add(new UIEvent("Toggle", curVal.name));
-			curVal.CalculateBoundingBox();
-			curVal.scene = this;
-			info.Value.checkbox = curVal;
+			UIButton checkbox = (UIButton)UIElement.Create(UIElementType.Button, null);
+			checkbox.name = info.Value.name + "Checkbox";
+			checkbox.boundingBox = CheckboxTemplate.boundingBox;
+			checkbox.style = CheckboxTemplate.style;
+			checkbox.anchor = UIManager.FindAnchor("Center");
+			checkbox.boundingBox.y = currentYPos;
+			checkbox.dynamicText = true;
+			checkbox.SetDynamicText(string.Empty);
+			checkbox.pressEvents.Add(new UIEvent("Toggle", checkbox.name));
+			checkbox.CalculateBoundingBox();
+			checkbox.scene = this;
+			info.Value.checkbox = checkbox;
 			info.Value.enabled = false;
 			
-			AddTemporaryElement(curVal);
+			AddTemporaryElement(checkbox);
 			
 			CreateLeftDropDownParts(dropDowns, info.Value, info.Key, currentYPos, currentFilters);
 			
@@ -629,30 +629,30 @@ public class FilterScene : UIScene
 	/// </summary>
 	private void CreateLeftDropDownParts(Dictionary<string, DropdownInformation> dropDowns, DropdownInformation _info, string name, float currentYPos, List<PartFilter> currentFilters)
 	{
-		UIDropDown curVal = (UIDropDown)UIScene.Create(name, UISceneType.DropDown, new Rect(0.2f, 0.2f, 0.5f, 0.5f));
-		curVal.CopyFrom(dropDownTemplate);
-		curVal.AllowSelectPassThru = true;
+		UIDropDown leftDropDown = (UIDropDown)UIScene.Create(name, UISceneType.DropDown, new Rect(0.2f, 0.2f, 0.5f, 0.5f));
+		leftDropDown.CopyFrom(dropDownTemplate);
+		leftDropDown.AllowSelectPassThru = true;
 		foreach(KeyValuePair<string, DropdownInformation> info in dropDowns)
 		{
-			curVal.AddSelection(info.Key, false);
+			leftDropDown.AddSelection(info.Key, false);
 			Debug.Log("Name " + info.Key);
 		}
-		curVal.boundingBox = dropDownTemplate.boundingBox;
+		leftDropDown.boundingBox = dropDownTemplate.boundingBox;
 		// y is offset by the panel's own y because these pickers are drawn outside the translated
 		// scroll view. For example, panel y -0.3 with row y 0.09 gives -0.21.
-		curVal.boundingBox.x = FilterLabelTemplate.boundingBox.x;
-		curVal.boundingBox.y = currentYPos;
-		curVal.boundingBox.y += boundingBox.y;
+		leftDropDown.boundingBox.x = FilterLabelTemplate.boundingBox.x;
+		leftDropDown.boundingBox.y = currentYPos;
+		leftDropDown.boundingBox.y += boundingBox.y;
 		
-		curVal.CalculateBoundingBox();
+		leftDropDown.CalculateBoundingBox();
 		
-		_info.dropDown_L = curVal;
+		_info.dropDown_L = leftDropDown;
 		
-		foreach(PartFilter info in currentFilters)
+		foreach(PartFilter filter in currentFilters)
 		{
-			if(_info.name == info.filterName)
+			if(_info.name == filter.filterName)
 			{
-				curVal.ProcessEvent("SetInitialValue", info.filterDisplayField, null);
+				leftDropDown.ProcessEvent("SetInitialValue", filter.filterDisplayField, null);
 				_info.enabled = true;
 				_info.checkbox.SetDynamicText("X");
 			}
@@ -664,7 +664,7 @@ public class FilterScene : UIScene
 		
 		foreach(KeyValuePair<string, DropdownInformation> item in dropDowns)
 		{
-			if(item.Key == curVal.GetValue())
+			if(item.Key == leftDropDown.GetValue())
 			{
 				selectedInfo = item.Value;
 				break;
@@ -680,29 +680,29 @@ public class FilterScene : UIScene
 	/// </summary>
 	private void CreateRightDropDownParts(DropdownInformation _options, DropdownInformation _info, string name, float currentYPos, List<PartFilter> currentFilters)
 	{
-		UIDropDown curVal = (UIDropDown)UIScene.Create(name, UISceneType.DropDown, new Rect(0.2f, 0.2f, 0.5f, 0.5f));
-		curVal.CopyFrom(dropDownTemplate);
-		curVal.AllowSelectPassThru = true;
-		foreach(string info in _options.options)
+		UIDropDown rightDropDown = (UIDropDown)UIScene.Create(name, UISceneType.DropDown, new Rect(0.2f, 0.2f, 0.5f, 0.5f));
+		rightDropDown.CopyFrom(dropDownTemplate);
+		rightDropDown.AllowSelectPassThru = true;
+		foreach(string option in _options.options)
 		{
-			curVal.AddSelection(info, false);
-			Debug.Log("Option " + info);
+			rightDropDown.AddSelection(option, false);
+			Debug.Log("Option " + option);
 		}
-		curVal.boundingBox = dropDownTemplate.boundingBox;
-		curVal.boundingBox.y = currentYPos;
-		curVal.boundingBox.y += boundingBox.y;
+		rightDropDown.boundingBox = dropDownTemplate.boundingBox;
+		rightDropDown.boundingBox.y = currentYPos;
+		rightDropDown.boundingBox.y += boundingBox.y;
 		
-		curVal.CalculateBoundingBox();
+		rightDropDown.CalculateBoundingBox();
 		
-		foreach(PartFilter info in currentFilters)
+		foreach(PartFilter filter in currentFilters)
 		{
-			if(_info.name == info.filterName)
+			if(_info.name == filter.filterName)
 			{
-				curVal.ProcessEvent("SetInitialValue", info.filterValues[0], null);
+				rightDropDown.ProcessEvent("SetInitialValue", filter.filterValues[0], null);
 			}
 		}
 		
-		_info.dropDown_R = curVal;
+		_info.dropDown_R = rightDropDown;
 	}
 	
 	//call with DropdownInformation that is expecting a new right drop down value
@@ -710,54 +710,54 @@ public class FilterScene : UIScene
 	{
 		_startInfo.dropDown_R.ClearTemporaryElements();
 		
-		DropdownInformation _options = null;
+		DropdownInformation selectedInfo = null;
 		
 		foreach(KeyValuePair<string, DropdownInformation> item in dropDowns)
 		{
 			if(item.Key == _startInfo.dropDown_L.GetValue())
 			{
-				_options = item.Value;
+				selectedInfo = item.Value;
 			}
 		}
 		
 		string firstValue = null;
 		
-		foreach(string info in _options.options)
+		foreach(string option in selectedInfo.options)
 		{
-			_startInfo.dropDown_R.AddSelection(info, false);
+			_startInfo.dropDown_R.AddSelection(option, false);
 			if(string.IsNullOrEmpty(firstValue))
 			{
-				firstValue = info;
+				firstValue = option;
 			}
-			Debug.Log("Option " + info);
+			Debug.Log("Option " + option);
 		}
 		_startInfo.dropDown_R.ProcessEvent("SetInitialValue", firstValue, null);
 	}
 	
 	private void CreateLeftDropDownBundle(Dictionary<string, DropdownInformation> dropDowns, DropdownInformation _info, string name, float currentYPos, List<BundleFilter> currentFilters)
 	{
-		UIDropDown curVal = (UIDropDown)UIScene.Create(name, UISceneType.DropDown, new Rect(0.2f, 0.2f, 0.5f, 0.5f));
-		curVal.CopyFrom(dropDownTemplate);
-		curVal.AllowSelectPassThru = true;
+		UIDropDown leftDropDown = (UIDropDown)UIScene.Create(name, UISceneType.DropDown, new Rect(0.2f, 0.2f, 0.5f, 0.5f));
+		leftDropDown.CopyFrom(dropDownTemplate);
+		leftDropDown.AllowSelectPassThru = true;
 		foreach(KeyValuePair<string, DropdownInformation> info in dropDowns)
 		{
-			curVal.AddSelection(info.Key, false);
+			leftDropDown.AddSelection(info.Key, false);
 			Debug.Log("Name " + info.Key);
 		}
-		curVal.boundingBox = dropDownTemplate.boundingBox;
-		curVal.boundingBox.x = FilterLabelTemplate.boundingBox.x;
-		curVal.boundingBox.y = currentYPos;
-		curVal.boundingBox.y += boundingBox.y;
+		leftDropDown.boundingBox = dropDownTemplate.boundingBox;
+		leftDropDown.boundingBox.x = FilterLabelTemplate.boundingBox.x;
+		leftDropDown.boundingBox.y = currentYPos;
+		leftDropDown.boundingBox.y += boundingBox.y;
 		
-		curVal.CalculateBoundingBox();
+		leftDropDown.CalculateBoundingBox();
 		
-		_info.dropDown_L = curVal;
+		_info.dropDown_L = leftDropDown;
 		
-		foreach(BundleFilter info in currentFilters)
+		foreach(BundleFilter filter in currentFilters)
 		{
-			if(_info.name == info.filterName)
+			if(_info.name == filter.filterName)
 			{
-				curVal.ProcessEvent("SetInitialValue", info.filterDisplayField, null);
+				leftDropDown.ProcessEvent("SetInitialValue", filter.filterDisplayField, null);
 				_info.enabled = true;
 				_info.checkbox.SetDynamicText("X");
 			}
@@ -767,7 +767,7 @@ public class FilterScene : UIScene
 		
 		foreach(KeyValuePair<string, DropdownInformation> item in dropDowns)
 		{
-			if(item.Key == curVal.GetValue())
+			if(item.Key == leftDropDown.GetValue())
 			{
 				selectedInfo = item.Value;
 				break;
@@ -779,29 +779,29 @@ public class FilterScene : UIScene
 	
 	private void CreateRightDropDownBundle(DropdownInformation _options, DropdownInformation _info, string name, float currentYPos, List<BundleFilter> currentFilters)
 	{
-		UIDropDown curVal = (UIDropDown)UIScene.Create(name, UISceneType.DropDown, new Rect(0.2f, 0.2f, 0.5f, 0.5f));
-		curVal.CopyFrom(dropDownTemplate);
-		curVal.AllowSelectPassThru = true;
-		foreach(string info in _options.options)
+		UIDropDown rightDropDown = (UIDropDown)UIScene.Create(name, UISceneType.DropDown, new Rect(0.2f, 0.2f, 0.5f, 0.5f));
+		rightDropDown.CopyFrom(dropDownTemplate);
+		rightDropDown.AllowSelectPassThru = true;
+		foreach(string option in _options.options)
 		{
-			curVal.AddSelection(info, false);
-			Debug.Log("Option " + info);
+			rightDropDown.AddSelection(option, false);
+			Debug.Log("Option " + option);
 		}
-		curVal.boundingBox = dropDownTemplate.boundingBox;
-		curVal.boundingBox.y = currentYPos;
-		curVal.boundingBox.y += boundingBox.y;
+		rightDropDown.boundingBox = dropDownTemplate.boundingBox;
+		rightDropDown.boundingBox.y = currentYPos;
+		rightDropDown.boundingBox.y += boundingBox.y;
 		
-		curVal.CalculateBoundingBox();
+		rightDropDown.CalculateBoundingBox();
 		
-		foreach(BundleFilter info in currentFilters)
+		foreach(BundleFilter filter in currentFilters)
 		{
-			if(_info.name == info.filterName)
+			if(_info.name == filter.filterName)
 			{
-				curVal.ProcessEvent("SetInitialValue", info.filterValue, null);
+				rightDropDown.ProcessEvent("SetInitialValue", filter.filterValue, null);
 			}
 		}
 		
-		_info.dropDown_R = curVal;
+		_info.dropDown_R = rightDropDown;
 	}
 	
 	/// <summary>
