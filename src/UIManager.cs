@@ -336,14 +336,14 @@ public class UIManager : MonoBehaviour
 		
 		GUI.skin = guiSkin;
 		
-		bool isBitOnScreen = false;
+		bool isScrolling = false;
 		if (Input.touchCount > 0 && InputManager.MovedThisFrame == true) {
-			isBitOnScreen = true;
+			isScrolling = true;
 		}
 		if (InputManager.scrollMomentum.magnitude > 0.0f) {
-			isBitOnScreen = true;
+			isScrolling = true;
 		}
-		if (isBitOnScreen == true) {
+		if (isScrolling == true) {
 			GUI.skin = guiSkin_iPad;
 		} else {
 			GUI.skin = guiSkin_iPad_NoBars;
@@ -496,16 +496,16 @@ public class UIManager : MonoBehaviour
 		{
 			Handheld.SetActivityIndicatorStyle(AndroidActivityIndicatorStyle.Large);
 			Handheld.StartActivityIndicator();
-			string resolutionGuySubString = string.Empty;
+			string gunSceneSuffix = string.Empty;
 			if ( SceneManager.GunType == "AR15" ) {
-				resolutionGuySubString = "_Scene";
+				gunSceneSuffix = "_Scene";
 			}
 			else{
-				resolutionGuySubString = SceneManager.GunType +  "_Scene";
+				gunSceneSuffix = SceneManager.GunType +  "_Scene";
 			}
 			if (!_iconOnly && downloadingScene == null)
 			{
-				downloadingScene = LoadScene(downloadingSceneName + resolutionGuySubString, true, true);
+				downloadingScene = LoadScene(downloadingSceneName + gunSceneSuffix, true, true);
 				
 				UIElement _element = downloadingScene.GetUIElement("LoadingScreenTip");
 				if(_element != null)
