@@ -894,7 +894,7 @@ public class UIManager : MonoBehaviour
 						case messageSceneExitButtonName:
 							if (originalMessageExitY == -1.0f)
 							{
-								originalMessageExitY = (float)element.displayBoundingBox.y;
+								originalMessageExitY = element.displayBoundingBox.y;
 							}
 							UIButton _exitButton = (UIButton)element;
 							_exitButton.pressEvents.Clear();
@@ -905,7 +905,7 @@ public class UIManager : MonoBehaviour
 						case "MessageBox_Lines01":
 							if (originalMessageBottomY == -1.0f)
 							{
-								originalMessageBottomY = (float)element.displayBoundingBox.y;
+								originalMessageBottomY = element.displayBoundingBox.y;
 							}
 							element.displayBoundingBox.y = _newY + originalMessageBottomY;
 							element.displayBoundingBox.width = _maxWidth;
@@ -915,7 +915,7 @@ public class UIManager : MonoBehaviour
 						case "MessageBox_FlatGrey01":
 							if (originalMessageHeight == -1.0f)
 							{
-								originalMessageHeight = (float)element.displayBoundingBox.height;
+								originalMessageHeight = element.displayBoundingBox.height;
 							}
 							element.displayBoundingBox.height = _newY + originalMessageHeight;
 							element.displayBoundingBox.width = _maxWidth;
@@ -1171,7 +1171,7 @@ public class UIManager : MonoBehaviour
 
 	public static bool UIConsumesInput()
 	{
-		Vector2 _mousePosition = (Vector2)InputManager.mousePosition;
+		Vector2 _mousePosition = InputManager.mousePosition;
 		_mousePosition.y = screenHeight - _mousePosition.y;
 		foreach (UIScene _scene in loadedScenes)
 		{
