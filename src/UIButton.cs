@@ -94,10 +94,10 @@ public class UIButton : UIElement
             GUI.matrix = anchor.matrix;
 
         // Keeps the content offset by the same percentage based on the screen resolution
-        float curW2 = (float)Screen.height / 600f;
-        float curW3 = ((float)Screen.width / 960f);
+        float heightScale = (float)Screen.height / 600f;
+        float widthScale = ((float)Screen.width / 960f);
 
-        style.contentOffset = new Vector2(storedContentOffset.x * curW3, storedContentOffset.y * curW2);
+        style.contentOffset = new Vector2(storedContentOffset.x * widthScale, storedContentOffset.y * heightScale);
 
         if (_allowInput == false)		//We just want to display the GUI with no input (ignored)
             GUI.Label(drawRect, content, style);
