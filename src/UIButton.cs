@@ -47,9 +47,9 @@ public class UIButton : UIElement
 		_ButtonClick = button._ButtonClick;
         // Events are copied into new UIEvent objects so the two buttons don't share an event list.
         pressEvents.Clear();
-        foreach (UIEvent TheMouseDownEvent in button.pressEvents)
+        foreach (UIEvent pressEvent in button.pressEvents)
         {
-            UIEvent newEvent = new UIEvent(TheMouseDownEvent.name, TheMouseDownEvent.value);
+            UIEvent newEvent = new UIEvent(pressEvent.name, pressEvent.value);
             pressEvents.Add(newEvent);
         }
 	}
@@ -154,11 +154,11 @@ public class UIButton : UIElement
 		// since they may unload this UI.
 		yield return new WaitForEndOfFrame();
 		
-		foreach ( UIEvent TheMouseDownEvent in pressEvents )
+		foreach ( UIEvent pressEvent in pressEvents )
 		{			
 
-            Debug.Log("[UIButton] Button " + name + " Press Event: " + TheMouseDownEvent.ToString());
-			scene.ProcessEvent( TheMouseDownEvent.name , TheMouseDownEvent.value , null );
+            Debug.Log("[UIButton] Button " + name + " Press Event: " + pressEvent.ToString());
+			scene.ProcessEvent( pressEvent.name , pressEvent.value , null );
 
 		}
 
