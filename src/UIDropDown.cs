@@ -56,23 +56,23 @@ public class UIDropDown : UIScene
 		// Requires Load or CopyFrom to have set the unselected and selected templates first.
 		selections.Add( _text );
 
-		UIButton temp = (UIButton)UIElement.Create( UIElementType.Button , null );
-		temp.name = _text;
-		temp.boundingBox = unselectedItemTemplate.boundingBox;
-		temp.pressEvents.Add( new UIEvent( "Select" , _text ) );
-		temp.style = unselectedItemTemplate.style;
-		temp.anchor = UIManager.FindAnchor("Center");
+		UIButton itemButton = (UIButton)UIElement.Create( UIElementType.Button , null );
+		itemButton.name = _text;
+		itemButton.boundingBox = unselectedItemTemplate.boundingBox;
+		itemButton.pressEvents.Add( new UIEvent( "Select" , _text ) );
+		itemButton.style = unselectedItemTemplate.style;
+		itemButton.anchor = UIManager.FindAnchor("Center");
 		// Items are stacked downwards; currentYPos advances by one template height per entry, so
 		// the third item sits at 2 x height.
-		temp.boundingBox.y = currentYPos;
+		itemButton.boundingBox.y = currentYPos;
 		currentYPos += unselectedItemTemplate.boundingBox.height;
 
-		temp.dynamicText = true;
-		temp.SetDynamicText( _text );
-		temp.scene = this;
+		itemButton.dynamicText = true;
+		itemButton.SetDynamicText( _text );
+		itemButton.scene = this;
 		
-		temp.CalculateBoundingBox();
-        AddTemporaryElement( temp );
+		itemButton.CalculateBoundingBox();
+        AddTemporaryElement( itemButton );
 
 		if ( toggleButtonTemplate != null ) 
 		{
@@ -84,7 +84,7 @@ public class UIDropDown : UIScene
 			toggle.pressEvents.Add( new UIEvent( "Toggle" , _text ) );
 			toggle.style = toggleButtonTemplate.style;
 			toggle.anchor = UIManager.FindAnchor("Center");
-			toggle.boundingBox.y = temp.boundingBox.y;
+			toggle.boundingBox.y = itemButton.boundingBox.y;
 			
 			toggle.dynamicText = true;
 			if ( _defaultCheckBox ) 
