@@ -123,10 +123,10 @@ public class UIDropDown : UIScene
 	{
 		// Every element with a matching name is updated, so duplicate selection texts toggle
 		// together.
-		string tempName = _value + "_toggle";
+		string toggleName = _value + "_toggle";
 		foreach ( UIElement element in temporaryElements ) 
 		{
-			if ( element.name == tempName ) 
+			if ( element.name == toggleName ) 
 			{
 				if ( _toggle ) 
 				{
@@ -352,10 +352,10 @@ public class UIDropDown : UIScene
                     ProcessEvent("DropdownSelectionChanged", name, null);
                     if (SelectingForcesToggleOn)
                     {
-                        string tempName = _value + "_toggle";
+                        string toggleName = _value + "_toggle";
                         foreach (UIElement element in temporaryElements)
                         {
-                            if (element.name == tempName)
+                            if (element.name == toggleName)
                             {
                                 element.SetDynamicText("X");
                                 // The value sent is "<scene name>|<item text>" with "true" or
@@ -375,10 +375,10 @@ public class UIDropDown : UIScene
                 // A Toggle on a closed list falls through to the base handler.
                 if (Expanded)
                 {
-                    string tempName = _value + "_toggle";
+                    string toggleName = _value + "_toggle";
                     foreach (UIElement element in temporaryElements)
                     {
-                        if (element.name == tempName)
+                        if (element.name == toggleName)
                         {
                             string toggled = "false";
                             if (element.text == "X")
