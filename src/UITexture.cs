@@ -31,9 +31,9 @@ public class UITexture: UIElement
 		base.CopyInformation(_element);
 		
 		// The type check above makes this cast valid.
-		UITexture texture = (UITexture)_element;
-		this.texture = texture.texture;
-		this.textureCoordinates = texture.textureCoordinates;
+		UITexture other = (UITexture)_element;
+		this.texture = other.texture;
+		this.textureCoordinates = other.textureCoordinates;
 	}
 	
 	public override void Display(bool _useAnchor, bool _allowInput)
