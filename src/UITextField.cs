@@ -90,15 +90,15 @@ public class UITextField: UIElement
 			return;
 		}
 		
-		string tempString = string.Empty;
+		string editedText = string.Empty;
 		if(multiLine)
-			tempString = GUI.TextArea  (displayBoundingBox, text, maxLength, style);
+			editedText = GUI.TextArea  (displayBoundingBox, text, maxLength, style);
 		else
-			tempString = GUI.TextField (displayBoundingBox, text, maxLength, style);
+			editedText = GUI.TextField (displayBoundingBox, text, maxLength, style);
 		
-		if(_allowInput && tempString != text)
+		if(_allowInput && editedText != text)
 		{
-			text = tempString;
+			text = editedText;
 
 			CurrentSelectedTextBox = name;
 			// The event is deferred to the end of the frame, so the scene handles it outside the
