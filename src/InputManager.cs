@@ -364,9 +364,9 @@ public class InputManager : MonoBehaviour
 				{
 
 					float dt = Time.deltaTime;
-					foreach (float num in prevtouchDTs)
+					foreach (float frameDT in prevtouchDTs)
 					{
-						dt += num;
+						dt += frameDT;
 					}
 					scrollMomentum.x = deltaPos.x * horizontalTouchDrag / dt;
 					scrollMomentum.y = deltaPos.y * verticalTouchDrag / dt;
