@@ -22,12 +22,12 @@ public class fontSizes : IComparable
 	/// </summary>
 	int System.IComparable.CompareTo(object obj)
 	{
-		fontSizes test = (fontSizes)obj;
-		if(resolution < test.resolution)
+		fontSizes other = (fontSizes)obj;
+		if(resolution < other.resolution)
 		{
 			return -1;
 		}
-		if(resolution > test.resolution)
+		if(resolution > other.resolution)
 		{
 			return 1;
 		}
