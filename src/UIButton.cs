@@ -47,9 +47,9 @@ public class UIButton : UIElement
 		_ButtonClick = button._ButtonClick;
         // Events are copied into new UIEvent objects so the two buttons don't share an event list.
         pressEvents.Clear();
-        foreach (UIEvent TheMouseDownEvent in button.pressEvents)
+        foreach (UIEvent pressEvent in button.pressEvents)
         {
-            UIEvent newEvent = new UIEvent(TheMouseDownEvent.name, TheMouseDownEvent.value);
+            UIEvent newEvent = new UIEvent(pressEvent.name, pressEvent.value);
             pressEvents.Add(newEvent);
         }
 	}
@@ -94,10 +94,10 @@ public class UIButton : UIElement
             GUI.matrix = anchor.matrix;
 
         // Keeps the content offset by the same percentage based on the screen resolution
-        float curW2 = (float)Screen.height / 600f;
-        float curW3 = ((float)Screen.width / 960f);
+        float heightScale = (float)Screen.height / 600f;
+        float widthScale = ((float)Screen.width / 960f);
 
-        style.contentOffset = new Vector2(storedContentOffset.x * curW3, storedContentOffset.y * curW2);
+        style.contentOffset = new Vector2(storedContentOffset.x * widthScale, storedContentOffset.y * heightScale);
 
         if (_allowInput == false)		//We just want to display the GUI with no input (ignored)
             GUI.Label(drawRect, content, style);
@@ -154,11 +154,11 @@ public class UIButton : UIElement
 		// since they may unload this UI.
 		yield return new WaitForEndOfFrame();
 		
-		foreach ( UIEvent TheMouseDownEvent in pressEvents )
+		foreach ( UIEvent pressEvent in pressEvents )
 		{			
 
-            Debug.Log("[UIButton] Button " + name + " Press Event: " + TheMouseDownEvent.ToString());
-			scene.ProcessEvent( TheMouseDownEvent.name , TheMouseDownEvent.value , null );
+            Debug.Log("[UIButton] Button " + name + " Press Event: " + pressEvent.ToString());
+			scene.ProcessEvent( pressEvent.name , pressEvent.value , null );
 
 		}
 
