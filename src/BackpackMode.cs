@@ -544,9 +544,9 @@ public class BackpackMode : Mode
                 SplytUtils.SharedGun (true);
                 return true;
             case "ConfirmBoxResult":
-                string text = UIManager.GetConfirmationSceneText();
+                string dialogMessage = UIManager.GetConfirmationSceneText();
                 UIManager.CloseConfirmationScene();
-                switch (text)
+                switch (dialogMessage)
                 {
                     case applyConfirmChangesMessage:
                         switch (_value)

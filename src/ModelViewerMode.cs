@@ -209,10 +209,10 @@ public class ModelViewerMode : Mode
                 return true;
 
             case "ConfirmBoxResult":
-                string text = UIManager.GetConfirmationSceneText();
+                string dialogMessage = UIManager.GetConfirmationSceneText();
                 UIManager.CloseConfirmationScene();
 
-                switch (text)
+                switch (dialogMessage)
                 {
                     // The reply counts only when the prompt text matches this mode's own question,
                     // so answers to other prompts are ignored.
