@@ -605,11 +605,11 @@ public class BackpackMode : Mode
                         else
                         {
                             // Force it to refresh
-                            BackpackDisplayOption b = currentDisplayOption;
+                            BackpackDisplayOption refreshedDisplayOption = currentDisplayOption;
                             // Going through None forces the same panel to unload and load again,
                             // since ChangeDisplayOption ignores a change to the current value.
                             ChangeDisplayOption(BackpackDisplayOption.None);
-                            ChangeDisplayOption(b);
+                            ChangeDisplayOption(refreshedDisplayOption);
                         }
                         break;
                 }
