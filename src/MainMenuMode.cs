@@ -169,23 +169,23 @@ public class MainMenuMode : Mode
             {
                 case "Version":
 
-                    string gushotString = string.Empty;
+                    string versionPrefix = string.Empty;
                     if(WebUtils.GetTarget() == WebUtils.WebLocation.Development)
                     {
-                        gushotString = "DEV ";
+                        versionPrefix = "DEV ";
                     }
                     if(WebUtils.GetTarget() == WebUtils.WebLocation.ASUS_PC)
                     {
-                        gushotString = "SHOT ";
+                        versionPrefix = "SHOT ";
                     }
 
                     if(UIManager._deviceName == UIManager.DeviceOptions.iPhone5)
                     {
-                        _element.SetDynamicText(gushotString + UIManager.GUNSTRUCTION_VERSION_ANDROID);
+                        _element.SetDynamicText(versionPrefix + UIManager.GUNSTRUCTION_VERSION_ANDROID);
                     }
                     else
                     {
-                        _element.SetDynamicText(gushotString + UIManager.GUNSTRUCTION_VERSION_ANDROID_HD);
+                        _element.SetDynamicText(versionPrefix + UIManager.GUNSTRUCTION_VERSION_ANDROID_HD);
                     }
                     break;
 
@@ -708,8 +708,8 @@ public class MainMenuMode : Mode
 
             if(fpsSampleTime <= 0.0f)
             {
-                float fameRate = fpsFrameTotal / 3.0f;
-                SplytUtils.LogFPS(fameRate);
+                float frameRate = fpsFrameTotal / 3.0f;
+                SplytUtils.LogFPS(frameRate);
             }
         }
 
@@ -1011,24 +1011,24 @@ public class MainMenuMode : Mode
     {
 
 
-        System.Xml.XmlNode _fullGunRoot = XML.LoadRootXmlNode(_content, "FlavorText");
+        System.Xml.XmlNode _flavorTextRoot = XML.LoadRootXmlNode(_content, "FlavorText");
 
-        if(_fullGunRoot == null)
+        if(_flavorTextRoot == null)
         {
             return false;
         }
-        foreach(System.Xml.XmlNode _setNode in _fullGunRoot.ChildNodes)
+        foreach(System.Xml.XmlNode _textNode in _flavorTextRoot.ChildNodes)
         {
-            if(XML.InvalidXmlNode(_setNode, "Text"))
+            if(XML.InvalidXmlNode(_textNode, "Text"))
             {
                 continue;
             }
-            if(_setNode.Attributes["header"] != null)
+            if(_textNode.Attributes["header"] != null)
             {
                 _FlavorTxtData entry = new _FlavorTxtData();
 
-                entry.Header = _setNode.Attributes["header"].Value;
-                entry.Body = _setNode.Attributes["body"].Value;
+                entry.Header = _textNode.Attributes["header"].Value;
+                entry.Body = _textNode.Attributes["body"].Value;
 
                 MainMenuMode.FlavorTxtData.Add(entry);
             }
