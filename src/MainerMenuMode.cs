@@ -261,10 +261,10 @@ public class MainerMenuMode : Mode
 
 	protected override void UnloadUI()
 	{
-		GameObject evn_node = GameObject.Find("Room_Node");
-		for( int index = evn_node.transform.childCount - 1; index >= 0; index-- )
+		GameObject roomNode = GameObject.Find("Room_Node");
+		for( int index = roomNode.transform.childCount - 1; index >= 0; index-- )
 		{
-			UnityEngine.Object.Destroy( evn_node.transform.GetChild( index ).gameObject );
+			UnityEngine.Object.Destroy( roomNode.transform.GetChild( index ).gameObject );
 		}
         UIManager.UnloadScene(initialSceneName);
         LoadWebLink_URL.text = string.Empty;
@@ -360,10 +360,10 @@ public class MainerMenuMode : Mode
 		switch(_event)
 		{
 		case "TextFieldChanged":				
-			string tryConvert = WebUtils.GetSavedGunGUID(LoadWebLink_URL.text);
-			if(tryConvert != null)
+			string gunGUID = WebUtils.GetSavedGunGUID(LoadWebLink_URL.text);
+			if(gunGUID != null)
 			{
-				WebUtils.singleton.LoadSharedGun(tryConvert);
+				WebUtils.singleton.LoadSharedGun(gunGUID);
 				ModeManager.Coroutine(this.LoadSharedGun());
 			}
 			return true;
@@ -598,22 +598,22 @@ public class MainerMenuMode : Mode
 			return;
 		}
 		
-		GameObject EVN_Room = null;
+		GameObject roomPrefab = null;
 		if(prefabObject is GameObject)
-			EVN_Room = (GameObject)prefabObject;
+			roomPrefab = (GameObject)prefabObject;
 	
-		if(EVN_Room == null)
+		if(roomPrefab == null)
 		{
 			Debug.LogError("[MainerMenuMode] room finihsed loading, Download callback passed wrong kind of object");
 			return;
 		}
         
-		GameObject evnRoom = UnityEngine.Object.Instantiate(EVN_Room, Vector3.zero, Quaternion.identity) as GameObject;		                
-		ShaderCopyHACK.HACKFixShadersFromAssetBundle(evnRoom);
-		evnRoom.name = evnRoom.name.Replace("(Clone)", string.Empty);
+		GameObject newRoom = UnityEngine.Object.Instantiate(roomPrefab, Vector3.zero, Quaternion.identity) as GameObject;		                
+		ShaderCopyHACK.HACKFixShadersFromAssetBundle(newRoom);
+		newRoom.name = newRoom.name.Replace("(Clone)", string.Empty);
 		
 		GameObject roomNode = GameObject.Find("Room_Node");
-		SceneUtils.ParentAndResetTransform(evnRoom.transform, roomNode.transform);
+		SceneUtils.ParentAndResetTransform(newRoom.transform, roomNode.transform);
 		CamTimer = 0.0f;
 		WebUtils.singleton.SetiOSPlayer(string.Empty);
 	}
