@@ -117,12 +117,12 @@ public class ModelViewerMode : Mode
         {
             // Textures from earlier ads are freed first so that repeated entries do not pile up
             // unused textures.
-            foreach (AdSpotData _d in AdData)
+            foreach (AdSpotData _ad in AdData)
             {
-                if (_d.ImageData != null)
+                if (_ad.ImageData != null)
                 {
-                    Texture2D.DestroyImmediate(_d.ImageData);
-                    _d.ImageData = null;
+                    Texture2D.DestroyImmediate(_ad.ImageData);
+                    _ad.ImageData = null;
                 }
             }
             int _adIndex = PlayerPrefs.GetInt("AdSpotIndex", 0);
@@ -159,14 +159,14 @@ public class ModelViewerMode : Mode
 
         foreach( SceneElementInformation elementInfo in scene.elements)
         {
-            UIElement button = elementInfo.element;
-            if ( !UserInformation.canSaveAndLoad && button.name.Equals("Save"))
+            UIElement element = elementInfo.element;
+            if ( !UserInformation.canSaveAndLoad && element.name.Equals("Save"))
             {
-                button.hidden = true;
+                element.hidden = true;
             }
-			if(UIManager.GUNSTRUCTION_FREE && button.name.Equals ("AdSpot_L"))
+			if(UIManager.GUNSTRUCTION_FREE && element.name.Equals ("AdSpot_L"))
 			{
-				ModeManager.Coroutine(LoadAdSpot((UIButton)button));
+				ModeManager.Coroutine(LoadAdSpot((UIButton)element));
             }
         }
     }
