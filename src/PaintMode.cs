@@ -335,11 +335,11 @@ public class PaintMode : Mode
 		paintSwatchPanelScene = UIManager.LoadScene(swatchPanelSceneName);
 	
 		// bind ui	
-		foreach(SceneElementInformation suiSceneElement in paintSelectInfoScene.elements)
+		foreach(SceneElementInformation sceneElement in paintSelectInfoScene.elements)
 		{
-			UIElement element = suiSceneElement.element;
+			UIElement element = sceneElement.element;
 			
-			switch(suiSceneElement.element.name)
+			switch(sceneElement.element.name)
 			{
 				// selected part name
 				case "PaintMode_SelectInfo_SampleInfo":
@@ -398,11 +398,11 @@ public class PaintMode : Mode
 			paintSelectInfoScene.AddTemporaryElement(paintSampleCopy);
 		}
 		
-		foreach(SceneElementInformation suiSceneElement in paintSwatchPanelScene.elements)
+		foreach(SceneElementInformation sceneElement in paintSwatchPanelScene.elements)
 		{
-			UIElement element = suiSceneElement.element;
+			UIElement element = sceneElement.element;
 			
-			switch(suiSceneElement.element.name)
+			switch(sceneElement.element.name)
 			{
 				// swatch preview
 				case "PaintMode_Swatch_Brand":
@@ -854,14 +854,14 @@ public class PaintMode : Mode
 				return true;
 			
 			case SELECT_COLOR_SWATCH:
-				int value1 = -1;
-				if(int.TryParse(_value, out value1))
+				int colorSwatchIndex = -1;
+				if(int.TryParse(_value, out colorSwatchIndex))
 				{
 					Debug.Log("[PaintMode] Select Color Swatch Index: " + _value);
 					// Index values come as text from the swatch buttons; a string that does not
 					// parse is logged and otherwise ignored.
-					colorSwatchScene.SetSelectedButton(value1);
-					selectedSwatch = Swatches.GetColorSwatch(value1);
+					colorSwatchScene.SetSelectedButton(colorSwatchIndex);
+					selectedSwatch = Swatches.GetColorSwatch(colorSwatchIndex);
 					UpdateSwatchPreview(selectedSwatch);
 					
 					SplytUtils.SelectColor(transaction, selectedSwatch);
@@ -875,12 +875,12 @@ public class PaintMode : Mode
 				return true;
 			
 			case SELECT_CAMO_SWATCH:
-				int value2 = -1;
-				if(int.TryParse(_value, out value2))
+				int camoSwatchIndex = -1;
+				if(int.TryParse(_value, out camoSwatchIndex))
 				{
 					Debug.Log("[PaintMode] Select Camo Swatch Index: " + _value);
-					camoSwatchScene.SetSelectedButton(value2);
-					selectedCamoSwatch = Swatches.GetCamoSwatch(value2);
+					camoSwatchScene.SetSelectedButton(camoSwatchIndex);
+					selectedCamoSwatch = Swatches.GetCamoSwatch(camoSwatchIndex);
 					
 					// Set the SolsaniaOEM (only OEM) camo scale default value
 					SolsaniaOEM_DefaultValue = selectedCamoSwatch.defaultValue;
