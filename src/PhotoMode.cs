@@ -1997,11 +1997,11 @@ public class PhotoMode : Mode
 	
    	public static void WriteToInstagram(Texture2D myTexture2D)
     {
-		string strFilebuffer = Application.persistentDataPath + "/Image.ig";
+		string imagePath = Application.persistentDataPath + "/Image.ig";
 		// The file is written before the plugin call, because the plugin receives only the path.
-		File.WriteAllBytes(strFilebuffer, myTexture2D.EncodeToPNG());
+		File.WriteAllBytes(imagePath, myTexture2D.EncodeToPNG());
     	
-		jChocoInstagram.CallStatic("Android_Instagram", strFilebuffer);							
+		jChocoInstagram.CallStatic("Android_Instagram", imagePath);							
       	GameObject.Destroy(myTexture2D);
     }
 
@@ -2023,12 +2023,12 @@ public class PhotoMode : Mode
 
     public static void WriteToFaceBook(Texture2D myTexture2D)
     {
-        WWWForm w = new WWWForm();
-        w.AddBinaryData( "image", myTexture2D.EncodeToPNG(), "test.png" );
-        w.AddField("message", "Check out my build in @GUNSTRUCTION.\nThe Ultimate 3D Firearm Configurator.");
+        WWWForm form = new WWWForm();
+        form.AddBinaryData( "image", myTexture2D.EncodeToPNG(), "test.png" );
+        form.AddField("message", "Check out my build in @GUNSTRUCTION.\nThe Ultimate 3D Firearm Configurator.");
         // The post is fire-and-forget with no callback, so the success message shows before, and
         // regardless of, the API result.
-        FB.API("me/photos", HttpMethod.POST , null, w);
+        FB.API("me/photos", HttpMethod.POST , null, form);
 		GameObject.Destroy(myTexture2D);
         UIManager.DisplayMessageScene("Posted on your Facebook Wall!", SAVE_TO_CAMERA_ROLL);
     }
@@ -2056,12 +2056,12 @@ public class PhotoMode : Mode
 	/// been rendered before ReadPixels. The previous active RenderTexture is restored afterwards.
 	/// The callback owns the texture and must destroy it.
 	/// </summary>
-	public static IEnumerator TakeScreenshot( TakeScreenshotCallback _cb)
+	public static IEnumerator TakeScreenshot( TakeScreenshotCallback _callback)
     {
 		UIManager.UIRenderToCameraTexture = true;
         yield return new WaitForEndOfFrame();
 		
-		RenderTexture RT = RenderTexture.active;
+		RenderTexture previousRenderTexture = RenderTexture.active;
 		Camera ss_Cam = GameObject.Find("SS_Camera").GetComponent<Camera>();
 		RenderTexture.active = ss_Cam.targetTexture;
 
@@ -2085,21 +2085,21 @@ public class PhotoMode : Mode
 		ss_Cam.enabled = false;
 		UIManager.UIRenderToCameraTexture = false;
 
-		RenderTexture.active = RT;
+		RenderTexture.active = previousRenderTexture;
 		// Now pass off the image data to a callbackendo
-		_cb(myTexture2D);
+		_callback(myTexture2D);
     }
 
 	public void TakeScreenshot_Analytics()
 	{
-		string finalWord = null;
+		string aspectName = null;
 		// Checks run in order, so if several guides were visible the last one wins. If none is
 		// visible the value stays null.
-		if(ScreenShot_16x9.hidden == false) finalWord = "16x9";
-		if(ScreenShot_1x1.hidden == false) finalWord = "1x1";
-		if(ScreenShot_16x10.hidden == false) finalWord = "16x10";
+		if(ScreenShot_16x9.hidden == false) aspectName = "16x9";
+		if(ScreenShot_1x1.hidden == false) aspectName = "1x1";
+		if(ScreenShot_16x10.hidden == false) aspectName = "16x10";
 
-		SplytUtils.PhotoModePictureTaken( transaction, finalWord, presetsDropDown.GetValue(), backgroundDropDown.GetValue() );
+		SplytUtils.PhotoModePictureTaken( transaction, aspectName, presetsDropDown.GetValue(), backgroundDropDown.GetValue() );
 	}
 	#endregion
 }
