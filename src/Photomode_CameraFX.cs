@@ -24,8 +24,8 @@ public abstract class CameraFX {
 
 	public abstract bool ProcessEvent(string _eventHash, string _value = null, string _value2 = null);
 	
-	public CameraFX(string UIScene) {
-		UISceneName = UIScene;		// Set the UIScene
+	public CameraFX(string _sceneName) {
+		UISceneName = _sceneName;		// Set the UIScene
 		if(!Load())														// Load this FX
 			Debug.Log("[Photomode CameraFX] Failed to load UIScene " + UISceneName );
 	}
