@@ -53,9 +53,9 @@ public class SceneManager : MonoBehaviour
 			{
 				if( tipNode.Attributes != null )
 				{
-					XmlAttribute stateNameAttribute = tipNode.Attributes["tip"];
-					if( stateNameAttribute != null )
-						platformTips[gunID].Add( stateNameAttribute.Value );
+					XmlAttribute tipAttribute = tipNode.Attributes["tip"];
+					if( tipAttribute != null )
+						platformTips[gunID].Add( tipAttribute.Value );
 				}
 			}
 		}
