@@ -945,8 +945,7 @@ public class MainMenuMode : Mode
         {
             GunModel.heroGun.Show(false);
         }
-        bool _newPartsGunLoaded = newPartsModeChosen;
-        if(_newPartsGunLoaded)
+        if(newPartsModeChosen)
         {
             newPartsModeChosen = false;
             NewPartsMode _newPartsMode = (NewPartsMode)ModeManager.CreateMode(ModeType.NewPartsMode);

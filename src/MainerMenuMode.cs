@@ -667,16 +667,13 @@ public class MainerMenuMode : Mode
                     {
                         if (grandchildNode.Attributes["text"] != null)
                         {
-                            string TextValue = grandchildNode.Attributes["text"].Value;
-                            text = TextValue.Replace("\\n", "\n");
+                            text = grandchildNode.Attributes["text"].Value.Replace("\\n", "\n");
                         }
 
                         if (grandchildNode.Attributes["link"] != null)
                         {
-                            string urlValue = grandchildNode.Attributes["link"].Value;
-                            string TextValue = grandchildNode.Attributes["urltext"].Value;
-                            url = urlValue;
-                            urlbuttontext = TextValue;
+                            url = grandchildNode.Attributes["link"].Value;
+                            urlbuttontext = grandchildNode.Attributes["urltext"].Value;
                         }
 				if (grandchildNode.Attributes["file"] != null)
                         {

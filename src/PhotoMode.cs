@@ -903,8 +903,7 @@ public class PhotoMode : Mode
 					switch(node.Name)
 					{
 					case "Lights":
-						string lightData = node.Attributes["value"].Value;
-						Set_LightValues(lightData);
+						Set_LightValues(node.Attributes["value"].Value);
 						break;
 					case "Filters":
 						foreach(XmlNode childNode in node.ChildNodes)
@@ -936,16 +935,13 @@ public class PhotoMode : Mode
 						}
 						break;
 					case "MoveGun":
-						string moveData = node.Attributes["value"].Value;
-						Set_MoveGunValues(moveData);
+						Set_MoveGunValues(node.Attributes["value"].Value);
 						break;
 					case "MoveCamera":
-						string moveCameraData = node.Attributes["value"].Value;
-						Set_CameraValues(moveCameraData);
+						Set_CameraValues(node.Attributes["value"].Value);
 						break;
 					case "Background":
-						string backgroundData = node.Attributes["value"].Value;
-						Set_BackgroundValues(backgroundData);
+						Set_BackgroundValues(node.Attributes["value"].Value);
 						break;
 					}
 				}

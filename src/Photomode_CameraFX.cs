@@ -133,8 +133,7 @@ public class CameraFX_AA : CameraFX {
 	public override string Get_FXValues() {
 		// The format is the enabled flag followed by a comma, for example "true,". Set_FXValues
 		// reads only the first field.
-		var retValue = (cameraFX_Component.enabled ? "true" : "false") + ",";
-		return retValue;
+		return (cameraFX_Component.enabled ? "true" : "false") + ",";
 	}
 
 	/// <summary> Sets the FX by the given values it's expected that the string follows 

@@ -112,7 +112,7 @@ public class SceneManager : MonoBehaviour
 
 	public static int GunTypeID
 	{
-		get { if( singleton == null ) { return 0; } int returnValue = GunIDFromString( singleton.gunType ); return returnValue; }
+		get { if( singleton == null ) { return 0; } return GunIDFromString( singleton.gunType ); }
 	}
 
     public static string GunRootCategory
