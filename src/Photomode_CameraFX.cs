@@ -24,8 +24,8 @@ public abstract class CameraFX {
 
 	public abstract bool ProcessEvent(string _eventHash, string _value = null, string _value2 = null);
 	
-	public CameraFX(string UIScene) {
-		UISceneName = UIScene;		// Set the UIScene
+	public CameraFX(string _sceneName) {
+		UISceneName = _sceneName;		// Set the UIScene
 		if(!Load())														// Load this FX
 			Debug.Log("[Photomode CameraFX] Failed to load UIScene " + UISceneName );
 	}
@@ -133,8 +133,7 @@ public class CameraFX_AA : CameraFX {
 	public override string Get_FXValues() {
 		// The format is the enabled flag followed by a comma, for example "true,". Set_FXValues
 		// reads only the first field.
-		var retValue = (cameraFX_Component.enabled ? "true" : "false") + ",";
-		return retValue;
+		return (cameraFX_Component.enabled ? "true" : "false") + ",";
 	}
 
 	/// <summary> Sets the FX by the given values it's expected that the string follows 

@@ -53,9 +53,9 @@ public class SceneManager : MonoBehaviour
 			{
 				if( tipNode.Attributes != null )
 				{
-					XmlAttribute stateNameAttribute = tipNode.Attributes["tip"];
-					if( stateNameAttribute != null )
-						platformTips[gunID].Add( stateNameAttribute.Value );
+					XmlAttribute tipAttribute = tipNode.Attributes["tip"];
+					if( tipAttribute != null )
+						platformTips[gunID].Add( tipAttribute.Value );
 				}
 			}
 		}
@@ -112,7 +112,7 @@ public class SceneManager : MonoBehaviour
 
 	public static int GunTypeID
 	{
-		get { if( singleton == null ) { return 0; } int returnValue = GunIDFromString( singleton.gunType ); return returnValue; }
+		get { if( singleton == null ) { return 0; } return GunIDFromString( singleton.gunType ); }
 	}
 
     public static string GunRootCategory
