@@ -170,7 +170,7 @@ public class AccessoriesPartSelectMode : Mode
 		{
 			return true;
 		}
-		UIManager.DisplayConfirmationScene("USE SELECTED PART?");
+		UIManager.DisplayConfirmationScene(backPromptMessage);
 		return false;
 	}
 
@@ -204,7 +204,7 @@ public class AccessoriesPartSelectMode : Mode
 
 	public void SetInitialCamera()
 	{
-		CameraManager.SetTargetFromCameraSettings("Cam_AccessoriesManager");
+		CameraManager.SetTargetFromCameraSettings(initialCameraName);
 		CameraManager.StaticMode();
 		CameraManager.SnapToTarget();
 	}
@@ -212,7 +212,7 @@ public class AccessoriesPartSelectMode : Mode
 	protected override void LoadUI()
 	{
 		Debug.Log("[AccessoriesPartSelectMode] LoadUI()");
-		UIScene uIScene = UIManager.LoadScene("PartSelect_Scene");
+		UIScene uIScene = UIManager.LoadScene(initialSceneName);
 		foreach (SceneElementInformation element in uIScene.elements)
 		{
 			// "PartSelect_ConflictToggle" also matches the title prefix; both are hidden on this
@@ -238,7 +238,7 @@ public class AccessoriesPartSelectMode : Mode
 				sortDecendingButton = (UIButton)element.element;
 			}
 		}
-		infoScene = UIManager.LoadScene("PartSelectInfoBox_Scene");
+		infoScene = UIManager.LoadScene(infoSceneName);
 		if (infoScene == null)
 		{
 			Debug.LogError("[AccessoriesPartSelectMode] Unable to load PartSelectMode's part info box scene - Exiting to previous mode");
@@ -262,8 +262,8 @@ public class AccessoriesPartSelectMode : Mode
 				ownedCheckButton = (UIButton)element2.element;
 			}
 		}
-		imageSelectionScene = (ImageSelectScene)UIManager.LoadScene("ImageSelection_PanelScene");
-		sortDropDown = (UIDropDown)UIManager.LoadScene("Sort_DropDown");
+		imageSelectionScene = (ImageSelectScene)UIManager.LoadScene(imageSelectionSceneName);
+		sortDropDown = (UIDropDown)UIManager.LoadScene(dropDownSceneName);
 		sortDropDown.AddSelection("Default");
 		sortDropDown.AddSelection("MSRP");
 		sortDropDown.AddSelection("Weight");
@@ -284,14 +284,14 @@ public class AccessoriesPartSelectMode : Mode
 	{
 		Debug.Log("[AccessoriesPartSelectMode] UnloadUI()");
 		UIManager.ClosePartSelectOverlay();
-		UIManager.UnloadScene("PartSelect_Scene");
-		UIManager.UnloadScene("PartSelectInfoBox_Scene");
-		UIManager.UnloadScene("ImageSelection_PanelScene");
+		UIManager.UnloadScene(initialSceneName);
+		UIManager.UnloadScene(infoSceneName);
+		UIManager.UnloadScene(imageSelectionSceneName);
 		if ((bool)sortDropDown)
 		{
 			sortDropDown.Unload();
 		}
-		UIManager.UnloadScene("Sort_DropDown");
+		UIManager.UnloadScene(dropDownSceneName);
 		sortDropDown = null;
 		imageSelectionScene = null;
 	}
@@ -371,7 +371,7 @@ public class AccessoriesPartSelectMode : Mode
 			Debug.LogWarning("[AccessoriesPartSelectMode] Downloading Failed");
 			UIManager.DisplayDownloadingScene(false);
 			downloadingState = DownloadingState.Idle;
-			UIManager.DisplayMessageScene("FAILED TO DOWNLOAD\nREQUIRED INFORMATION.", "DownloadFailed", string.Empty);
+			UIManager.DisplayMessageScene(downloadingFailedMessage, DOWNLOADING_FAILED_EVENT, string.Empty);
 			break;
 		}
 	}
@@ -411,13 +411,13 @@ public class AccessoriesPartSelectMode : Mode
 			string _event = null;
 			if (!_heroModel)
 			{
-				_event = "PartDownloadFailed";
+				_event = DOWNLOADING_PART_FAILED_EVENT;
 			}
 			else
 			{
-				_event = "HeroPartDownloadFailed";
+				_event = DOWNLOADING_HERO_PART_FAILED_EVENT;
 			}
-			UIManager.DisplayMessageScene("FAILED TO DOWNLOAD PART.", _event, string.Empty);
+			UIManager.DisplayMessageScene(downloadingPartFailedMessage, _event, string.Empty);
 			downloadingState = DownloadingState.Failed;
 		}
 		else if (flag)
@@ -460,7 +460,7 @@ public class AccessoriesPartSelectMode : Mode
 			UIManager.CloseConfirmationScene();
 			switch (confirmationSceneText)
 			{
-			case "USE SELECTED PART?":
+			case backPromptMessage:
 				switch (_value)
 				{
 				case "Yes":
@@ -521,12 +521,12 @@ public class AccessoriesPartSelectMode : Mode
 				imageSelectionScene.SetSelectedButtonOwnedIcon(selectedPart.partInfo.id.ToString(), workAsOwned);
 			}
 			return true;
-		case "DownloadFailed":
+		case DOWNLOADING_FAILED_EVENT:
 			UIManager.CloseMessageScene();
 			ModeManager.ExitCurrentMode(true);
 			return true;
-		case "HeroPartDownloadFailed":
-		case "PartDownloadFailed":
+		case DOWNLOADING_HERO_PART_FAILED_EVENT:
+		case DOWNLOADING_PART_FAILED_EVENT:
 			UIManager.CloseMessageScene();
 			return true;
 		case "LoadPartURL":
@@ -569,8 +569,8 @@ public class AccessoriesPartSelectMode : Mode
 			filterScene = null;
 			UIManager.UnloadScene("Filter_Scene");
 			UIManager.UnloadScene("Filter_PanelScene");
-			UIManager.HideScene("ImageSelection_PanelScene");
-			UIManager.HideScene("PartSelect_Scene");
+			UIManager.HideScene(imageSelectionSceneName);
+			UIManager.HideScene(initialSceneName);
 			FilterAndSortParts();
 			break;
 		case "DropdownSelectionChanged":
@@ -684,7 +684,7 @@ public class AccessoriesPartSelectMode : Mode
 		case "ReticleClose":
 			UIManager.CloseFullImageScene();
 			return true;
-		case "SelectPart":
+		case SELECT_PART_EVENT:
 		{
 			Debug.Log("[PartSelectMode] SelectPart: " + _value);
 			int result = -1;
@@ -723,7 +723,7 @@ public class AccessoriesPartSelectMode : Mode
 			// explanation instead of failing.
 			if (categoryName == "QDSuppressor")
 			{
-				UIManager.DisplayMessageScene("Your current muzzle device does not support\na quick detach suppressor. To use a QD suppessor,\nplease select a QD muzzle device.", "DisplayMessageScene", null);
+				UIManager.DisplayMessageScene(backSuppressorFilterPromptMessage, "DisplayMessageScene", null);
 				availableParts = new List<PartInformation>();
 			}
 			else
@@ -829,7 +829,7 @@ public class AccessoriesPartSelectMode : Mode
 			}
 		}
 		bool showingPreviousList = currentItemOffset != 0;
-		imageSelectionScene.AddParts("SelectPart", currentlyDisplayedParts, moreItemsAvailable, showingPreviousList);
+		imageSelectionScene.AddParts(SELECT_PART_EVENT, currentlyDisplayedParts, moreItemsAvailable, showingPreviousList);
 		if (selectedPart != null)
 		{
 			if (imageSelectionScene.SetSelectedButton(selectedPart.partInfo.id))
@@ -852,7 +852,7 @@ public class AccessoriesPartSelectMode : Mode
 			PartInformation partInformation = currentlyDisplayedParts[0];
 			if (partInformation.isFeaturedPlus)
 			{
-				UIManager.DisplayPartSelectOverlay(partInformation.image, new UIEvent("SelectPart", partInformation.id.ToString()));
+				UIManager.DisplayPartSelectOverlay(partInformation.image, new UIEvent(SELECT_PART_EVENT, partInformation.id.ToString()));
 			}
 		}
 		else
@@ -866,11 +866,11 @@ public class AccessoriesPartSelectMode : Mode
 		{
 			if (categoryName == "Modular")
 			{
-				UIManager.DisplayMessageScene("Your current handguard does not support\nmodular parts. To use modular parts, please\nselect a modular handguard.", "DisplayMessageScene", null);
+				UIManager.DisplayMessageScene(backModularFilterPromptMessage, "DisplayMessageScene", null);
 			}
 			if (categoryName == "QDSuppressor")
 			{
-				UIManager.DisplayMessageScene("Your current muzzle device does not support\na quick detach suppressor. To use a QD suppessor,\nplease select a QD muzzle device.", "DisplayMessageScene", null);
+				UIManager.DisplayMessageScene(backSuppressorFilterPromptMessage, "DisplayMessageScene", null);
 			}
 		}
 	}
