@@ -188,7 +188,7 @@ public class AccessoriesPartSelectMode : Mode
 		GunModel.currentGun.CheckForConflicts();
 		foreach (GunModelPart value in downloadedParts.Values)
 		{
-			if (!(value == selectedPart))
+			if (value != selectedPart)
 			{
 				value.Destroy();
 			}
@@ -287,7 +287,7 @@ public class AccessoriesPartSelectMode : Mode
 		UIManager.UnloadScene(initialSceneName);
 		UIManager.UnloadScene(infoSceneName);
 		UIManager.UnloadScene(imageSelectionSceneName);
-		if ((bool)sortDropDown)
+		if (sortDropDown)
 		{
 			sortDropDown.Unload();
 		}
@@ -434,7 +434,7 @@ public class AccessoriesPartSelectMode : Mode
 		{
 		// In "Default" sort the direction buttons do nothing; the list is still refreshed.
 		case "SortOrderToggled":
-			if ((bool)sortDropDown)
+			if (sortDropDown)
 			{
 				string value3 = sortDropDown.GetValue();
 				if (value3 != "Default")
@@ -466,7 +466,7 @@ public class AccessoriesPartSelectMode : Mode
 				case "Yes":
 					// A "MountGroup" part is wrapped in a new parent with a ScopeGroup; the
 					// wrapper takes the part's old parent so the part keeps its place.
-					if ((bool)selectedPart && selectedPart.partInfo.GetMetadataValue("MountGroup") == "Yes")
+					if (selectedPart && selectedPart.partInfo.GetMetadataValue("MountGroup") == "Yes")
 					{
 						GameObject gameObject = new GameObject("MountGroup");
 						SceneUtils.ParentAndResetTransform(gameObject.transform, selectedPart.transform.parent);
@@ -646,7 +646,7 @@ public class AccessoriesPartSelectMode : Mode
 			}
 			else
 			{
-				if ((bool)selectedPart && selectedPart.partInfo.GetMetadataValue("MountGroup") == "Yes")
+				if (selectedPart && selectedPart.partInfo.GetMetadataValue("MountGroup") == "Yes")
 				{
 					GameObject gameObject = new GameObject("MountGroup");
 					SceneUtils.ParentAndResetTransform(gameObject.transform, selectedPart.transform.parent);

@@ -510,7 +510,7 @@ public class PartSelectMode : Mode
             {
                 if (GunModel.currentGun != this.originalGun && GunModel.currentGun != null)
                 {
-                    UnityEngine.Object.Destroy((GunModel.currentGun).gameObject);
+                    UnityEngine.Object.Destroy(GunModel.currentGun.gameObject);
                 }
                 GunModel.currentGun = this.originalGun;
                 GunModel.currentGun.Show(true);
@@ -623,7 +623,7 @@ public class PartSelectMode : Mode
                     // destroy the modified gunmodel.
                     if (GunModel.currentGun != this.originalGun)
                     {
-                        UnityEngine.Object.Destroy((GunModel.currentGun).gameObject);
+                        UnityEngine.Object.Destroy(GunModel.currentGun.gameObject);
                     }
 
                     // remove the currently selected part
@@ -1399,7 +1399,7 @@ public class PartSelectMode : Mode
                     uiElement.hidden = true;
                     if (_partInfo.reticleImage != null)
                     {
-                        UILabel reticleLabel = ((UILabel)uiElement);
+                        UILabel reticleLabel = (UILabel)uiElement;
                         reticleLabel.SetDynamicLabel(_partInfo.reticleImage, true, true);
                         uiElement.hidden = false;
                     }
@@ -1436,7 +1436,7 @@ public class PartSelectMode : Mode
                 }
                 else if (splitName.Length > 1 && splitName[1].Equals("Weight"))
                 {
-                    float partWeight = (float)_partInfo.weight;
+                    float partWeight = _partInfo.weight;
                     string weight = null;
                     if (partWeight > 16.0f)
                     {
@@ -1553,7 +1553,7 @@ public class PartSelectMode : Mode
         // destroy the modified gunmodel.
         if (GunModel.currentGun != null && GunModel.currentGun != this.originalGun)
         {
-            UnityEngine.Object.Destroy((GunModel.currentGun).gameObject);
+            UnityEngine.Object.Destroy(GunModel.currentGun.gameObject);
         }
 
         // if the part is the same as original part and its not scratch, re-use the original models
@@ -1610,7 +1610,7 @@ public class PartSelectMode : Mode
     {
         // The gun gets a clone, so the downloaded instance stays owned by downloadedParts and is
         // destroyed separately on Suspend, Exit or the next selection.
-        GunModelPart newSelectedPart = (GunModelPart) GameObject.Instantiate(_selectedPart);
+        GunModelPart newSelectedPart = GameObject.Instantiate(_selectedPart);
         newSelectedPart.name = _selectedPart.name;
         newSelectedPart.FinishCopying(_selectedPart);
 

@@ -285,9 +285,8 @@ public class StatisticsMode : Mode
 		}
 		
 		UIElement _line = partsDetailScene.GetUIElement("Line");
-		// The explicit cast to UnityEngine.Object uses Unity's overloaded truth test, so a
-		// destroyed Line element also counts as absent.
-		if((UnityEngine.Object)_line)
+		// Unity's truth test also counts a destroyed Line element as absent.
+		if(_line)
 		{
 			// The divider line is stretched to the full height of the generated list, so it has to
 			// run after every part row has been added.
