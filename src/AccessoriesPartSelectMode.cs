@@ -121,19 +121,19 @@ public class AccessoriesPartSelectMode : Mode
 	{
 		Debug.Log("[AccessoriesPartSelectMode] Suspend()");
 		UnloadUI();
-		List<int> list = new List<int>();
-		foreach (GunModelPart value in downloadedParts.Values)
+		List<int> destroyedIds = new List<int>();
+		foreach (GunModelPart part in downloadedParts.Values)
 		{
-			if (value == selectedPart)
+			if (part == selectedPart)
 			{
 				continue;
 			}
-			value.Destroy();
-			list.Add(value.partInfo.id);
+			part.Destroy();
+			destroyedIds.Add(part.partInfo.id);
 		}
-		foreach (int item in list)
+		foreach (int id in destroyedIds)
 		{
-			downloadedParts.Remove(item);
+			downloadedParts.Remove(id);
 		}
 		displayAvailableParts.Clear();
 		availableParts.Clear();
@@ -186,11 +186,11 @@ public class AccessoriesPartSelectMode : Mode
 		state = ModeState.Exitting;
 		GunModel.currentGun.UnghostAllParts();
 		GunModel.currentGun.CheckForConflicts();
-		foreach (GunModelPart value in downloadedParts.Values)
+		foreach (GunModelPart part in downloadedParts.Values)
 		{
-			if (value != selectedPart)
+			if (part != selectedPart)
 			{
-				value.Destroy();
+				part.Destroy();
 			}
 		}
 		category = null;
@@ -212,8 +212,8 @@ public class AccessoriesPartSelectMode : Mode
 	protected override void LoadUI()
 	{
 		Debug.Log("[AccessoriesPartSelectMode] LoadUI()");
-		UIScene uIScene = UIManager.LoadScene(initialSceneName);
-		foreach (SceneElementInformation element in uIScene.elements)
+		UIScene scene = UIManager.LoadScene(initialSceneName);
+		foreach (SceneElementInformation element in scene.elements)
 		{
 			// "PartSelect_ConflictToggle" also matches the title prefix; both are hidden on this
 			// screen.
@@ -246,20 +246,20 @@ public class AccessoriesPartSelectMode : Mode
 			return;
 		}
 		infoScene.hidden = true;
-		foreach (SceneElementInformation element2 in infoScene.elements)
+		foreach (SceneElementInformation element in infoScene.elements)
 		{
-			if (element2.element == null || element2.element.type != UIElementType.Button)
+			if (element.element == null || element.element.type != UIElementType.Button)
 			{
 				continue;
 			}
 			// Removing parts is not offered here, so the remove buttons are hidden.
-			if (element2.element.name.StartsWith("Remove"))
+			if (element.element.name.StartsWith("Remove"))
 			{
-				element2.element.hidden = true;
+				element.element.hidden = true;
 			}
-			if (element2.element.name.StartsWith("PartSelect_OwnedCheck"))
+			if (element.element.name.StartsWith("PartSelect_OwnedCheck"))
 			{
-				ownedCheckButton = (UIButton)element2.element;
+				ownedCheckButton = (UIButton)element.element;
 			}
 		}
 		imageSelectionScene = (ImageSelectScene)UIManager.LoadScene(imageSelectionSceneName);
@@ -271,11 +271,11 @@ public class AccessoriesPartSelectMode : Mode
 		sortDropDown.AddSelection("Newly Added");
 		// Only metadata flagged with inSortList == 1 becomes a sort option, after the five fixed
 		// ones.
-		foreach (CategoryMetadata relevantMetadatum in category.relevantMetadata)
+		foreach (CategoryMetadata metadata in category.relevantMetadata)
 		{
-			if (relevantMetadatum.inSortList == 1)
+			if (metadata.inSortList == 1)
 			{
-				sortDropDown.AddSelection(relevantMetadatum.displayName);
+				sortDropDown.AddSelection(metadata.displayName);
 			}
 		}
 	}
@@ -382,45 +382,45 @@ public class AccessoriesPartSelectMode : Mode
 	/// </summary>
 	private void UpdateModelDownloading(bool _heroModel)
 	{
-		bool flag = true;
-		List<GunModelPart> list = new List<GunModelPart>();
-		foreach (GunModelPart value in downloadedParts.Values)
+		bool allLoaded = true;
+		List<GunModelPart> failedParts = new List<GunModelPart>();
+		foreach (GunModelPart part in downloadedParts.Values)
 		{
 			// Models that are still loading but have not failed keep the wait going.
-			if (!value.modelLoaded)
+			if (!part.modelLoaded)
 			{
-				flag = false;
-				if (value.loadFailed)
+				allLoaded = false;
+				if (part.loadFailed)
 				{
-					list.Add(value);
+					failedParts.Add(part);
 				}
 			}
 		}
-		if (list.Count > 0)
+		if (failedParts.Count > 0)
 		{
-			foreach (GunModelPart item in list)
+			foreach (GunModelPart part in failedParts)
 			{
 				// Clears the selection so it never points at a destroyed model.
-				if (item == selectedPart)
+				if (part == selectedPart)
 				{
 					selectedPart = null;
 				}
-				downloadedParts.Remove(item.partInfo.id);
-				item.Destroy();
+				downloadedParts.Remove(part.partInfo.id);
+				part.Destroy();
 			}
-			string _event = null;
+			string failedEvent = null;
 			if (!_heroModel)
 			{
-				_event = DOWNLOADING_PART_FAILED_EVENT;
+				failedEvent = DOWNLOADING_PART_FAILED_EVENT;
 			}
 			else
 			{
-				_event = DOWNLOADING_HERO_PART_FAILED_EVENT;
+				failedEvent = DOWNLOADING_HERO_PART_FAILED_EVENT;
 			}
-			UIManager.DisplayMessageScene(downloadingPartFailedMessage, _event, string.Empty);
+			UIManager.DisplayMessageScene(downloadingPartFailedMessage, failedEvent, string.Empty);
 			downloadingState = DownloadingState.Failed;
 		}
-		else if (flag)
+		else if (allLoaded)
 		{
 			UIManager.DisplayDownloadingScene(false);
 			downloadingState = DownloadingState.Finished;
@@ -436,8 +436,8 @@ public class AccessoriesPartSelectMode : Mode
 		case "SortOrderToggled":
 			if (sortDropDown)
 			{
-				string value3 = sortDropDown.GetValue();
-				if (value3 != "Default")
+				string selection = sortDropDown.GetValue();
+				if (selection != "Default")
 				{
 					comparer.descendingOrder = !comparer.descendingOrder;
 					if (comparer.descendingOrder)
@@ -468,10 +468,10 @@ public class AccessoriesPartSelectMode : Mode
 					// wrapper takes the part's old parent so the part keeps its place.
 					if (selectedPart && selectedPart.partInfo.GetMetadataValue("MountGroup") == "Yes")
 					{
-						GameObject gameObject = new GameObject("MountGroup");
-						SceneUtils.ParentAndResetTransform(gameObject.transform, selectedPart.transform.parent);
-						selectedPart.transform.parent = gameObject.transform;
-						ScopeGroup scopeGroup = gameObject.AddComponent<ScopeGroup>();
+						GameObject mountGroup = new GameObject("MountGroup");
+						SceneUtils.ParentAndResetTransform(mountGroup.transform, selectedPart.transform.parent);
+						selectedPart.transform.parent = mountGroup.transform;
+						ScopeGroup scopeGroup = mountGroup.AddComponent<ScopeGroup>();
 						scopeGroup.scope = selectedPart;
 						selectedPart.scopeGroup = scopeGroup;
 					}
@@ -589,16 +589,16 @@ public class AccessoriesPartSelectMode : Mode
 				}
 				else
 				{
-					string _type = string.Empty;
-					string text = selection;
+					string dataType = string.Empty;
+					string field = selection;
 					// Metadata sorts use the display name to find the field name and data type;
 					// built-in options such as "MSRP" are passed on as their own text.
-					foreach (CategoryMetadata relevantMetadatum in category.relevantMetadata)
+					foreach (CategoryMetadata metadata in category.relevantMetadata)
 					{
-						if (relevantMetadatum.displayName.Equals(selection))
+						if (metadata.displayName.Equals(selection))
 						{
-							_type = relevantMetadatum.dataType;
-							text = relevantMetadatum.name;
+							dataType = metadata.dataType;
+							field = metadata.name;
 						}
 					}
 					// A custom sort drops the hero, vendor and conflict ordering of the default
@@ -606,7 +606,7 @@ public class AccessoriesPartSelectMode : Mode
 					comparer.compareHeroParts = false;
 					comparer.sortVendorCompleteParts = false;
 					comparer.sortConflicts = false;
-					comparer.SetComparisonField(text, comparer.descendingOrder, _type);
+					comparer.SetComparisonField(field, comparer.descendingOrder, dataType);
 				}
 				FilterAndSortParts();
 			}
@@ -616,14 +616,14 @@ public class AccessoriesPartSelectMode : Mode
 			// Filters are replaced, not merged; the list is refreshed when the filter mode is
 			// closed.
 			ResetFilters();
-			List<PartFilter> filters = filterScene.getFilters();
-			foreach (PartFilter item in filters)
+			List<PartFilter> filterList = filterScene.getFilters();
+			foreach (PartFilter filter in filterList)
 			{
-				foreach (string filterValue in item.filterValues)
+				foreach (string filterValue in filter.filterValues)
 				{
-					Debug.Log("[PartSelectMode] adding filterField: " + item.filterField + " value: " + filterValue);
+					Debug.Log("[PartSelectMode] adding filterField: " + filter.filterField + " value: " + filterValue);
 				}
-				AddFilter(item);
+				AddFilter(filter);
 			}
 			return true;
 		}
@@ -648,10 +648,10 @@ public class AccessoriesPartSelectMode : Mode
 			{
 				if (selectedPart && selectedPart.partInfo.GetMetadataValue("MountGroup") == "Yes")
 				{
-					GameObject gameObject = new GameObject("MountGroup");
-					SceneUtils.ParentAndResetTransform(gameObject.transform, selectedPart.transform.parent);
-					selectedPart.transform.parent = gameObject.transform;
-					ScopeGroup scopeGroup = gameObject.AddComponent<ScopeGroup>();
+					GameObject mountGroup = new GameObject("MountGroup");
+					SceneUtils.ParentAndResetTransform(mountGroup.transform, selectedPart.transform.parent);
+					selectedPart.transform.parent = mountGroup.transform;
+					ScopeGroup scopeGroup = mountGroup.AddComponent<ScopeGroup>();
 					scopeGroup.scope = selectedPart;
 					selectedPart.scopeGroup = scopeGroup;
 				}
@@ -687,14 +687,14 @@ public class AccessoriesPartSelectMode : Mode
 		case SELECT_PART_EVENT:
 		{
 			Debug.Log("[PartSelectMode] SelectPart: " + _value);
-			int result = -1;
+			int partId = -1;
 			// Unparsable or negative ids are ignored.
-			if (int.TryParse(_value, out result) && result >= 0)
+			if (int.TryParse(_value, out partId) && partId >= 0)
 			{
-				SetSelectedPart(PartInformation.GetPartInformation(result));
+				SetSelectedPart(PartInformation.GetPartInformation(partId));
 				if (selectedPart != null)
 				{
-					imageSelectionScene.SetSelectedButton(result);
+					imageSelectionScene.SetSelectedButton(partId);
 				}
 			}
 			return true;
@@ -749,22 +749,22 @@ public class AccessoriesPartSelectMode : Mode
 	{
 		displayAvailableParts.Clear();
 		currentlyDisplayedParts.Clear();
-		bool _defaultSort = true;
+		bool defaultOrder = true;
 		foreach (PartInformation availablePart in availableParts)
 		{
-			bool flag = true;
+			bool showPart = true;
 			if (filters != null)
 			{
 				foreach (PartFilter filter in filters)
 				{
 					// Any filter at all turns off the default-sort behaviour below, so the
 					// featured overlay is closed while filtering.
-					_defaultSort = false;
+					defaultOrder = false;
 					// A filter returning true removes the part, so a part is shown only if no
 					// filter rejects it.
 					if (filter.FilterPartInformation(availablePart))
 					{
-						flag = false;
+						showPart = false;
 						break;
 					}
 				}
@@ -772,9 +772,9 @@ public class AccessoriesPartSelectMode : Mode
 			// In the free build, parts without a valid manufacturer are always hidden.
 			if (UIManager.GUNSTRUCTION_FREE && !availablePart.manufacturer.valid)
 			{
-				flag = false;
+				showPart = false;
 			}
-			if (flag)
+			if (showPart)
 			{
 				displayAvailableParts.Add(availablePart);
 			}
@@ -784,12 +784,12 @@ public class AccessoriesPartSelectMode : Mode
 			displayAvailableParts.Sort(comparer);
 			if (!comparer.defaultSort)
 			{
-				_defaultSort = false;
+				defaultOrder = false;
 			}
 		}
 		bool moreItemsAvailable = false;
-		int num = 0;
-		int num2 = 0;
+		int currentIndex = 0;
+		int extraParts = 0;
 		// An offset past the end, for example after filtering shrank the list, falls back to the
 		// first page instead of showing an empty one.
 		if (currentItemOffset >= displayAvailableParts.Count)
@@ -797,33 +797,33 @@ public class AccessoriesPartSelectMode : Mode
 			currentItemOffset = 0;
 		}
 		// Featured-plus, hero and currently selected parts are added on every page and counted in
-		// num2, so they do not use up the page size. With 3 such parts, 120 others and offset 50,
+		// extraParts, so they do not use up the page size. With 3 such parts, 120 others and offset 50,
 		// the page holds those 3 plus others 50 to 99, 53 entries in total.
 		foreach (PartInformation displayAvailablePart in displayAvailableParts)
 		{
 			if (displayAvailablePart.isFeaturedPlus)
 			{
 				currentlyDisplayedParts.Add(displayAvailablePart);
-				num2++;
+				extraParts++;
 			}
 			else if (displayAvailablePart.isHeroPart > 0)
 			{
 				currentlyDisplayedParts.Add(displayAvailablePart);
-				num2++;
+				extraParts++;
 			}
 			else if (selectedPart != null && selectedPart.partInfo == displayAvailablePart)
 			{
 				currentlyDisplayedParts.Add(displayAvailablePart);
-				num2++;
+				extraParts++;
 			}
-			else if (num >= currentItemOffset && currentlyDisplayedParts.Count - num2 < maxItemsPerScreen)
+			else if (currentIndex >= currentItemOffset && currentlyDisplayedParts.Count - extraParts < maxItemsPerScreen)
 			{
 				currentlyDisplayedParts.Add(displayAvailablePart);
 			}
-			num++;
+			currentIndex++;
 			// More items exist once a full page of ordinary parts is collected while entries
 			// remain; the last page leaves this false.
-			if (currentlyDisplayedParts.Count - num2 >= maxItemsPerScreen && num < displayAvailableParts.Count)
+			if (currentlyDisplayedParts.Count - extraParts >= maxItemsPerScreen && currentIndex < displayAvailableParts.Count)
 			{
 				moreItemsAvailable = true;
 			}
@@ -847,7 +847,7 @@ public class AccessoriesPartSelectMode : Mode
 		}
 		// The overlay only advertises the first part when the list is in default order and that
 		// part is featured-plus; any custom sort or filter closes it.
-		if (_defaultSort && currentlyDisplayedParts.Count > 0)
+		if (defaultOrder && currentlyDisplayedParts.Count > 0)
 		{
 			PartInformation partInformation = currentlyDisplayedParts[0];
 			if (partInformation.isFeaturedPlus)
