@@ -905,160 +905,160 @@ public class AccessoriesPartSelectMode : Mode
 				}
 			}
 		}
-		// list holds metadata display names and list2 the matching values; they are filled
-		// together so index i pairs them.
-		List<string> list = new List<string>();
-		List<string> list2 = new List<string>();
-		foreach (CategoryMetadata relevantMetadatum in category.relevantMetadata)
+		// displayNames holds metadata display names and fieldValues the matching values; they are
+		// filled together so index i pairs them.
+		List<string> displayNames = new List<string>();
+		List<string> fieldValues = new List<string>();
+		foreach (CategoryMetadata metadata in category.relevantMetadata)
 		{
 			// Metadata with a negative display order is never shown in the info box.
-			if (relevantMetadatum.displayOrder < 0)
+			if (metadata.displayOrder < 0)
 			{
 				continue;
 			}
-			string metadataValue = _modelPart.partInfo.GetMetadataValue(relevantMetadatum.name);
+			string metadataValue = _modelPart.partInfo.GetMetadataValue(metadata.name);
 			if (metadataValue != null)
 			{
-				list.Add(relevantMetadatum.displayName);
-				list2.Add(metadataValue);
+				displayNames.Add(metadata.displayName);
+				fieldValues.Add(metadataValue);
 			}
 		}
 		foreach (SceneElementInformation element in infoScene.elements)
 		{
-			UIElement element2 = element.element;
+			UIElement uiElement = element.element;
 			// The owned checkbox is handled above and keeps its own text.
-			if (element2 == ownedCheckButton)
+			if (uiElement == ownedCheckButton)
 			{
 				continue;
 			}
-			switch (element2.name)
+			switch (uiElement.name)
 			{
 			case "PartSelect_ManufacturerLogoFrame":
-				element2.hidden = !_modelPart.partInfo.manufacturer.valid;
+				uiElement.hidden = !_modelPart.partInfo.manufacturer.valid;
 				break;
 			case "PartSelect_VendorLogo":
 			{
 				if (!_modelPart.partInfo.manufacturer.valid)
 				{
-					element2.hidden = true;
+					uiElement.hidden = true;
 					break;
 				}
-				Texture2D texture2D = null;
+				Texture2D vendorLogo = null;
 				if (_modelPart.partInfo.manufacturer != null)
 				{
-					texture2D = _modelPart.partInfo.manufacturer.GetLogo();
+					vendorLogo = _modelPart.partInfo.manufacturer.GetLogo();
 				}
-				if (texture2D != null)
+				if (vendorLogo != null)
 				{
-					element2.SetDynamicLabel(texture2D);
-					element2.hidden = false;
+					uiElement.SetDynamicLabel(vendorLogo);
+					uiElement.hidden = false;
 				}
 				else
 				{
-					element2.hidden = true;
+					uiElement.hidden = true;
 				}
 				break;
 			}
 			case "PartSelect_ReticleBackdrop":
-				element2.hidden = true;
+				uiElement.hidden = true;
 				if (_modelPart.partInfo.reticleImage != null)
 				{
-					element2.hidden = false;
+					uiElement.hidden = false;
 				}
 				break;
 			case "PartSelect_Reticle":
-				element2.hidden = true;
+				uiElement.hidden = true;
 				if (_modelPart.partInfo.reticleImage != null)
 				{
-					UILabel uILabel = (UILabel)element2;
-					uILabel.SetDynamicLabel(_modelPart.partInfo.reticleImage);
-					element2.hidden = false;
+					UILabel reticleLabel = (UILabel)uiElement;
+					reticleLabel.SetDynamicLabel(_modelPart.partInfo.reticleImage);
+					uiElement.hidden = false;
 				}
 				break;
 			}
-			if (!element2.hasText || !element2.dynamicText)
+			if (!uiElement.hasText || !uiElement.dynamicText)
 			{
 				continue;
 			}
 			// CategoryName must be tested before the numbered "PartSelect_Category" labels further
 			// down, since it shares that prefix.
-			if (element2.name.StartsWith("PartSelect_CategoryName"))
+			if (uiElement.name.StartsWith("PartSelect_CategoryName"))
 			{
-				element2.SetDynamicText(categoryName);
+				uiElement.SetDynamicText(categoryName);
 				continue;
 			}
-			if (element2.name.StartsWith("PartSelect_PartName"))
+			if (uiElement.name.StartsWith("PartSelect_PartName"))
 			{
-				element2.SetDynamicText(_modelPart.partInfo.displayName);
+				uiElement.SetDynamicText(_modelPart.partInfo.displayName);
 				continue;
 			}
-			if (element2.name.StartsWith("PartSelect_Price"))
+			if (uiElement.name.StartsWith("PartSelect_Price"))
 			{
-				string text = _modelPart.partInfo.msrp.ToString("$0.00");
+				string priceText = _modelPart.partInfo.msrp.ToString("$0.00");
 				// A zero price is shown as "N/A" instead of "$0.00".
-				if (text.Equals("$0.00"))
+				if (priceText.Equals("$0.00"))
 				{
-					text = "N/A";
+					priceText = "N/A";
 				}
-				element2.SetDynamicText(text);
+				uiElement.SetDynamicText(priceText);
 				continue;
 			}
-			if (element2.name.StartsWith("PartSelect_Manufacturer"))
+			if (uiElement.name.StartsWith("PartSelect_Manufacturer"))
 			{
 				if (_modelPart.partInfo.manufacturer != null)
 				{
-					element2.SetDynamicText(_modelPart.partInfo.manufacturer.name);
+					uiElement.SetDynamicText(_modelPart.partInfo.manufacturer.name);
 				}
 				continue;
 			}
-			if (element2.name.StartsWith("PartSelect_Weight"))
+			if (uiElement.name.StartsWith("PartSelect_Weight"))
 			{
 				float weight = _modelPart.partInfo.weight;
-				string text2 = null;
+				string weightText = null;
 				// Weight is held in ounces. Above 16 oz it is split into pounds and remaining
 				// ounces, for example 40 oz gives "2 lbs 8.00 oz"; exactly 16 stays "16.00 oz".
 				if (weight > 16f)
 				{
-					text2 = Mathf.Floor(weight / 16f).ToString("0") + " lbs " + (weight % 16f).ToString("0.00") + " oz";
+					weightText = Mathf.Floor(weight / 16f).ToString("0") + " lbs " + (weight % 16f).ToString("0.00") + " oz";
 				}
 				else
 				{
-					text2 = weight.ToString("0.00") + " oz";
+					weightText = weight.ToString("0.00") + " oz";
 				}
-				element2.SetDynamicText(text2);
+				uiElement.SetDynamicText(weightText);
 				continue;
 			}
 			// The remaining labels are numbered by their last two characters, starting at 1.
-			// "PartSelect_Field03" shows list2[2]; slots beyond the part's metadata are blanked.
-			int length = element2.name.Length;
-			string text3 = element2.name.Substring(length - 2, 2);
-			int result = -1;
-			if (!int.TryParse(text3, out result) || result < 0)
+			// "PartSelect_Field03" shows fieldValues[2]; slots beyond the part's metadata are blanked.
+			int length = uiElement.name.Length;
+			string slotText = uiElement.name.Substring(length - 2, 2);
+			int index = -1;
+			if (!int.TryParse(slotText, out index) || index < 0)
 			{
-				Debug.LogWarning("[AccessoriesPartSelectMode] Unable parse int in element name " + element2.name);
+				Debug.LogWarning("[AccessoriesPartSelectMode] Unable parse int in element name " + uiElement.name);
 				continue;
 			}
-			result--;
-			if (element2.name.StartsWith("PartSelect_Category"))
+			index--;
+			if (uiElement.name.StartsWith("PartSelect_Category"))
 			{
-				if (result < list.Count)
+				if (index < displayNames.Count)
 				{
-					element2.SetDynamicText(list[result]);
+					uiElement.SetDynamicText(displayNames[index]);
 				}
 				else
 				{
-					element2.SetDynamicText(string.Empty);
+					uiElement.SetDynamicText(string.Empty);
 				}
 			}
-			else if (element2.name.StartsWith("PartSelect_Field"))
+			else if (uiElement.name.StartsWith("PartSelect_Field"))
 			{
-				if (result < list2.Count)
+				if (index < fieldValues.Count)
 				{
-					element2.SetDynamicText(list2[result]);
+					uiElement.SetDynamicText(fieldValues[index]);
 				}
 				else
 				{
-					element2.SetDynamicText(string.Empty);
+					uiElement.SetDynamicText(string.Empty);
 				}
 			}
 		}
