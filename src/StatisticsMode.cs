@@ -92,12 +92,12 @@ public class StatisticsMode : Mode
 		
 		foreach(SceneElementInformation si in statScene.elements)
 		{
-			UIElement _w = si.element;
-			switch(_w.name)
+			UIElement _element = si.element;
+			switch(_element.name)
 			{
 			case "Statistics_But_Overview":
 			{
-				overviewButton = (UIButton)_w;
+				overviewButton = (UIButton)_element;
 				overviewButton.Toggle_Button = true;
 				// Toggle_CanOff is false, so pressing an already selected tab leaves it on;
 				// ProcessEvent clears the other tab's toggle.
@@ -107,7 +107,7 @@ public class StatisticsMode : Mode
 			}
 			case "Statistics_But_PartDetail":
 			{
-				partdetailButton = (UIButton)_w;
+				partdetailButton = (UIButton)_element;
 				partdetailButton.Toggle_Button = true;
 				partdetailButton.Toggle_CanOff = false;
 				break;
@@ -306,35 +306,35 @@ public class StatisticsMode : Mode
 		
 		string _prefix = "Statistics_OV_";
 		
-		UIElement _loop;
+		UIElement _element;
 		foreach(SceneElementInformation si in overviewScene.elements)
 		{
-			_loop = si.element;
-			if(_loop.hasText &&_loop.dynamicText)
+			_element = si.element;
+			if(_element.hasText &&_element.dynamicText)
 			{
-				if(_loop.name.Equals(_prefix + "RifleLength" + _suffix))
-					_loop.SetDynamicText(gun.GetOverallLength().ToString("0.00") + " inches");
-				else if(_loop.name.Equals(_prefix + "RifleWeight" + _suffix))
+				if(_element.name.Equals(_prefix + "RifleLength" + _suffix))
+					_element.SetDynamicText(gun.GetOverallLength().ToString("0.00") + " inches");
+				else if(_element.name.Equals(_prefix + "RifleWeight" + _suffix))
 				{
 					string _str = gun.GetWeightString();
 					// A weight string starting with "~" marks an estimated weight and is drawn in
 					// WarningColor. The colour is set on the shared style every time, so a later
 					// exact weight turns it back to grey.
 					if(_str.StartsWith("~"))
-						_loop.style.normal.textColor = WarningColor;
+						_element.style.normal.textColor = WarningColor;
 					else 
-						_loop.style.normal.textColor = DefaultColor;
+						_element.style.normal.textColor = DefaultColor;
 					
-					_loop.SetDynamicText(_str);
+					_element.SetDynamicText(_str);
 				}
-				else if(_loop.name.Equals(_prefix + "RifleCost" + _suffix))
-					_loop.SetDynamicText(gun.gunTotalMSRP.ToString("$0.00"));
-				else if(_loop.name.Equals(_prefix + "LengthOfPull" + _suffix))
-					_loop.SetDynamicText(gun.GetLenghtOfPull().ToString("0.00") + " inches");
-				else if(_loop.name.Equals(_prefix + "NFA" + _suffix))
-					_loop.SetDynamicText("???");
-				else if(_loop.name.Equals(_prefix + "CalLegal" + _suffix))
-					_loop.SetDynamicText("???");
+				else if(_element.name.Equals(_prefix + "RifleCost" + _suffix))
+					_element.SetDynamicText(gun.gunTotalMSRP.ToString("$0.00"));
+				else if(_element.name.Equals(_prefix + "LengthOfPull" + _suffix))
+					_element.SetDynamicText(gun.GetLenghtOfPull().ToString("0.00") + " inches");
+				else if(_element.name.Equals(_prefix + "NFA" + _suffix))
+					_element.SetDynamicText("???");
+				else if(_element.name.Equals(_prefix + "CalLegal" + _suffix))
+					_element.SetDynamicText("???");
 			}
 		}
 		
