@@ -509,23 +509,23 @@ public class NewPartsMode : Mode {
 		return false;
 	}
 
-	private void ShowBundleInfoUI(BundleInformation _partInfo)
+	private void ShowBundleInfoUI(BundleInformation _bundleInfo)
 	{
-		if (_partInfo == null) {
+		if (_bundleInfo == null) {
 			infoScene.hidden = true;
 			return;
 		}
 
 		List<string> metadataNames = new List<string>();
 		List<string> metadataValues = new List<string>();
-		foreach (CategoryMetadata _metadata in _partInfo.category.relevantMetadata)
+		foreach (CategoryMetadata _metadata in _bundleInfo.category.relevantMetadata)
 		{
 			// Metadata with a negative display order is hidden from the info box.
 			if (_metadata.displayOrder < 0) {
 				continue;
 			}
 
-			string _metadataValue = _partInfo.GetMetadataValue(_metadata.name);
+			string _metadataValue = _bundleInfo.GetMetadataValue(_metadata.name);
 			// Names and values are only added together, so both lists keep the same length and
 			// index.
 			if (_metadataValue != null) {
@@ -541,12 +541,12 @@ public class NewPartsMode : Mode {
 			{
 			case "NewPartsSelect_VendorLogo":
 				// An item without a manufacturer shows no logo.
-				if (_partInfo.manufacturer == null || !_partInfo.manufacturer.valid) {
+				if (_bundleInfo.manufacturer == null || !_bundleInfo.manufacturer.valid) {
 					element.hidden = true;
 				} else {
 					Texture2D manufacturerLogo = null;
-					if (_partInfo.manufacturer != null) {
-						manufacturerLogo = _partInfo.manufacturer.GetLogo();
+					if (_bundleInfo.manufacturer != null) {
+						manufacturerLogo = _bundleInfo.manufacturer.GetLogo();
 					}
 					if (manufacturerLogo != null) {
 						element.SetDynamicLabel(manufacturerLogo, true, true, true);
@@ -576,11 +576,11 @@ public class NewPartsMode : Mode {
 			string [] elementName = element.name.Split('_');
 			if (elementName.Length > 1 && elementName[1].Equals("CategoryName"))
 			{
-				element.SetDynamicText(_partInfo.category.name);
+				element.SetDynamicText(_bundleInfo.category.name);
 			} else if (elementName.Length > 1 && elementName[1].Equals("PartName")) {
-				element.SetDynamicText(_partInfo.displayName);
+				element.SetDynamicText(_bundleInfo.displayName);
 			} else if (elementName.Length > 1 && elementName[1].Equals("Price")) {
-				string bundleMSRP = _partInfo.msrp.ToString("$0.00");
+				string bundleMSRP = _bundleInfo.msrp.ToString("$0.00");
 				// A price of zero, or any price that rounds to zero cents, is treated as unknown
 				// and shown as "N/A".
 				if (bundleMSRP.Equals("$0.00")) {
@@ -588,14 +588,14 @@ public class NewPartsMode : Mode {
 				}
 				element.SetDynamicText(bundleMSRP);
 			} else if (elementName.Length > 1 && elementName[1].Equals("Manufacturer")) {
-				if (_partInfo.manufacturer != null) {
-					element.SetDynamicText(_partInfo.manufacturer.name);
+				if (_bundleInfo.manufacturer != null) {
+					element.SetDynamicText(_bundleInfo.manufacturer.name);
 				}
 			} else if (elementName.Length > 1 && elementName[1].Equals("Weight")) {
 				// A bundle's weight is the sum of its parts' weights; parts whose information is
 				// not cached yet are skipped, so the total can be low rather than failing.
 				float totalWeight = 0;
-				foreach (BundlePart part in _partInfo.bundleParts)
+				foreach (BundlePart part in _bundleInfo.bundleParts)
 				{
 					PartInformation _partInformation = PartInformation.GetPartInformation(part.id);
 					if (_partInformation == null) {
