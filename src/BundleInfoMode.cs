@@ -368,11 +368,11 @@ public class BundleInfoMode : Mode
                     // name, for example PartInfo_Field07 gives 07.
                     if (hasText && element.name.StartsWith("PartInfo_"))
                     {
-                        int numStart = element.name.Length;
-                        string num = element.name.Substring(numStart - 2, 2);
+                        int length = element.name.Length;
+                        string slotText = element.name.Substring(length - 2, 2);
 
                         int index = -1;
-                        if (int.TryParse(num, out index) == true && index >= 0)
+                        if (int.TryParse(slotText, out index) == true && index >= 0)
                         {
                             // Slots 01 to 04 are filled by the fixed cases above, so slot 05 maps
                             // to metadata entry 0, slot 06 to entry 1, and so on.

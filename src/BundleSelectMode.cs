@@ -734,11 +734,11 @@ public class BundleSelectMode : Mode
 		// that selects it when tapped.
 		if(doNotFilter && displayBundles.Count > 0)
 		{
-			BundleInformation partInfo = displayBundles[0];
+			BundleInformation firstBundle = displayBundles[0];
 
-			if(partInfo.isFeaturedPlus)
+			if(firstBundle.isFeaturedPlus)
 			{
-				UIManager.DisplayPartSelectOverlay(partInfo.image, new UIEvent(SELECT_BUNDLE, partInfo.id.ToString()), false);
+				UIManager.DisplayPartSelectOverlay(firstBundle.image, new UIEvent(SELECT_BUNDLE, firstBundle.id.ToString()), false);
 			}
 		}
 		else

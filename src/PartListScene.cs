@@ -820,9 +820,9 @@ public class PartListScene : UIScrollViewScene
             BundleInformation bundle = selectionData.bundleInfo;
             if (bundle != null)
             {
-                foreach (PartSelectionData ownedSelectionData in selectionMapping.Values)
+                foreach (PartSelectionData rowSelectionData in selectionMapping.Values)
                 {
-                    GunModelPart tempPart = ownedSelectionData.modelPart;
+                    GunModelPart tempPart = rowSelectionData.modelPart;
 
                     if (tempPart == null || tempPart.partOfBundle != bundle)
                         continue;
