@@ -180,7 +180,7 @@ public class AccessoriesManagerMode : Mode
 		if (parts.Length == 0)
 			return true;
 
-		UIManager.DisplayConfirmationScene( "RETURN HOME AND\nDELETE UNATTACHED PARTS?", null );
+		UIManager.DisplayConfirmationScene( backPromptMessage, null );
 
 		return false;
 	}
@@ -1451,8 +1451,7 @@ public class AccessoriesManagerMode : Mode
 			
 			switch (confirmBoxText)
 			{
-			// Matches by the prompt text, so the text passed to DisplayConfirmationScene in
-			// CanExit must stay identical to backPromptMessage.
+			// Matches by the prompt text, which CanExit passes to DisplayConfirmationScene.
 			case backPromptMessage:
 				switch(_value)
 				{
