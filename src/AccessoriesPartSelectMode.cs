@@ -121,19 +121,19 @@ public class AccessoriesPartSelectMode : Mode
 	{
 		Debug.Log("[AccessoriesPartSelectMode] Suspend()");
 		UnloadUI();
-		List<int> list = new List<int>();
-		foreach (GunModelPart value in downloadedParts.Values)
+		List<int> destroyedIds = new List<int>();
+		foreach (GunModelPart part in downloadedParts.Values)
 		{
-			if (value == selectedPart)
+			if (part == selectedPart)
 			{
 				continue;
 			}
-			value.Destroy();
-			list.Add(value.partInfo.id);
+			part.Destroy();
+			destroyedIds.Add(part.partInfo.id);
 		}
-		foreach (int item in list)
+		foreach (int id in destroyedIds)
 		{
-			downloadedParts.Remove(item);
+			downloadedParts.Remove(id);
 		}
 		displayAvailableParts.Clear();
 		availableParts.Clear();
@@ -170,7 +170,7 @@ public class AccessoriesPartSelectMode : Mode
 		{
 			return true;
 		}
-		UIManager.DisplayConfirmationScene("USE SELECTED PART?");
+		UIManager.DisplayConfirmationScene(backPromptMessage);
 		return false;
 	}
 
@@ -186,11 +186,11 @@ public class AccessoriesPartSelectMode : Mode
 		state = ModeState.Exitting;
 		GunModel.currentGun.UnghostAllParts();
 		GunModel.currentGun.CheckForConflicts();
-		foreach (GunModelPart value in downloadedParts.Values)
+		foreach (GunModelPart part in downloadedParts.Values)
 		{
-			if (!(value == selectedPart))
+			if (part != selectedPart)
 			{
-				value.Destroy();
+				part.Destroy();
 			}
 		}
 		category = null;
@@ -204,7 +204,7 @@ public class AccessoriesPartSelectMode : Mode
 
 	public void SetInitialCamera()
 	{
-		CameraManager.SetTargetFromCameraSettings("Cam_AccessoriesManager");
+		CameraManager.SetTargetFromCameraSettings(initialCameraName);
 		CameraManager.StaticMode();
 		CameraManager.SnapToTarget();
 	}
@@ -212,8 +212,8 @@ public class AccessoriesPartSelectMode : Mode
 	protected override void LoadUI()
 	{
 		Debug.Log("[AccessoriesPartSelectMode] LoadUI()");
-		UIScene uIScene = UIManager.LoadScene("PartSelect_Scene");
-		foreach (SceneElementInformation element in uIScene.elements)
+		UIScene scene = UIManager.LoadScene(initialSceneName);
+		foreach (SceneElementInformation element in scene.elements)
 		{
 			// "PartSelect_ConflictToggle" also matches the title prefix; both are hidden on this
 			// screen.
@@ -238,7 +238,7 @@ public class AccessoriesPartSelectMode : Mode
 				sortDecendingButton = (UIButton)element.element;
 			}
 		}
-		infoScene = UIManager.LoadScene("PartSelectInfoBox_Scene");
+		infoScene = UIManager.LoadScene(infoSceneName);
 		if (infoScene == null)
 		{
 			Debug.LogError("[AccessoriesPartSelectMode] Unable to load PartSelectMode's part info box scene - Exiting to previous mode");
@@ -246,24 +246,24 @@ public class AccessoriesPartSelectMode : Mode
 			return;
 		}
 		infoScene.hidden = true;
-		foreach (SceneElementInformation element2 in infoScene.elements)
+		foreach (SceneElementInformation element in infoScene.elements)
 		{
-			if (element2.element == null || element2.element.type != UIElementType.Button)
+			if (element.element == null || element.element.type != UIElementType.Button)
 			{
 				continue;
 			}
 			// Removing parts is not offered here, so the remove buttons are hidden.
-			if (element2.element.name.StartsWith("Remove"))
+			if (element.element.name.StartsWith("Remove"))
 			{
-				element2.element.hidden = true;
+				element.element.hidden = true;
 			}
-			if (element2.element.name.StartsWith("PartSelect_OwnedCheck"))
+			if (element.element.name.StartsWith("PartSelect_OwnedCheck"))
 			{
-				ownedCheckButton = (UIButton)element2.element;
+				ownedCheckButton = (UIButton)element.element;
 			}
 		}
-		imageSelectionScene = (ImageSelectScene)UIManager.LoadScene("ImageSelection_PanelScene");
-		sortDropDown = (UIDropDown)UIManager.LoadScene("Sort_DropDown");
+		imageSelectionScene = (ImageSelectScene)UIManager.LoadScene(imageSelectionSceneName);
+		sortDropDown = (UIDropDown)UIManager.LoadScene(dropDownSceneName);
 		sortDropDown.AddSelection("Default");
 		sortDropDown.AddSelection("MSRP");
 		sortDropDown.AddSelection("Weight");
@@ -271,11 +271,11 @@ public class AccessoriesPartSelectMode : Mode
 		sortDropDown.AddSelection("Newly Added");
 		// Only metadata flagged with inSortList == 1 becomes a sort option, after the five fixed
 		// ones.
-		foreach (CategoryMetadata relevantMetadatum in category.relevantMetadata)
+		foreach (CategoryMetadata metadata in category.relevantMetadata)
 		{
-			if (relevantMetadatum.inSortList == 1)
+			if (metadata.inSortList == 1)
 			{
-				sortDropDown.AddSelection(relevantMetadatum.displayName);
+				sortDropDown.AddSelection(metadata.displayName);
 			}
 		}
 	}
@@ -284,14 +284,14 @@ public class AccessoriesPartSelectMode : Mode
 	{
 		Debug.Log("[AccessoriesPartSelectMode] UnloadUI()");
 		UIManager.ClosePartSelectOverlay();
-		UIManager.UnloadScene("PartSelect_Scene");
-		UIManager.UnloadScene("PartSelectInfoBox_Scene");
-		UIManager.UnloadScene("ImageSelection_PanelScene");
-		if ((bool)sortDropDown)
+		UIManager.UnloadScene(initialSceneName);
+		UIManager.UnloadScene(infoSceneName);
+		UIManager.UnloadScene(imageSelectionSceneName);
+		if (sortDropDown)
 		{
 			sortDropDown.Unload();
 		}
-		UIManager.UnloadScene("Sort_DropDown");
+		UIManager.UnloadScene(dropDownSceneName);
 		sortDropDown = null;
 		imageSelectionScene = null;
 	}
@@ -371,7 +371,7 @@ public class AccessoriesPartSelectMode : Mode
 			Debug.LogWarning("[AccessoriesPartSelectMode] Downloading Failed");
 			UIManager.DisplayDownloadingScene(false);
 			downloadingState = DownloadingState.Idle;
-			UIManager.DisplayMessageScene("FAILED TO DOWNLOAD\nREQUIRED INFORMATION.", "DownloadFailed", string.Empty);
+			UIManager.DisplayMessageScene(downloadingFailedMessage, DOWNLOADING_FAILED_EVENT, string.Empty);
 			break;
 		}
 	}
@@ -382,45 +382,45 @@ public class AccessoriesPartSelectMode : Mode
 	/// </summary>
 	private void UpdateModelDownloading(bool _heroModel)
 	{
-		bool flag = true;
-		List<GunModelPart> list = new List<GunModelPart>();
-		foreach (GunModelPart value in downloadedParts.Values)
+		bool allLoaded = true;
+		List<GunModelPart> failedParts = new List<GunModelPart>();
+		foreach (GunModelPart part in downloadedParts.Values)
 		{
 			// Models that are still loading but have not failed keep the wait going.
-			if (!value.modelLoaded)
+			if (!part.modelLoaded)
 			{
-				flag = false;
-				if (value.loadFailed)
+				allLoaded = false;
+				if (part.loadFailed)
 				{
-					list.Add(value);
+					failedParts.Add(part);
 				}
 			}
 		}
-		if (list.Count > 0)
+		if (failedParts.Count > 0)
 		{
-			foreach (GunModelPart item in list)
+			foreach (GunModelPart part in failedParts)
 			{
 				// Clears the selection so it never points at a destroyed model.
-				if (item == selectedPart)
+				if (part == selectedPart)
 				{
 					selectedPart = null;
 				}
-				downloadedParts.Remove(item.partInfo.id);
-				item.Destroy();
+				downloadedParts.Remove(part.partInfo.id);
+				part.Destroy();
 			}
-			string _event = null;
+			string failedEvent = null;
 			if (!_heroModel)
 			{
-				_event = "PartDownloadFailed";
+				failedEvent = DOWNLOADING_PART_FAILED_EVENT;
 			}
 			else
 			{
-				_event = "HeroPartDownloadFailed";
+				failedEvent = DOWNLOADING_HERO_PART_FAILED_EVENT;
 			}
-			UIManager.DisplayMessageScene("FAILED TO DOWNLOAD PART.", _event, string.Empty);
+			UIManager.DisplayMessageScene(downloadingPartFailedMessage, failedEvent, string.Empty);
 			downloadingState = DownloadingState.Failed;
 		}
-		else if (flag)
+		else if (allLoaded)
 		{
 			UIManager.DisplayDownloadingScene(false);
 			downloadingState = DownloadingState.Finished;
@@ -434,10 +434,10 @@ public class AccessoriesPartSelectMode : Mode
 		{
 		// In "Default" sort the direction buttons do nothing; the list is still refreshed.
 		case "SortOrderToggled":
-			if ((bool)sortDropDown)
+			if (sortDropDown)
 			{
-				string value3 = sortDropDown.GetValue();
-				if (value3 != "Default")
+				string selection = sortDropDown.GetValue();
+				if (selection != "Default")
 				{
 					comparer.descendingOrder = !comparer.descendingOrder;
 					if (comparer.descendingOrder)
@@ -460,18 +460,18 @@ public class AccessoriesPartSelectMode : Mode
 			UIManager.CloseConfirmationScene();
 			switch (confirmationSceneText)
 			{
-			case "USE SELECTED PART?":
+			case backPromptMessage:
 				switch (_value)
 				{
 				case "Yes":
 					// A "MountGroup" part is wrapped in a new parent with a ScopeGroup; the
 					// wrapper takes the part's old parent so the part keeps its place.
-					if ((bool)selectedPart && selectedPart.partInfo.GetMetadataValue("MountGroup") == "Yes")
+					if (selectedPart && selectedPart.partInfo.GetMetadataValue("MountGroup") == "Yes")
 					{
-						GameObject gameObject = new GameObject("MountGroup");
-						SceneUtils.ParentAndResetTransform(gameObject.transform, selectedPart.transform.parent);
-						selectedPart.transform.parent = gameObject.transform;
-						ScopeGroup scopeGroup = gameObject.AddComponent<ScopeGroup>();
+						GameObject mountGroup = new GameObject("MountGroup");
+						SceneUtils.ParentAndResetTransform(mountGroup.transform, selectedPart.transform.parent);
+						selectedPart.transform.parent = mountGroup.transform;
+						ScopeGroup scopeGroup = mountGroup.AddComponent<ScopeGroup>();
 						scopeGroup.scope = selectedPart;
 						selectedPart.scopeGroup = scopeGroup;
 					}
@@ -521,12 +521,12 @@ public class AccessoriesPartSelectMode : Mode
 				imageSelectionScene.SetSelectedButtonOwnedIcon(selectedPart.partInfo.id.ToString(), workAsOwned);
 			}
 			return true;
-		case "DownloadFailed":
+		case DOWNLOADING_FAILED_EVENT:
 			UIManager.CloseMessageScene();
 			ModeManager.ExitCurrentMode(true);
 			return true;
-		case "HeroPartDownloadFailed":
-		case "PartDownloadFailed":
+		case DOWNLOADING_HERO_PART_FAILED_EVENT:
+		case DOWNLOADING_PART_FAILED_EVENT:
 			UIManager.CloseMessageScene();
 			return true;
 		case "LoadPartURL":
@@ -569,8 +569,8 @@ public class AccessoriesPartSelectMode : Mode
 			filterScene = null;
 			UIManager.UnloadScene("Filter_Scene");
 			UIManager.UnloadScene("Filter_PanelScene");
-			UIManager.HideScene("ImageSelection_PanelScene");
-			UIManager.HideScene("PartSelect_Scene");
+			UIManager.HideScene(imageSelectionSceneName);
+			UIManager.HideScene(initialSceneName);
 			FilterAndSortParts();
 			break;
 		case "DropdownSelectionChanged":
@@ -589,16 +589,16 @@ public class AccessoriesPartSelectMode : Mode
 				}
 				else
 				{
-					string _type = string.Empty;
-					string text = selection;
+					string dataType = string.Empty;
+					string field = selection;
 					// Metadata sorts use the display name to find the field name and data type;
 					// built-in options such as "MSRP" are passed on as their own text.
-					foreach (CategoryMetadata relevantMetadatum in category.relevantMetadata)
+					foreach (CategoryMetadata metadata in category.relevantMetadata)
 					{
-						if (relevantMetadatum.displayName.Equals(selection))
+						if (metadata.displayName.Equals(selection))
 						{
-							_type = relevantMetadatum.dataType;
-							text = relevantMetadatum.name;
+							dataType = metadata.dataType;
+							field = metadata.name;
 						}
 					}
 					// A custom sort drops the hero, vendor and conflict ordering of the default
@@ -606,7 +606,7 @@ public class AccessoriesPartSelectMode : Mode
 					comparer.compareHeroParts = false;
 					comparer.sortVendorCompleteParts = false;
 					comparer.sortConflicts = false;
-					comparer.SetComparisonField(text, comparer.descendingOrder, _type);
+					comparer.SetComparisonField(field, comparer.descendingOrder, dataType);
 				}
 				FilterAndSortParts();
 			}
@@ -616,14 +616,14 @@ public class AccessoriesPartSelectMode : Mode
 			// Filters are replaced, not merged; the list is refreshed when the filter mode is
 			// closed.
 			ResetFilters();
-			List<PartFilter> filters = filterScene.getFilters();
-			foreach (PartFilter item in filters)
+			List<PartFilter> filterList = filterScene.getFilters();
+			foreach (PartFilter filter in filterList)
 			{
-				foreach (string filterValue in item.filterValues)
+				foreach (string filterValue in filter.filterValues)
 				{
-					Debug.Log("[PartSelectMode] adding filterField: " + item.filterField + " value: " + filterValue);
+					Debug.Log("[PartSelectMode] adding filterField: " + filter.filterField + " value: " + filterValue);
 				}
-				AddFilter(item);
+				AddFilter(filter);
 			}
 			return true;
 		}
@@ -646,12 +646,12 @@ public class AccessoriesPartSelectMode : Mode
 			}
 			else
 			{
-				if ((bool)selectedPart && selectedPart.partInfo.GetMetadataValue("MountGroup") == "Yes")
+				if (selectedPart && selectedPart.partInfo.GetMetadataValue("MountGroup") == "Yes")
 				{
-					GameObject gameObject = new GameObject("MountGroup");
-					SceneUtils.ParentAndResetTransform(gameObject.transform, selectedPart.transform.parent);
-					selectedPart.transform.parent = gameObject.transform;
-					ScopeGroup scopeGroup = gameObject.AddComponent<ScopeGroup>();
+					GameObject mountGroup = new GameObject("MountGroup");
+					SceneUtils.ParentAndResetTransform(mountGroup.transform, selectedPart.transform.parent);
+					selectedPart.transform.parent = mountGroup.transform;
+					ScopeGroup scopeGroup = mountGroup.AddComponent<ScopeGroup>();
 					scopeGroup.scope = selectedPart;
 					selectedPart.scopeGroup = scopeGroup;
 				}
@@ -684,17 +684,17 @@ public class AccessoriesPartSelectMode : Mode
 		case "ReticleClose":
 			UIManager.CloseFullImageScene();
 			return true;
-		case "SelectPart":
+		case SELECT_PART_EVENT:
 		{
 			Debug.Log("[PartSelectMode] SelectPart: " + _value);
-			int result = -1;
+			int partId = -1;
 			// Unparsable or negative ids are ignored.
-			if (int.TryParse(_value, out result) && result >= 0)
+			if (int.TryParse(_value, out partId) && partId >= 0)
 			{
-				SetSelectedPart(PartInformation.GetPartInformation(result));
+				SetSelectedPart(PartInformation.GetPartInformation(partId));
 				if (selectedPart != null)
 				{
-					imageSelectionScene.SetSelectedButton(result);
+					imageSelectionScene.SetSelectedButton(partId);
 				}
 			}
 			return true;
@@ -723,7 +723,7 @@ public class AccessoriesPartSelectMode : Mode
 			// explanation instead of failing.
 			if (categoryName == "QDSuppressor")
 			{
-				UIManager.DisplayMessageScene("Your current muzzle device does not support\na quick detach suppressor. To use a QD suppessor,\nplease select a QD muzzle device.", "DisplayMessageScene", null);
+				UIManager.DisplayMessageScene(backSuppressorFilterPromptMessage, "DisplayMessageScene", null);
 				availableParts = new List<PartInformation>();
 			}
 			else
@@ -749,22 +749,22 @@ public class AccessoriesPartSelectMode : Mode
 	{
 		displayAvailableParts.Clear();
 		currentlyDisplayedParts.Clear();
-		bool _defaultSort = true;
+		bool defaultOrder = true;
 		foreach (PartInformation availablePart in availableParts)
 		{
-			bool flag = true;
+			bool showPart = true;
 			if (filters != null)
 			{
 				foreach (PartFilter filter in filters)
 				{
 					// Any filter at all turns off the default-sort behaviour below, so the
 					// featured overlay is closed while filtering.
-					_defaultSort = false;
+					defaultOrder = false;
 					// A filter returning true removes the part, so a part is shown only if no
 					// filter rejects it.
 					if (filter.FilterPartInformation(availablePart))
 					{
-						flag = false;
+						showPart = false;
 						break;
 					}
 				}
@@ -772,9 +772,9 @@ public class AccessoriesPartSelectMode : Mode
 			// In the free build, parts without a valid manufacturer are always hidden.
 			if (UIManager.GUNSTRUCTION_FREE && !availablePart.manufacturer.valid)
 			{
-				flag = false;
+				showPart = false;
 			}
-			if (flag)
+			if (showPart)
 			{
 				displayAvailableParts.Add(availablePart);
 			}
@@ -784,12 +784,12 @@ public class AccessoriesPartSelectMode : Mode
 			displayAvailableParts.Sort(comparer);
 			if (!comparer.defaultSort)
 			{
-				_defaultSort = false;
+				defaultOrder = false;
 			}
 		}
 		bool moreItemsAvailable = false;
-		int num = 0;
-		int num2 = 0;
+		int currentIndex = 0;
+		int extraParts = 0;
 		// An offset past the end, for example after filtering shrank the list, falls back to the
 		// first page instead of showing an empty one.
 		if (currentItemOffset >= displayAvailableParts.Count)
@@ -797,39 +797,39 @@ public class AccessoriesPartSelectMode : Mode
 			currentItemOffset = 0;
 		}
 		// Featured-plus, hero and currently selected parts are added on every page and counted in
-		// num2, so they do not use up the page size. With 3 such parts, 120 others and offset 50,
+		// extraParts, so they do not use up the page size. With 3 such parts, 120 others and offset 50,
 		// the page holds those 3 plus others 50 to 99, 53 entries in total.
 		foreach (PartInformation displayAvailablePart in displayAvailableParts)
 		{
 			if (displayAvailablePart.isFeaturedPlus)
 			{
 				currentlyDisplayedParts.Add(displayAvailablePart);
-				num2++;
+				extraParts++;
 			}
 			else if (displayAvailablePart.isHeroPart > 0)
 			{
 				currentlyDisplayedParts.Add(displayAvailablePart);
-				num2++;
+				extraParts++;
 			}
 			else if (selectedPart != null && selectedPart.partInfo == displayAvailablePart)
 			{
 				currentlyDisplayedParts.Add(displayAvailablePart);
-				num2++;
+				extraParts++;
 			}
-			else if (num >= currentItemOffset && currentlyDisplayedParts.Count - num2 < maxItemsPerScreen)
+			else if (currentIndex >= currentItemOffset && currentlyDisplayedParts.Count - extraParts < maxItemsPerScreen)
 			{
 				currentlyDisplayedParts.Add(displayAvailablePart);
 			}
-			num++;
+			currentIndex++;
 			// More items exist once a full page of ordinary parts is collected while entries
 			// remain; the last page leaves this false.
-			if (currentlyDisplayedParts.Count - num2 >= maxItemsPerScreen && num < displayAvailableParts.Count)
+			if (currentlyDisplayedParts.Count - extraParts >= maxItemsPerScreen && currentIndex < displayAvailableParts.Count)
 			{
 				moreItemsAvailable = true;
 			}
 		}
 		bool showingPreviousList = currentItemOffset != 0;
-		imageSelectionScene.AddParts("SelectPart", currentlyDisplayedParts, moreItemsAvailable, showingPreviousList);
+		imageSelectionScene.AddParts(SELECT_PART_EVENT, currentlyDisplayedParts, moreItemsAvailable, showingPreviousList);
 		if (selectedPart != null)
 		{
 			if (imageSelectionScene.SetSelectedButton(selectedPart.partInfo.id))
@@ -847,12 +847,12 @@ public class AccessoriesPartSelectMode : Mode
 		}
 		// The overlay only advertises the first part when the list is in default order and that
 		// part is featured-plus; any custom sort or filter closes it.
-		if (_defaultSort && currentlyDisplayedParts.Count > 0)
+		if (defaultOrder && currentlyDisplayedParts.Count > 0)
 		{
 			PartInformation partInformation = currentlyDisplayedParts[0];
 			if (partInformation.isFeaturedPlus)
 			{
-				UIManager.DisplayPartSelectOverlay(partInformation.image, new UIEvent("SelectPart", partInformation.id.ToString()));
+				UIManager.DisplayPartSelectOverlay(partInformation.image, new UIEvent(SELECT_PART_EVENT, partInformation.id.ToString()));
 			}
 		}
 		else
@@ -866,11 +866,11 @@ public class AccessoriesPartSelectMode : Mode
 		{
 			if (categoryName == "Modular")
 			{
-				UIManager.DisplayMessageScene("Your current handguard does not support\nmodular parts. To use modular parts, please\nselect a modular handguard.", "DisplayMessageScene", null);
+				UIManager.DisplayMessageScene(backModularFilterPromptMessage, "DisplayMessageScene", null);
 			}
 			if (categoryName == "QDSuppressor")
 			{
-				UIManager.DisplayMessageScene("Your current muzzle device does not support\na quick detach suppressor. To use a QD suppessor,\nplease select a QD muzzle device.", "DisplayMessageScene", null);
+				UIManager.DisplayMessageScene(backSuppressorFilterPromptMessage, "DisplayMessageScene", null);
 			}
 		}
 	}
@@ -905,160 +905,160 @@ public class AccessoriesPartSelectMode : Mode
 				}
 			}
 		}
-		// list holds metadata display names and list2 the matching values; they are filled
-		// together so index i pairs them.
-		List<string> list = new List<string>();
-		List<string> list2 = new List<string>();
-		foreach (CategoryMetadata relevantMetadatum in category.relevantMetadata)
+		// displayNames holds metadata display names and fieldValues the matching values; they are
+		// filled together so index i pairs them.
+		List<string> displayNames = new List<string>();
+		List<string> fieldValues = new List<string>();
+		foreach (CategoryMetadata metadata in category.relevantMetadata)
 		{
 			// Metadata with a negative display order is never shown in the info box.
-			if (relevantMetadatum.displayOrder < 0)
+			if (metadata.displayOrder < 0)
 			{
 				continue;
 			}
-			string metadataValue = _modelPart.partInfo.GetMetadataValue(relevantMetadatum.name);
+			string metadataValue = _modelPart.partInfo.GetMetadataValue(metadata.name);
 			if (metadataValue != null)
 			{
-				list.Add(relevantMetadatum.displayName);
-				list2.Add(metadataValue);
+				displayNames.Add(metadata.displayName);
+				fieldValues.Add(metadataValue);
 			}
 		}
 		foreach (SceneElementInformation element in infoScene.elements)
 		{
-			UIElement element2 = element.element;
+			UIElement uiElement = element.element;
 			// The owned checkbox is handled above and keeps its own text.
-			if (element2 == ownedCheckButton)
+			if (uiElement == ownedCheckButton)
 			{
 				continue;
 			}
-			switch (element2.name)
+			switch (uiElement.name)
 			{
 			case "PartSelect_ManufacturerLogoFrame":
-				element2.hidden = !_modelPart.partInfo.manufacturer.valid;
+				uiElement.hidden = !_modelPart.partInfo.manufacturer.valid;
 				break;
 			case "PartSelect_VendorLogo":
 			{
 				if (!_modelPart.partInfo.manufacturer.valid)
 				{
-					element2.hidden = true;
+					uiElement.hidden = true;
 					break;
 				}
-				Texture2D texture2D = null;
+				Texture2D vendorLogo = null;
 				if (_modelPart.partInfo.manufacturer != null)
 				{
-					texture2D = _modelPart.partInfo.manufacturer.GetLogo();
+					vendorLogo = _modelPart.partInfo.manufacturer.GetLogo();
 				}
-				if (texture2D != null)
+				if (vendorLogo != null)
 				{
-					element2.SetDynamicLabel(texture2D);
-					element2.hidden = false;
+					uiElement.SetDynamicLabel(vendorLogo);
+					uiElement.hidden = false;
 				}
 				else
 				{
-					element2.hidden = true;
+					uiElement.hidden = true;
 				}
 				break;
 			}
 			case "PartSelect_ReticleBackdrop":
-				element2.hidden = true;
+				uiElement.hidden = true;
 				if (_modelPart.partInfo.reticleImage != null)
 				{
-					element2.hidden = false;
+					uiElement.hidden = false;
 				}
 				break;
 			case "PartSelect_Reticle":
-				element2.hidden = true;
+				uiElement.hidden = true;
 				if (_modelPart.partInfo.reticleImage != null)
 				{
-					UILabel uILabel = (UILabel)element2;
-					uILabel.SetDynamicLabel(_modelPart.partInfo.reticleImage);
-					element2.hidden = false;
+					UILabel reticleLabel = (UILabel)uiElement;
+					reticleLabel.SetDynamicLabel(_modelPart.partInfo.reticleImage);
+					uiElement.hidden = false;
 				}
 				break;
 			}
-			if (!element2.hasText || !element2.dynamicText)
+			if (!uiElement.hasText || !uiElement.dynamicText)
 			{
 				continue;
 			}
 			// CategoryName must be tested before the numbered "PartSelect_Category" labels further
 			// down, since it shares that prefix.
-			if (element2.name.StartsWith("PartSelect_CategoryName"))
+			if (uiElement.name.StartsWith("PartSelect_CategoryName"))
 			{
-				element2.SetDynamicText(categoryName);
+				uiElement.SetDynamicText(categoryName);
 				continue;
 			}
-			if (element2.name.StartsWith("PartSelect_PartName"))
+			if (uiElement.name.StartsWith("PartSelect_PartName"))
 			{
-				element2.SetDynamicText(_modelPart.partInfo.displayName);
+				uiElement.SetDynamicText(_modelPart.partInfo.displayName);
 				continue;
 			}
-			if (element2.name.StartsWith("PartSelect_Price"))
+			if (uiElement.name.StartsWith("PartSelect_Price"))
 			{
-				string text = _modelPart.partInfo.msrp.ToString("$0.00");
+				string priceText = _modelPart.partInfo.msrp.ToString("$0.00");
 				// A zero price is shown as "N/A" instead of "$0.00".
-				if (text.Equals("$0.00"))
+				if (priceText.Equals("$0.00"))
 				{
-					text = "N/A";
+					priceText = "N/A";
 				}
-				element2.SetDynamicText(text);
+				uiElement.SetDynamicText(priceText);
 				continue;
 			}
-			if (element2.name.StartsWith("PartSelect_Manufacturer"))
+			if (uiElement.name.StartsWith("PartSelect_Manufacturer"))
 			{
 				if (_modelPart.partInfo.manufacturer != null)
 				{
-					element2.SetDynamicText(_modelPart.partInfo.manufacturer.name);
+					uiElement.SetDynamicText(_modelPart.partInfo.manufacturer.name);
 				}
 				continue;
 			}
-			if (element2.name.StartsWith("PartSelect_Weight"))
+			if (uiElement.name.StartsWith("PartSelect_Weight"))
 			{
 				float weight = _modelPart.partInfo.weight;
-				string text2 = null;
+				string weightText = null;
 				// Weight is held in ounces. Above 16 oz it is split into pounds and remaining
 				// ounces, for example 40 oz gives "2 lbs 8.00 oz"; exactly 16 stays "16.00 oz".
 				if (weight > 16f)
 				{
-					text2 = Mathf.Floor(weight / 16f).ToString("0") + " lbs " + (weight % 16f).ToString("0.00") + " oz";
+					weightText = Mathf.Floor(weight / 16f).ToString("0") + " lbs " + (weight % 16f).ToString("0.00") + " oz";
 				}
 				else
 				{
-					text2 = weight.ToString("0.00") + " oz";
+					weightText = weight.ToString("0.00") + " oz";
 				}
-				element2.SetDynamicText(text2);
+				uiElement.SetDynamicText(weightText);
 				continue;
 			}
 			// The remaining labels are numbered by their last two characters, starting at 1.
-			// "PartSelect_Field03" shows list2[2]; slots beyond the part's metadata are blanked.
-			int length = element2.name.Length;
-			string text3 = element2.name.Substring(length - 2, 2);
-			int result = -1;
-			if (!int.TryParse(text3, out result) || result < 0)
+			// "PartSelect_Field03" shows fieldValues[2]; slots beyond the part's metadata are blanked.
+			int length = uiElement.name.Length;
+			string slotText = uiElement.name.Substring(length - 2, 2);
+			int index = -1;
+			if (!int.TryParse(slotText, out index) || index < 0)
 			{
-				Debug.LogWarning("[AccessoriesPartSelectMode] Unable parse int in element name " + element2.name);
+				Debug.LogWarning("[AccessoriesPartSelectMode] Unable parse int in element name " + uiElement.name);
 				continue;
 			}
-			result--;
-			if (element2.name.StartsWith("PartSelect_Category"))
+			index--;
+			if (uiElement.name.StartsWith("PartSelect_Category"))
 			{
-				if (result < list.Count)
+				if (index < displayNames.Count)
 				{
-					element2.SetDynamicText(list[result]);
+					uiElement.SetDynamicText(displayNames[index]);
 				}
 				else
 				{
-					element2.SetDynamicText(string.Empty);
+					uiElement.SetDynamicText(string.Empty);
 				}
 			}
-			else if (element2.name.StartsWith("PartSelect_Field"))
+			else if (uiElement.name.StartsWith("PartSelect_Field"))
 			{
-				if (result < list2.Count)
+				if (index < fieldValues.Count)
 				{
-					element2.SetDynamicText(list2[result]);
+					uiElement.SetDynamicText(fieldValues[index]);
 				}
 				else
 				{
-					element2.SetDynamicText(string.Empty);
+					uiElement.SetDynamicText(string.Empty);
 				}
 			}
 		}
