@@ -124,7 +124,7 @@ public class GunModel : MonoBehaviour
 		//turn on all parts to set their prefabs
 		Show(true);
 
-		GunModel newGun = (GunModel)Instantiate(this);
+		GunModel newGun = Instantiate(this);
 
 		//parent to the node that holds the guns
 		SceneUtils.ParentAndResetTransform(newGun.transform, SceneUtils.GetGunModelNodeTransform());
@@ -2837,14 +2837,14 @@ public class GunModel : MonoBehaviour
 						// The scope group hangs off the mount's parent at the mount's own mount
 						// point.
 						AddScopeGroup(scopeMountGroup, parentModelPart.parentPart.uniqueIndex, parentModelPart.transform.parent.name, false);
-						scopeMountGroup.name = node.Attributes["mountGroupName"].Value.ToString();
+						scopeMountGroup.name = node.Attributes["mountGroupName"].Value;
 						modelPart.transform.localPosition = Vector3.zero;
 						modelPart.transform.localRotation = Quaternion.identity;
 						modelPart.transform.localScale = Vector3.one;
 						
 						//Loop and search for the mounts
 						foreach (KeyValuePair<XmlNode, GunModelPart> mountAdded in mountsAdded) {
-							if (scopeMountGroup.name == mountAdded.Key.Attributes["mountGroupName"].Value.ToString()) {
+							if (scopeMountGroup.name == mountAdded.Key.Attributes["mountGroupName"].Value) {
 								ScopeMountInformation info = scopeMountGroup.AddScopeMountFromXml(mountAdded.Value);
 
 								// Only the mount the scope was saved against gets its percent
@@ -2882,7 +2882,7 @@ public class GunModel : MonoBehaviour
 		foreach (ScopeGroup scopeMountGroup in scopeGroups) {
 			scopeMountGroup.mounts.Clear();
 			foreach (KeyValuePair<XmlNode, GunModelPart> mountAdded in mountsAdded) {
-				if (scopeMountGroup.name == mountAdded.Key.Attributes["mountGroupName"].Value.ToString()) {
+				if (scopeMountGroup.name == mountAdded.Key.Attributes["mountGroupName"].Value) {
 					scopeMountGroup.AddScopeMountFromXml(mountAdded.Value);
 				}
 			}

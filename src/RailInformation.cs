@@ -135,7 +135,7 @@ public class RailInformation
         // and length 3.005, points go at 1 and 2, and the end closes the rail at 3.005.
         while (Vector3.Distance(nextSpot, _endPoint) > (_railSpacing - railTolerance))
         {
-            GameObject newPoint = GameObject.Instantiate(_begin.gameObject) as GameObject;
+            GameObject newPoint = GameObject.Instantiate(_begin.gameObject);
             newPoint.transform.parent = _parent;
             newPoint.transform.localScale = Vector3.one;
             newPoint.transform.localRotation = _begin.localRotation;

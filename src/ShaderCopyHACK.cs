@@ -62,7 +62,7 @@ public class ShaderCopyHACK
 					{
 						// Cloning first leaves the original shared material, which other renderers
 						// may use, on its old shader.
-						Material clone = (Material)Object.Instantiate( mat );
+						Material clone = Object.Instantiate( mat );
 						mats[i] = clone;
 						
 						string shaderName = mat.shader.name;
