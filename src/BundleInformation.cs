@@ -24,9 +24,9 @@ public class BundleInformation
 
 	/// <summary>
 	/// Indexed by (int)Caliber.Diameter; slot 0 (allcal) marks a bundle as fitting every caliber.
-	/// Sized 16, which equals Diameter.calCount, so a new enum value needs a bigger array.
+	/// Sized by Diameter.calCount.
 	/// </summary>
-	public bool[] calibers = new bool[16];
+	public bool[] calibers = new bool[(int)Caliber.Diameter.calCount];
 	/// <summary>
 	/// Keyed by the gun type string ("AR15", "AR308", "R700", "AK", "M870"), filled from the hero*
 	/// nodes in LoadBundleDataFromXML.
@@ -128,7 +128,7 @@ public class BundleInformation
 			if(bundleInformation.manufacturer.name.Equals("Standard")) 
 				continue;
 			// Needs GunModel.activeCaliber to be set when _checkCaliber is true.
-			if(_checkCaliber && !bundleInformation.calibers[0] &&
+			if(_checkCaliber && !bundleInformation.calibers[(int)Caliber.Diameter.allcal] &&
 				!bundleInformation.calibers[(int)GunModel.activeCaliber.calSize]) 
 				continue;
 			list.Add(bundleInformation);

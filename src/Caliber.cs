@@ -6,7 +6,7 @@ public class Caliber
 {
 	
 	/// <summary>
-	/// Values are used as indexes into BundleInformation.calibers (size 16), so order matters and
+	/// Values are used as indexes into BundleInformation.calibers (sized by calCount), so order matters and
 	/// calCount must stay last.
 	/// </summary>
 	public enum Diameter

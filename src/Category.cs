@@ -16,7 +16,7 @@ public class Category {
 	/// Slot 0 marks the category optional in every caliber; other slots are read by caliber size
 	/// value. The loader never sets slot 9 or slots 12 to 14.
 	/// </summary>
-	public bool[] optionalInCalibers = new bool[16];
+	public bool[] optionalInCalibers = new bool[(int)Caliber.Diameter.calCount];
 	public int defaultPartID = -1;
 
 	public Vector3 rotation;
@@ -93,9 +93,9 @@ public class Category {
 	/// </summary>
 	/// <returns></returns>
 	public bool OptionalInThisCaliber() {
-		// Slot 0 overrides the per-caliber flag. A caliber size of 16 or more throws
+		// Slot 0 overrides the per-caliber flag. A caliber size of calCount or more throws
 		// IndexOutOfRangeException.
-		return optionalInCalibers[ 0] || optionalInCalibers[ ( int)GunModel.activeCaliber.calSize];
+		return optionalInCalibers[ (int)Caliber.Diameter.allcal] || optionalInCalibers[ ( int)GunModel.activeCaliber.calSize];
 	}
 
 	public static Category CreateFromXML(XmlNode _node) {
@@ -113,42 +113,40 @@ public class Category {
 		foreach (XmlNode node in _node.ChildNodes) {
 			switch (node.Name) {
 			case "Optional":
-				category.optionalInCalibers[ 0] = true;			
+				category.optionalInCalibers[ (int)Caliber.Diameter.allcal] = true;			
 				break;
 			case "Optional22":
-				category.optionalInCalibers[ 1] = true;
+				category.optionalInCalibers[ (int)Caliber.Diameter.cal22lr] = true;
 				break;
 			case "Optional223":
-				category.optionalInCalibers[ 2] = true;
+				category.optionalInCalibers[ (int)Caliber.Diameter.cal223rem] = true;
 				break;
 			case "Optional65":
-				category.optionalInCalibers[ 3] = true;
+				category.optionalInCalibers[ (int)Caliber.Diameter.cal65grendel] = true;
 				break;
 			case "Optional68":
-				category.optionalInCalibers[ 4] = true;
+				category.optionalInCalibers[ (int)Caliber.Diameter.cal68spc] = true;
 				break;
 			case "Optional300":
-				category.optionalInCalibers[ 5] = true;
+				category.optionalInCalibers[ (int)Caliber.Diameter.cal300blk] = true;
 				break;
 			case "Optional9":
-				category.optionalInCalibers[ 6] = true;
+				category.optionalInCalibers[ (int)Caliber.Diameter.cal9mm] = true;
 				break;
 			case "Optional308":
-				category.optionalInCalibers[ 7] = true;
+				category.optionalInCalibers[ (int)Caliber.Diameter.cal308Win] = true;
 				break;
 			case "Optional65cm":
-				category.optionalInCalibers[ 8] = true;
+				category.optionalInCalibers[ (int)Caliber.Diameter.cal65cm] = true;
 				break;
 			case "Optional308GII":
-				// This flag goes in slot 15, so it only counts when the active caliber size casts
-				// to 15.
-				category.optionalInCalibers[ 15] = true;
+				category.optionalInCalibers[ (int)Caliber.Diameter.cal308GII] = true;
 				break;
 			case "Optional545x39":
-				category.optionalInCalibers[ 10] = true;
+				category.optionalInCalibers[ (int)Caliber.Diameter.cal545x39] = true;
 				break;
 			case "Optional762x39":
-				category.optionalInCalibers[ 11] = true;
+				category.optionalInCalibers[ (int)Caliber.Diameter.cal762x39] = true;
 				break;
 			case "Bundle":
 				category.isBundle = true;

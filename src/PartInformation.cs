@@ -11,10 +11,10 @@ public class PartInformation {
 	public Hashtable metadata=new Hashtable(); // Name/Value pairs
 	
 	/// <summary>
-	/// Index 0 means the part fits every caliber; other slots are indexed by the Caliber enum
-	/// value, which must stay below 16 or the writes in LoadPartDataFromXML throw.
+	/// Index 0 (allcal) means the part fits every caliber; other slots are indexed by the Caliber
+	/// enum value.
 	/// </summary>
-	public bool[] calibers=new bool[16];
+	public bool[] calibers=new bool[(int)Caliber.Diameter.calCount];
 	
 	/// <summary>
 	/// Keyed by gun type string such as "AR15"; only filled from the hero nodes in the Data
@@ -145,7 +145,7 @@ public class PartInformation {
 			
 			// A part passes if it fits all calibers or the active one; with the restriction off,
 			// caliber is ignored.
-			if( _restrictToActiveCaliber && !info.calibers[0] && !info.calibers[ (int)GunModel.activeCaliber.calSize ] )
+			if( _restrictToActiveCaliber && !info.calibers[(int)Caliber.Diameter.allcal] && !info.calibers[ (int)GunModel.activeCaliber.calSize ] )
 			{
 				continue;// skip part not available for active caliber
 			}
@@ -560,7 +560,7 @@ public class PartInformation {
 				case "allcal":
 					// Only the exact text "True" enables a caliber; "true" or "1" leave it off.
 					if(node.InnerText=="True") {
-						calibers[0]=true;
+						calibers[(int)Caliber.Diameter.allcal]=true;
 					}
 					break;
 				case "cal22lr":
