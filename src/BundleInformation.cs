@@ -536,13 +536,13 @@ public class BundleInformation
 						isFeaturedByCal["AR15"] = true;
 						childNode.InnerText = childNode.InnerText.Substring(0,childNode.InnerText.Length-1);
 					}
-					int outValue = 0;
-					if(!int.TryParse(childNode.InnerText, out outValue))
+					int heroAR15 = 0;
+					if(!int.TryParse(childNode.InnerText, out heroAR15))
 					{
 						Debug.LogWarning("[PartInformation] Unable to parse hero part (" + childNode.InnerText + ") for part " + displayName);
 					}
 					else
-						isHeroByCal["AR15"] = outValue;
+						isHeroByCal["AR15"] = heroAR15;
 					break;
 				case "heroAR308":
 					if(childNode.InnerText.EndsWith("s"))
@@ -550,13 +550,13 @@ public class BundleInformation
 						isFeaturedByCal["AR308"] = true;
 						childNode.InnerText = childNode.InnerText.Substring(0,childNode.InnerText.Length-1);
 					}
-					int outValue2 = 0;
-					if(!int.TryParse(childNode.InnerText, out outValue2))
+					int heroAR308 = 0;
+					if(!int.TryParse(childNode.InnerText, out heroAR308))
 					{
 						Debug.LogWarning("[PartInformation] Unable to parse hero part (" + childNode.InnerText + ") for part " + displayName);
 					}
 					else
-						isHeroByCal["AR308"] = outValue2;
+						isHeroByCal["AR308"] = heroAR308;
 					break;
 				case "heroR700":
 					if(childNode.InnerText.EndsWith("s"))
@@ -564,13 +564,13 @@ public class BundleInformation
 						isFeaturedByCal["R700"] = true;
 						childNode.InnerText = childNode.InnerText.Substring(0,childNode.InnerText.Length-1);
 					}
-					int outValue3 = 0;
-					if(!int.TryParse(childNode.InnerText, out outValue3))
+					int heroR700 = 0;
+					if(!int.TryParse(childNode.InnerText, out heroR700))
 					{
 						Debug.LogWarning("[PartInformation] Unable to parse hero part (" + childNode.InnerText + ") for part " + displayName);
 					}
 					else
-						isHeroByCal["R700"] = outValue3;
+						isHeroByCal["R700"] = heroR700;
 					break;
 				case "heroAK":
 					if(childNode.InnerText.EndsWith("s"))
@@ -578,13 +578,13 @@ public class BundleInformation
 						isFeaturedByCal["AK"] = true;
 						childNode.InnerText = childNode.InnerText.Substring(0,childNode.InnerText.Length-1);
 					}
-					int outValue4 = 0;
-					if(!int.TryParse(childNode.InnerText, out outValue4))
+					int heroAK = 0;
+					if(!int.TryParse(childNode.InnerText, out heroAK))
 					{
 						Debug.LogWarning("[PartInformation] Unable to parse hero part (" + childNode.InnerText + ") for part " + displayName);
 					}
 					else
-						isHeroByCal["AK"] = outValue4;
+						isHeroByCal["AK"] = heroAK;
 					break;
 				case "heroM870":
 					if(childNode.InnerText.EndsWith("s"))
@@ -592,14 +592,14 @@ public class BundleInformation
 						isFeaturedByCal["M870"] = true;
 						childNode.InnerText = childNode.InnerText.Substring(0,childNode.InnerText.Length-1);
 					}
-					int outValue5 = 0;
-					if(!int.TryParse(childNode.InnerText, out outValue5))
+					int heroM870 = 0;
+					if(!int.TryParse(childNode.InnerText, out heroM870))
 					{
 						Debug.LogWarning("[PartInformation] Unable to parse hero part (" + childNode.InnerText + ") for part " + displayName);
 					}
 						// Unlike the other hero cases this assigns even when parsing fails,
 						// storing 0.
-						isHeroByCal["M870"] = outValue5;
+						isHeroByCal["M870"] = heroM870;
 					break;
 			}
 		}
