@@ -392,18 +392,18 @@ public class PartInformation {
 				continue;
 			}
 			
-			int partIndex=-1;
+			int partId=-1;
 			// Negative ids are rejected, so -1 stays free as the unloaded value of the id field.
-			if(!int.TryParse(node.Attributes["id"].Value, out partIndex) || partIndex<0) {
+			if(!int.TryParse(node.Attributes["id"].Value, out partId) || partId<0) {
 				Debug.LogWarning("[PartInformation] Bad part id in part xml node");
 				continue;
 			}
 			
 			// A part already in the catalogue is still added to _downloadedParts so the caller
 			// gets the full set, but its id is not returned for another offset query.
-			if(availableGunParts.ContainsKey(partIndex)) {
+			if(availableGunParts.ContainsKey(partId)) {
 				if(_downloadedParts!=null) {
-					_downloadedParts.Add(availableGunParts[partIndex]);
+					_downloadedParts.Add(availableGunParts[partId]);
 				}
 				continue;
 			}
@@ -496,16 +496,15 @@ public class PartInformation {
 					break;
 			
 				case "Category":
-					int id=-1;
-					// On a parse failure id stays -1 from TryParse's default of 0 being
-					// overwritten; the lookup then yields no category and the part is rejected
-					// later.
-					if(!int.TryParse(node.InnerText, out id)) {
+					int categoryId=-1;
+					// On a parse failure TryParse sets categoryId to 0 and the lookup still runs
+					// with 0; when that finds no category the part is rejected later.
+					if(!int.TryParse(node.InnerText, out categoryId)) {
 						Debug.LogWarning("[PartInformation] Unable to parse category id " + node.InnerText + " for part " + displayName);
 					}
-					category=Category.GetCategory(id);
+					category=Category.GetCategory(categoryId);
 					if(category==null) {
-						Debug.LogWarning("[PartInformation] Unable to find category id " + id + " for part " + displayName);
+						Debug.LogWarning("[PartInformation] Unable to find category id " + categoryId + " for part " + displayName);
 					}
 					break;
 				// A part carries at most one swatch: whichever of Color or Camo parses last clears
