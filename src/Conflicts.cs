@@ -58,14 +58,14 @@ public class PartConflict_Search
 		criteria = new List<PartConflict_SearchCriterion>();
 	}
 
-	public bool PartSatisfiesSearchCriteria(PartInformation _parkToCheck) {
+	public bool PartSatisfiesSearchCriteria(PartInformation _partToCheck) {
 		// If the category name failed to resolve, category stays null and only parts with a null
 		// category can match.
-		if (_parkToCheck.category != category)
+		if (_partToCheck.category != category)
 			return false;
 		
 		foreach (PartConflict_SearchCriterion criterion in criteria) {
-			if (!criterion.PartSatisfiesCriterion(_parkToCheck))
+			if (!criterion.PartSatisfiesCriterion(_partToCheck))
 				return false;
 		}
 		
@@ -73,7 +73,7 @@ public class PartConflict_Search
 	}
 	
 	public static PartConflict_Search CreateFromXML(XmlNode _node) {
-		PartConflict_Search newearch = new PartConflict_Search();
+		PartConflict_Search newSearch = new PartConflict_Search();
 		// Child order matters for the warning text: a Category before Name logs without the search
 		// name.
 		foreach (XmlNode partNode in _node.ChildNodes) {
@@ -82,22 +82,22 @@ public class PartConflict_Search
 			
 			switch (partNode.Name) {
             case "Name":
-				newearch.name = partNode.InnerText;
+				newSearch.name = partNode.InnerText;
                     break;
 			case "Category":
-				newearch.category = Category.GetCategory(partNode.InnerText);                
-				if (newearch.category == null)
-					Debug.LogWarning("[PartConflicts] Unable to find category " + partNode.InnerText + " used in part conflict " + newearch.name);
+				newSearch.category = Category.GetCategory(partNode.InnerText);                
+				if (newSearch.category == null)
+					Debug.LogWarning("[PartConflicts] Unable to find category " + partNode.InnerText + " used in part conflict " + newSearch.name);
                     break;
                 case "Criterion":
 				PartConflict_SearchCriterion newSearchCriterion = PartConflict_SearchCriterion.CreateFromXML(partNode);
 				if (newSearchCriterion != null)
-					newearch.criteria.Add(newSearchCriterion);
+					newSearch.criteria.Add(newSearchCriterion);
                     break;
 				}
 		}
 		
-		return newearch;
+		return newSearch;
 	}
 }
  
@@ -128,9 +128,9 @@ public class PartConflict_SearchCriterion
 	/// <summary>
 	/// A part without this metadata fails every type, including the negated NotValue and NotInList.
 	/// </summary>
-	public bool PartSatisfiesCriterion(PartInformation _parkToCheck) {
+	public bool PartSatisfiesCriterion(PartInformation _partToCheck) {
 
-		string metadataValue = _parkToCheck.GetMetadataValue(metadata);
+		string metadataValue = _partToCheck.GetMetadataValue(metadata);
 		if (metadataValue == null)
 			return false;			
 
