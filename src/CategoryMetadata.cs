@@ -12,8 +12,8 @@ public class CategoryMetadata
 		{
 			return null;
 		}
-		int result = -1;
-		if (!int.TryParse(_node.Attributes["displayOrder"].Value, out result))
+		int displayOrder = -1;
+		if (!int.TryParse(_node.Attributes["displayOrder"].Value, out displayOrder))
 		{
 			Debug.LogWarning("[CategoryMetadata] Invalid display order id: " + _node.Attributes["displayOrder"].Value + " for category metadata " + _node.Attributes["displayName"].Value);
 			return null;
@@ -21,7 +21,7 @@ public class CategoryMetadata
 		CategoryMetadata cm = new CategoryMetadata();
 		cm.name = _node.Attributes["name"].Value;
 		cm.displayName = _node.Attributes["displayName"].Value;
-		cm.displayOrder = result;
+		cm.displayOrder = displayOrder;
 		cm.dataType = _node.Attributes["dataType"].Value;
 		// An empty inSortList leaves the field at 0, and a non-numeric one throws from int.Parse.
 		if (!string.IsNullOrEmpty(_node.Attributes["inSortList"].Value))
