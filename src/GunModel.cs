@@ -2019,7 +2019,7 @@ public class GunModel : MonoBehaviour
 				//and then must be swapped back in because the bundle part 
 				if (originalPart != null) {
 					//check if linkID only exists on the original part
-					bool ohWait = false;
+					bool originalLacksLinkMountPoint = false;
 					foreach (BundlePart linkPart in linkParts) {
 						string linkPartMountPoint = linkPart.mountPoint;
 						//mount point isn't always survive, so check the part's mount point
@@ -2040,12 +2040,12 @@ public class GunModel : MonoBehaviour
 						}
 
 						if (linkPartMountPoint != null) {
-							ohWait = true;
+							originalLacksLinkMountPoint = true;
 							break;
 						}
 					}
 					
-					if (ohWait)
+					if (originalLacksLinkMountPoint)
 					{
 						//put the original part back and move on
 						if (!SwapParts(originalPart, modelPart)) {
