@@ -111,7 +111,7 @@ public class RailInformation
         Vector3 _startPoint = _begin.localPosition;
         Vector3 _endPoint = _end.localPosition;
         Vector3 v_diff = (_endPoint - _startPoint);
-        float atan2 = v_diff.magnitude;
+        float railLength = v_diff.magnitude;
 
         string keyName = "RAIL_" + _type + "_" + _name + "_";
 
@@ -120,16 +120,16 @@ public class RailInformation
 
         // A rail shorter than one spacing, or of a type with no spacing, keeps only the begin
         // point. The end transform is destroyed, so callers must not hold on to it.
-        if (atan2 < _railSpacing || _railSpacing <= 0)
+        if (railLength < _railSpacing || _railSpacing <= 0)
         {
             GameObject.Destroy(_end.gameObject);
             return __mountPoints;
         }
 
         Transform _parent = _begin.parent;
-        Vector3 v_normal = v_diff.normalized * _railSpacing;
-        Vector3 nextSpot = _startPoint + v_normal;
-        int mod = 2;
+        Vector3 v_step = v_diff.normalized * _railSpacing;
+        Vector3 nextSpot = _startPoint + v_step;
+        int pointNumber = 2;
 
         // The tolerance stops an extra point landing right next to the end. E.g. with spacing 1
         // and length 3.005, points go at 1 and 2, and the end closes the rail at 3.005.
@@ -140,14 +140,14 @@ public class RailInformation
             newPoint.transform.localScale = Vector3.one;
             newPoint.transform.localRotation = _begin.localRotation;
             newPoint.transform.localPosition = nextSpot;
-            newPoint.name = keyName + mod.ToString("D3");		// padded to 3 digits, base 10	
+            newPoint.name = keyName + pointNumber.ToString("D3");		// padded to 3 digits, base 10	
             __mountPoints.Add(newPoint.transform);
-            ++mod;
-            nextSpot += v_normal;
+            ++pointNumber;
+            nextSpot += v_step;
         }
 
         // The end always gets the last index, so names run 001 up to N with no gaps.
-        _end.name = keyName + mod.ToString("D3");
+        _end.name = keyName + pointNumber.ToString("D3");
         __mountPoints.Add(_end);
         return __mountPoints;
     }
