@@ -226,11 +226,11 @@ public class ScopeGroup : MonoBehaviour {
         }
         var bStart = mount.boundRanges[0].start.position;
         var bEnd = mount.boundRanges[0].end.position;
-        var mCenter = mount.ranges[0].start.position;
+        var mStart = mount.ranges[0].start.position;
 
         Vector3 c = bStart + _t * (bEnd - bStart);
 
-        Vector3 diff = mCenter - c;
+        Vector3 diff = mStart - c;
         scope.transform.position += diff;
     }
 
@@ -882,21 +882,21 @@ public class ScopeGroup : MonoBehaviour {
             return null;
         }
 
-        float t = 99999.9f;
-        AttachRange result = null;
+        float bestAbsT = 99999.9f;
+        AttachRange bestRange = null;
 
         foreach (AttachRange stopper in scope.attachRanges) {
             var sRangeStart = stopper.start.position;
             var sRangeEnd = stopper.end.position;
 
             float newVal = Mathf.Abs(calculateT(sRangeStart, sRangeEnd, _pos));
-            if (newVal < t) {
-                t = newVal;
-                result = stopper;
+            if (newVal < bestAbsT) {
+                bestAbsT = newVal;
+                bestRange = stopper;
             }
         }
 
-        return result;
+        return bestRange;
     }
 
     /// <summary>
@@ -959,8 +959,8 @@ public class ScopeMountInformation {
         }
         var bStart = boundRanges[0].start.position;
         var bEnd = boundRanges[0].end.position;
-        var mCenter = ranges[0].start.position;
-        return ScopeGroup.calculateT(bStart, bEnd, mCenter);
+        var mStart = ranges[0].start.position;
+        return ScopeGroup.calculateT(bStart, bEnd, mStart);
     }
 
     /// <summary>
@@ -971,10 +971,10 @@ public class ScopeMountInformation {
     public void SetFromT(float _t) {
         var bStart = boundRanges[0].start.position;
         var bEnd = boundRanges[0].end.position;
-        var mCenter = ranges[0].start.position;
+        var mStart = ranges[0].start.position;
 
         Vector3 c = bStart + _t * (bEnd - bStart);
 
-        mount.transform.position = c - mCenter + mount.transform.position;
+        mount.transform.position = c - mStart + mount.transform.position;
     }
 }
