@@ -895,17 +895,17 @@ public class WebUtils : MonoBehaviour
 			}
 
 
-			GameObject Light1 = GameObject.Find("PornFill");
-			if(Light1)
-				Light1.GetComponent<Light>().enabled = false;
+			GameObject fillLight = GameObject.Find("PornFill");
+			if(fillLight)
+				fillLight.GetComponent<Light>().enabled = false;
 			
-			GameObject Light2 = GameObject.Find("PornFill_Back");
-			if(Light2)
-				Light2.GetComponent<Light>().enabled = false;
+			GameObject fillBackLight = GameObject.Find("PornFill_Back");
+			if(fillBackLight)
+				fillBackLight.GetComponent<Light>().enabled = false;
 
-			GameObject Light3 = GameObject.Find("LowResLight");
-			if(Light3)
-				Light3.GetComponent<Light>().enabled = true;
+			GameObject lowResLight = GameObject.Find("LowResLight");
+			if(lowResLight)
+				lowResLight.GetComponent<Light>().enabled = true;
 
 			((Antialiasing)Camera.main.GetComponent("Antialiasing")).enabled = false;
 			((BloomAndFlares)Camera.main.GetComponent("BloomAndFlares")).enabled = false;
