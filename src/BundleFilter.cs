@@ -72,11 +72,11 @@ public class BundleFilter
 				
 					if(!string.IsNullOrEmpty(lengthValue))
 					{
-						// The number is pulled from the text as in the regex path below, so "16 in"
+						// The number is pulled from the text as in the number path below, so "16 in"
 						// reads as 16; a length with no number filters the bundle out.
 						float barrelLength = 0f;
 						
-						if(float.TryParse(System.Text.RegularExpressions.Regex.Match(lengthValue, @"(([-+]?[0-9]*\.)?[0-9]+)").Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out barrelLength) && barrelLength >= minLength)
+						if(PartFilter.TryReadNumber(lengthValue, out barrelLength) && barrelLength >= minLength)
 							return false;
 					}
 				}
@@ -98,7 +98,7 @@ public class BundleFilter
 					{
 						float barrelLength = 0f;
 						
-						if(float.TryParse(System.Text.RegularExpressions.Regex.Match(lengthValue, @"(([-+]?[0-9]*\.)?[0-9]+)").Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out barrelLength) && barrelLength <= maxLength)
+						if(PartFilter.TryReadNumber(lengthValue, out barrelLength) && barrelLength <= maxLength)
 							return false;
 					}
 				}
@@ -118,14 +118,13 @@ public class BundleFilter
 		if(filterValue == null)
 		{
 			// Pulls the first number from the text, e.g. "16.5 in" gives 16.5 and "-3" gives -3.
-			System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"(([-+]?[0-9]*\.)?[0-9]+)");
-			string numberText = regex.Match(metadataValue).Value;
+			float number = 0f;
 			
-			// Match.Value is never null; with no digits it is empty and the bundle is filtered out.
-			if(string.IsNullOrEmpty(numberText))
+			// With no digits the bundle is filtered out.
+			if(!PartFilter.TryReadNumber(metadataValue, out number))
 				return true;
 			
-			return FilterFloatValue(float.Parse(numberText, System.Globalization.CultureInfo.InvariantCulture));
+			return FilterFloatValue(number);
 		}
 
 		// It's a string field

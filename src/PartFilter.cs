@@ -113,7 +113,7 @@ public class PartFilter
 					{
 						float barrelLength = 0f;
 						
-						if(float.TryParse(System.Text.RegularExpressions.Regex.Match(lengthValue, @"(([-+]?[0-9]*\.)?[0-9]+)").Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out barrelLength) && barrelLength >= minLength)
+						if(TryReadNumber(lengthValue, out barrelLength) && barrelLength >= minLength)
 							return false;
 					}
 				}
@@ -135,7 +135,7 @@ public class PartFilter
 					{
 						float barrelLength = 0f;
 						
-						if(float.TryParse(System.Text.RegularExpressions.Regex.Match(lengthValue, @"(([-+]?[0-9]*\.)?[0-9]+)").Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out barrelLength) && barrelLength <= maxLength)
+						if(TryReadNumber(lengthValue, out barrelLength) && barrelLength <= maxLength)
 							return false;
 					}
 				}
@@ -152,18 +152,27 @@ public class PartFilter
 		// Is this a numerical field?
 		if(filterValues == null || filterValues.Count == 0)
 		{
-			System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"(([-+]?[0-9]*\.)?[0-9]+)");
-			string numberText = regex.Match(metadataValue).Value;
+			float number = 0f;
 			
-			// With no digits the match is empty and the part is filtered out.
-			if(string.IsNullOrEmpty(numberText))
+			// With no digits the part is filtered out.
+			if(!TryReadNumber(metadataValue, out number))
 				return true;
 			
-			return FilterFloatValue(float.Parse(numberText, System.Globalization.CultureInfo.InvariantCulture));
+			return FilterFloatValue(number);
 		}
 
 		// It's a string field
 		return FilterStringValue(metadataValue);
+	}
+	
+	/// <summary>
+	/// Reads the first number in a metadata value, so "16 in" reads as 16; false when it holds no
+	/// digits. Parts and bundles both read numbers this way.
+	/// </summary>
+	public static bool TryReadNumber(string _text, out float _number)
+	{
+		string numberText = System.Text.RegularExpressions.Regex.Match(_text, @"(([-+]?[0-9]*\.)?[0-9]+)").Value;
+		return float.TryParse(numberText, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _number);
 	}
 	
 	bool FilterStringValue(string _value)
