@@ -462,10 +462,7 @@ public class PartInfoMode : Mode {
 			case "LoadPartURL":
 				// A part without a manufacturer has no link to open.
 				if (partInfo.manufacturer != null && partInfo.manufacturer.valid) {
-					string url = null;
-					if (partInfo.manufacturer != null) {
-						url = partInfo.manufacturer.url;
-					}
+					string url = partInfo.manufacturer.url;
 					if(url != null) { WebUtils.OpenUrl(url, "VendorLogo", true); }
 				}
 				return true;
